@@ -1,0 +1,835 @@
+using System;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.Resources;
+using System.Text;
+using System.Windows.Forms;
+
+using till.runtime;
+
+namespace till.launcher
+{
+
+    public class TillForm : Form
+    {
+        private const byte 退出码_参数错误 = 1;
+        private const byte 退出码_读取失败 = 2;
+        private const byte 退出码_文件无效 = 3;
+        private const byte 退出码_绑定失败 = 4;
+        private const byte 退出码_配置失败 = 5;
+        private const byte 退出码_环境错误 = 255;
+        private const int 参数上限 = 1024;
+
+        private static FileInfo 脚本文件 = null;
+        private static string 脚本源码 = "";
+        private static string 绑定配置 = null;
+        private static string 脚本路径;
+        private static string 脚本名称;
+        private static bool 重载中;
+
+        /// <summary>
+        /// 应用程序的主入口点。
+        /// </summary>
+        [STAThread]
+        static void Main( string[] 参数 )
+        {
+            bool 环境就绪 = _618943._809995() && _928464._809995();
+            if ( !环境就绪 )
+            {
+                Environment.Exit( 退出码_环境错误 );
+            }
+            else
+            {
+                // Casting to byte keeps only the low 8 bits, so 256 arguments read as 0 and fall
+                // through to the parameter-error exit, and 257 reads as 1.
+                byte 长度 = (byte) 参数.Length;
+                int 参数值_41 = 0;
+                bool 成功 = 长度 > 0;
+                if ( 成功 )
+                {
+                    // The raw argument is stored first, so the existence check below still has a
+                    // path when the lookup returns null.
+                    脚本文件 = _450978._389388(脚本路径 = 参数[0]);
+                    if ( 脚本文件 != null )
+                    {
+                        脚本路径 = 脚本文件.FullName;
+                        脚本名称 = 脚本文件.Name;
+                        _928464._521427(脚本文件);
+
+                        if ( 长度 > 1 )
+                        {
+                            // The mode flag must parse as an integer from 0 to 1024; anything
+                            // else, including a negative number or non-numeric text, exits with
+                            // the parameter-error code before the file is read.
+                            if ( 成功 && int.TryParse( 参数[1], out int 解析值) && 解析值 >= 0 && ( 解析值 <= 参数上限 ) )
+                                参数值_41 = 解析值;
+                            else
+                            {
+                                成功 = false;
+                                Environment.Exit( 退出码_参数错误 );
+                            }
+                        }
+                        if ( 成功 )
+                        {
+                            // The script is always read as UTF-8, whatever encoding the file uses.
+                            // Any read exception becomes the read-failure exit code in the finally
+                            // block below.
+                            try { 脚本源码 = File.ReadAllText(脚本路径, Encoding.UTF8); }
+                            catch { 成功 = false; }
+                            finally {
+                                if ( 成功 )
+                                {
+                                    // A mode flag of 0, or no second argument at all, is the only
+                                    // way to get the editor window.
+                                    _552023._995434 = ( 参数值_41 == 0 );
+                                    // Bits of the mode flag, lowest first: 1 standalone window, 2
+                                    // standalone configurator, 4 no result monitoring, 8 bound
+                                    // execution, 16 direct execution. For example, 12 sets bits 4
+                                    // and 8, so it runs bound with no result monitoring, and bit 2
+                                    // is forced on below.
+                                    bool 独立窗 = ( ( 参数值_41 & 1 ) == 1 ) , 独立配置器 = ( ( 参数值_41 >> 1 ) & 1 ) == 1 ,
+                                        无结果监视 = ( ( 参数值_41 >> 2 ) & 1 ) == 1 , 绑定执行 = ( ( 参数值_41 >> 3 ) & 1 ) == 1 ,
+                                        直接执行 = ( ( 参数值_41 >> 4 ) & 1 ) == 1 ;
+
+                                    // Turning off result monitoring also forces standalone
+                                    // configurator mode, so flag 4 alone lands in the configurator
+                                    // branch.
+                                    if ( 无结果监视 ) 独立配置器 = true;
+
+                                    _928464._038860 = !独立配置器; _928464._448735 = !无结果监视;
+                                    _552023._774665 = true;
+                                    _928464._575789(); _928464._947645();
+
+                                    // The branches are tried in a fixed order: window, then
+                                    // standalone window, then bound execution, then direct
+                                    // execution, then configurator. When several bits are set, the
+                                    // lowest-listed branch that matches wins. For example, 24 runs
+                                    // bound execution and ignores the direct-execution bit.
+                                    if ( _552023._995434 )
+                                    {
+                                        _928464._580284();
+                                        _928464._429323 = new _357345();
+                                        // The window instance is keyed by the hash of the full
+                                        // script path. The hash comes from string.GetHashCode,
+                                        // which on .NET Framework is stable per runtime but not
+                                        // guaranteed across runtimes.
+                                        _928464._429323._616294( 脚本路径.GetHashCode(), 独立窗);
+
+                                        TillForm 主窗口 = new TillForm();
+
+                                        Application.EnableVisualStyles();
+                                        Application.Run(主窗口);
+                                    }
+                                    else if ( 独立窗 ) //独立窗
+                                    {
+                                        _928464._340701();
+                                        _928464._429323 = new _357345();
+                                        _928464._429323._616294(脚本路径.GetHashCode(), true);
+                                    }
+                                    else if ( 绑定执行 )
+                                    {
+                                        _928464._580284();
+
+                                        // Parsing must succeed before validation runs; the &&
+                                        // short-circuits so validation is skipped when parsing
+                                        // fails.
+                                        bool 就绪 = _928464._284395(脚本源码) && _928464._933656();
+                                        bool 执行成功 = 就绪;
+                                        if ( 就绪 )
+                                        {
+                                            _928464._962962();
+                                            执行成功 = _928464._049995(独立配置器, _928464._448735, ref 绑定配置);
+                                        }
+                                        // Bound and direct execution share exit code 4 for any
+                                        // failure, whether in parsing, validation or the run
+                                        // itself.
+                                        if (!执行成功) Environment.Exit(退出码_绑定失败);
+                                    }
+                                    else if ( 直接执行 )
+                                    {
+                                        _928464._580284();
+
+                                        bool 就绪 = _928464._284395(脚本源码) && _928464._933656();
+                                        bool 执行成功 = 就绪;
+                                        if ( 就绪 )
+                                        {
+                                            _928464._962962();
+                                            执行成功 = _928464._018101();
+                                        }
+                                        if (!执行成功) Environment.Exit(退出码_绑定失败);
+                                    }
+                                    else if ( 独立配置器 ) //独立配置器
+                                    {
+                                        _928464._580284();
+
+                                        if ( 独立配置器 && _928464._284395(脚本源码) && _928464._933656() )
+                                        {
+                                            _928464._962962();
+                                            _928464._818318();
+                                            // A message loop with no form keeps the configurator
+                                            // process alive after Main would otherwise return.
+                                            Application.Run();
+                                        }
+                                        else Environment.Exit(退出码_配置失败);
+                                    }
+                                }
+                                else Environment.Exit(退出码_读取失败);
+                            }
+                        }
+                        else Environment.Exit(退出码_参数错误);
+                    }
+                    else if ( new FileInfo( 脚本路径 ).Exists )
+                        Environment.Exit(退出码_文件无效);
+                    else Environment.Exit(退出码_读取失败);
+                }
+                else Environment.Exit(退出码_参数错误);
+            }
+        }
+
+
+        public TillForm()
+        {
+            {
+                _618943._379140((byte) 2);
+                _928464._734442 = new ResourceSet(_965789._094997 + _965789._139031);
+
+                int 顶栏高度 = 46, UI间距 = 24, 绿字区域宽度 = 660;
+                // Despite the name, this is the total window width: 24 + 500 + 24 + 360 + 24 =
+                // 932.
+                int 代码区高度 = 500, 终端区高度 = 360, 代码区暗边高度 = 24 + 代码区高度 + 24 + 终端区高度 + 24;
+
+                _745140 代码编辑区 = null;
+                _298754 控制台区 = null;
+                Panel 状态灯面板 = null, 运行灯面板 = null;
+                _091264 加载指示灯 = null;
+                _952619 校验指示灯 = null;
+                _343664 运行指示灯 = null;
+                _980274 复制按钮 = null, 粘贴按钮 = null, 保存按钮 = null;
+                _611312 重载按钮 = null, 运行按钮 = null, 绑定按钮 = null, 执行按钮 = null;
+                _201821 编辑开关 = null, 保持开关 = null, 强制开关 = null;
+                System.Windows.Forms.Timer 流程计时器 = null, 热键计时器 = null, 结果计时器 = null, 重载计时器 = null,
+                    绑定复位计时器 = null, 执行复位计时器 = null, 重绘计时器 = null;
+                bool 初始绑定状态 = _928464._429323._955990 || _928464._429323._763122;
+
+                // Step numbers are spaced so the timer idles through the gaps. Layout is 1,
+                // buttons 3, load 4, parse 5, parse failure 7, check start 8, check 9, check
+                // failure 11, display 12, done 13. At 100 ms per tick, each gap adds a visible
+                // pause between stages.
+                int 步骤_布局 = 1;
+                int 步骤 = 步骤_布局;
+                int 步骤_添加按钮 = 步骤 + 2;
+                int 步骤_载入 = 步骤_添加按钮 + 1;
+                int 步骤_解析 = 步骤_载入 + 1;
+                int 步骤_解析失败 = 步骤_解析 + 2;
+                int 步骤_校验开始 = 步骤_解析 + 3;
+                int 步骤_校验 = 步骤_校验开始 + 1;
+                int 步骤_校验失败 = 步骤_校验 + 2;
+                int 步骤_显示 = 步骤_校验 + 3;
+                int 步骤_完成 = 步骤_显示 + 1;
+
+                // 顶栏组件-----开始----------------------------
+                Point 右上角 = new Point(代码区暗边高度, 5);
+                Point 关闭偏移 = new Point(-36, 3);
+                Point 关闭位置 = 右上角;
+                关闭位置.Offset(关闭偏移);
+                Point 最小化偏移 = new Point(关闭偏移.X - 27, 0);
+                Point 最小化位置 = 右上角;
+                最小化位置.Offset(最小化偏移);
+
+                Panel 顶栏面板 = new Panel();
+                顶栏面板.Location = new Point(1, 1);
+                顶栏面板.ClientSize = new Size(代码区暗边高度 - 2, 顶栏高度 - 1);
+                顶栏面板.BackColor = Color.Transparent;
+
+                PictureBox 图标 = new PictureBox();
+                图标.Image = global::till.launcher.Properties.Resources._618075;
+                图标.InitialImage = null;
+                图标.Location = new Point(12, 5);
+                图标.Size = new Size(41, 41);
+
+                Label 标题 = new Label();
+                标题.Location = new Point(58, 9);
+                标题.Font = new Font("Segoe UI Semibold", 16f, GraphicsUnit.Point);
+                标题.BackColor = Color.Transparent;
+                标题.ForeColor = _965789._645530;
+                标题.Text = "TILL LAUNCHER";
+                标题.AutoSize = true;
+
+                // The title uses AutoSize, but until it is added to a parent its Width may still
+                // be the default. The drag bar width is derived from that value.
+                int 标题右侧空间 = 最小化位置.X - 标题.Location.X - 标题.Width;
+                int 拖动边距 = 16;
+                int 拖动条左 = 标题.Location.X + 标题.Width + 拖动边距;
+                int 拖动条宽 = 标题右侧空间 - 2 * 拖动边距;
+                int 拖动条高 = 顶栏面板.Height - 4;
+                _624741 拖动条 = new _624741(this, 顶栏面板, 拖动条左, 拖动条宽, 拖动条高);
+
+                Label 最小化按钮 = new Label();
+                最小化按钮.BackColor = Color.Transparent;
+                最小化按钮.Cursor = Cursors.Hand;
+                最小化按钮.Font = new Font("Segoe Script", 16f, FontStyle.Bold, GraphicsUnit.Point);
+                最小化按钮.ForeColor = Color.RoyalBlue;
+                最小化按钮.Location = 最小化位置;
+                最小化按钮.Size = new Size(24, 24);
+                最小化按钮.Text = "-";
+                最小化按钮.Click += (s, e) => WindowState = FormWindowState.Minimized;
+
+                Label 关闭按钮 = new Label();
+                关闭按钮.BackColor = Color.Transparent;
+                关闭按钮.Cursor = Cursors.Hand;
+                关闭按钮.Font = new Font("Segoe Script", 16f, FontStyle.Regular, GraphicsUnit.Point);
+                关闭按钮.ForeColor = Color.RoyalBlue;
+                关闭按钮.Location = 关闭位置;
+                关闭按钮.Size = new Size(24, 24);
+                关闭按钮.Text = "X";
+                关闭按钮.Click += (s, e) => Close();
+                // 顶栏组件-----结束----------------------------
+
+                int 按钮行顶 = 顶栏高度 + 14;
+                _432072 文件名前缀 = new _432072(32, 按钮行顶, _965789._748154, (_483711) 4, default(Color));
+                文件名前缀.Width = 57;
+                _432072 文件名标签 = new _432072(32 + 文件名前缀.Width, 按钮行顶 - 1, _450978._461018(脚本名称), (_483711) 5, default(Color));
+                文件名前缀.AutoSize = false;
+                文件名标签.AutoSize = false;
+                文件名标签.Width = 255;
+
+                int 按钮数 = 6;
+                // Buttons are right-aligned to the editor's right edge: 24 + 500 - 24 × 7 = 356.
+                // The increment of 24 before each button then places the first one at 380.
+                int 按钮左 = UI间距 + 代码区高度 - 24 * ( 按钮数 + 1 );
+                int 前缀右 = 文件名前缀.Right;
+                // This pushes the buttons right if they would overlap the filename prefix, keeping
+                // at least a 12-pixel gap.
+                if ( 前缀右 > 按钮左 - 12 ) 按钮左 = 前缀右 + 12;
+
+                按钮左 += 24;
+                编辑开关 = new _201821(按钮左, 按钮行顶, "_400315", (s, e) => {
+                    // The edit toggle, the editor's internal flag and the stored setting are kept
+                    // equal, and the setting is saved after each change.
+                    代码编辑区._532803 = _928464._429323._126009 = 编辑开关._265033;
+                    ((_140290) _928464._429323)._463707();
+                }, _928464._429323._126009);
+
+                按钮左 += 24;
+                复制按钮 = new _980274(按钮左, 按钮行顶, "_986196", (s, e) =>
+                    Clipboard.SetText(_248759._894176(((_957385) 代码编辑区)._738600)));
+
+                按钮左 += 24;
+                粘贴按钮 = new _980274(按钮左, 按钮行顶, "_502219", (s, e) => {
+                    // Pasting replaces the whole script with clipboard text and switches into edit
+                    // mode, so the pasted text is what the next run uses.
+                    代码编辑区._532803 = _928464._429323._126009 = true;
+                    ((_140290) _928464._429323)._463707();
+                    脚本源码 = Clipboard.GetText();
+                    ((_957385) 代码编辑区)._738600 = 脚本源码.Replace("\t", _136872._315760);
+                });
+
+                按钮左 += 24;
+                保存按钮 = new _980274(按钮左, 按钮行顶, "_878780", (s, e) =>
+                    _450978._567102(脚本路径, ((_957385) 代码编辑区)._738600));
+
+                按钮左 += 24;
+                重载按钮 = new _611312(按钮左, 按钮行顶, "_045090", (s, e) => {
+                    重载按钮._962193();
+                    加载指示灯._962193();
+                    校验指示灯._962193();
+                    运行指示灯._962193();
+                    _928464._965176();
+                    控制台区._962193();
+                    // The reloading flag makes the display step stop the pipeline after showing
+                    // the source, so a reload never starts a run.
+                    重载中 = true;
+                    脚本源码 = ((_957385) 代码编辑区)._738600;
+                    _928464._429323._616294(脚本路径.GetHashCode(), false);
+                    // Setting the step to load skips layout and button creation, which were
+                    // already done on the first pass.
+                    步骤 = 步骤_载入;
+                    重载计时器.Start();
+                    流程计时器.Start();
+                }, true);
+
+                按钮左 += 24;
+                运行按钮 = new _611312(按钮左, 按钮行顶, "_153006", (s, e) => {
+                    运行按钮._962193();
+                    运行按钮._800884();
+                    加载指示灯._962193();
+                    校验指示灯._962193();
+                    运行指示灯._962193();
+                    _928464._794306();
+                    步骤 = 步骤_载入;
+                    // In edit mode the editor text is run. Otherwise the file is re-read from
+                    // disk, and if that read fails the code falls back to the editor text and
+                    // forces edit mode on.
+                    if ( _928464._429323._126009 )
+                    {
+                        脚本源码 = ((_957385) 代码编辑区)._738600;
+                    }
+                    else
+                    {
+                        bool 读取成功 = true;
+                        try { 脚本源码 = File.ReadAllText(脚本路径, Encoding.UTF8); }
+                        catch { 读取成功 = false; }
+                        finally {
+                            if ( !读取成功 )
+                            {
+                                脚本源码 = ((_957385) 代码编辑区)._738600;
+                                编辑开关._265033 = true;
+                                编辑开关._761384();
+                                代码编辑区._532803 = _928464._429323._126009 = true;
+                                ((_140290) _928464._429323)._463707();
+                            }
+                        }
+                    }
+                    流程计时器.Start();
+                }, false);
+
+                int 编辑区顶 = 按钮行顶 + ( 文件名前缀.Height + 1 );
+                代码编辑区 = new _745140(UI间距, 编辑区顶, 代码区高度, 绿字区域宽度);
+                代码编辑区.Font = _965789._700856;
+                ((_957385) 代码编辑区)._778433.TextChanged += (s, e) => {
+                    // The editor flag guards against reacting to programmatic text changes. It is
+                    // cleared here so the first user edit only triggers once, until something sets
+                    // it again.
+                    if ( !代码编辑区._532803 ) return;
+                    代码编辑区._532803 = false;
+                    运行指示灯._441018();
+                    _928464._794306();
+                    重绘计时器.Start();
+                };
+                // F5 以编辑区的源代码重新运行
+                ((_957385) 代码编辑区)._778433.PreviewKeyDown += (s, e) => {
+                    // F5 runs from the editor text without re-reading the file.
+                    if ( e.KeyCode == Keys.F5 )
+                    {
+                        ((_957385) 代码编辑区)._778433.DeselectAll();
+                        控制台区.Focus();
+                        加载指示灯._962193();
+                        校验指示灯._962193();
+                        运行指示灯._962193();
+                        _928464._794306();
+                        步骤 = 步骤_载入;
+                        脚本源码 = ((_957385) 代码编辑区)._738600;
+                        流程计时器.Start();
+                    }
+                    else
+                    {
+                        // Any other key switches on edit mode, so typing is never lost to a later
+                        // reload from disk.
+                        if ( 编辑开关._265033 ) return;
+                        编辑开关._265033 = true;
+                        编辑开关._761384();
+                        _928464._429323._126009 = true;
+                        ((_140290) _928464._429323)._463707();
+                        代码编辑区._532803 = true;
+                    }
+                };
+
+                控制台区 = new _298754(UI间距 + 代码区高度 + 24, 编辑区顶, 终端区高度, 绿字区域宽度);
+                ((_957385) 控制台区)._799453(Color.DarkGreen);
+
+                int 指示灯顶 = 编辑区顶 + ( 代码编辑区.Height + 2 );
+                状态灯面板 = new Panel() { Top = 指示灯顶, AutoSize = false, BackColor = Color.Transparent };
+                int 灯左 = 0;
+                加载指示灯 = new _091264(灯左, 0, Color.Yellow, true);
+                int 灯宽 = 加载指示灯.Width, 灯高 = 加载指示灯.Height, 灯间隔 = 7;
+                int 灯步长 = 灯宽 + 灯间隔;
+                状态灯面板.ClientSize = new Size(灯宽 + 2 * 灯步长, 灯高);
+                校验指示灯 = new _952619(灯左 + 灯步长, 0, Color.DeepSkyBlue, Color.CornflowerBlue, false);
+
+                运行灯面板 = new Panel() { Top = 指示灯顶, AutoSize = false, BackColor = Color.Transparent };
+                运行灯面板.ClientSize = new Size(灯宽, 灯高);
+                运行指示灯 = new _343664(0, 0, Color.LimeGreen, Color.Lime, Color.Orange, false);
+
+                int 底栏左 = 控制台区.Left - 130;
+                int 绑定按钮左 = 底栏左 + 6, 底栏顶 = 指示灯顶 + ( 状态灯面板.Height + 16 );
+                绑定按钮 = new _611312(绑定按钮左, 底栏顶, "_970287", (s, e) => {
+                    _611312 按钮 = s as _611312;
+                    按钮._800884();
+                    按钮._962193();
+                    初始绑定状态 = _928464._429323._763122;
+                    // Binding uses the current keep and force settings. The keep state at the
+                    // moment of the click is remembered so that turning force off can restore it.
+                    _928464._049995(_928464._429323._763122 || _928464._429323._955990, !_928464._429323._955990, ref 绑定配置);
+                    绑定复位计时器.Start();
+                }, true);
+
+                int 保持开关左 = 绑定按钮左 + ( 绑定按钮.Width + 12 );
+                保持开关 = new _201821(保持开关左, 底栏顶, "_380611", (s, e) => {
+                    强制开关._306083(false);
+                    _928464._429323._763122 = !保持开关._265033;
+                    _928464._429323._955990 = false;
+                    ((_140290) _928464._429323)._463707();
+                }, !初始绑定状态);
+
+                强制开关 = new _201821(保持开关左 + ( 保持开关.Width + 12 ), 底栏顶, "_739020", (s, e) => {
+                    bool 强制 = 强制开关._265033;
+                    _928464._429323._955990 = 强制;
+                    if ( 强制 )
+                    {
+                        保持开关._306083(false);
+                        _928464._429323._763122 = true;
+                    }
+                    else
+                    {
+                        // Clearing force restores the keep toggle and stored value captured before
+                        // force was enabled or at the last bind.
+                        保持开关._306083(!初始绑定状态);
+                        _928464._429323._763122 = 初始绑定状态;
+                    }
+                    ((_140290) _928464._429323)._463707();
+                }, _928464._429323._955990);
+
+                执行按钮 = new _611312(控制台区.Right - 157, 底栏顶, "_832984", (s, e) => {
+                    _611312 按钮 = s as _611312;
+                    按钮._800884();
+                    按钮._962193();
+                    _928464._018101();
+                    执行复位计时器.Start();
+                }, true);
+
+                Size 工具条区域大小 = new Size(代码区暗边高度, 808);
+
+                int 信息面板宽 = 256, 信息面板高 = 21;
+                bool 悬停中 = false;
+                Panel 信息面板 = new Panel() { AutoSize = false, BackColor = Color.Transparent, Size = new Size(信息面板宽, 信息面板高) };
+                Label 信息标签 = new Label()
+                {
+                    AutoSize = false, Size = new Size( 信息面板宽 - 8, 13),
+                    Font = new Font("Segoe UI", 8f, FontStyle.Bold, GraphicsUnit.Point),
+                    BackColor = Color.Transparent, ForeColor = _965789._645530,
+                    Text = _136872._940952, Cursor = Cursors.Hand
+                };
+                信息面板.Controls.Add(信息标签);
+                信息面板.Top = 工具条区域大小.Height - 信息面板高 - 10;
+                信息面板.Left = 16;
+                信息标签.Location = new Point( 3, 3 );
+
+                信息面板.MouseEnter += (s, e) => {
+                    if ( !悬停中 )
+                    {
+                        悬停中 = true;
+                        信息标签.Text = _136872._940955;
+                    }
+                };
+                // Entering the form's own surface resets the info label. Moving between child
+                // controls does not raise this event.
+                this.MouseEnter += (s, e) => {
+                    if ( 悬停中 )
+                    {
+                        悬停中 = false;
+                        信息标签.Text = _136872._940952;
+                    }
+                };
+
+                string 程序目录 = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86);
+                // 依次寻找已安装的浏览器
+                string SlimBrowser目录 = Path.Combine( 程序目录, @"SlimBrowser" ), SlimBrowser程序 = @"slimbrowser.exe";
+                bool 有SlimBrowser = File.Exists( Path.Combine( SlimBrowser目录, SlimBrowser程序 ));
+
+                string Edge目录 = Path.Combine( 程序目录, @"Microsoft\Edge\Application" ), Edge程序 = @"msedge.exe";
+                bool 有Edge = File.Exists( Path.Combine( Edge目录, Edge程序 ) );
+
+                string Firefox目录 = Path.Combine(程序目录, @"Mozilla Firefox" ), Firefox程序 = @"firefox.exe";
+                bool 有Firefox = File.Exists( Path.Combine( Firefox目录, Firefox程序 ) );
+
+                string Chrome目录 = Path.Combine(程序目录, @"Google\Chrome"), Chrome程序 = @"chrome.exe";
+                bool 有Chrome = File.Exists( Path.Combine( Chrome目录, Chrome程序 ) );
+
+                string 浏览器目录 = "", 浏览器程序 = "";
+                // The first installed browser in this fixed order is used. Only the 32-bit program
+                // files folder is searched, and when none is found the click only changes the
+                // label.
+                if ( 有SlimBrowser )
+                {
+                    浏览器目录 = SlimBrowser目录; 浏览器程序 = SlimBrowser程序;
+                }
+                else if ( 有Edge )
+                {
+                    浏览器目录 = Edge目录; 浏览器程序 = Edge程序;
+                }
+                else if ( 有Firefox )
+                {
+                    浏览器目录 = Firefox目录; 浏览器程序 = Firefox程序;
+                }
+                else if ( 有Chrome )
+                {
+                    浏览器目录 = Chrome目录; 浏览器程序 = Chrome程序;
+                }
+                信息标签.Click += (s, e) => {
+                    悬停中 = false;
+                    信息标签.Text = _136872._940953;
+
+                    if ( string.IsNullOrEmpty( 浏览器程序 ) ) return;
+
+                    Process 浏览器进程 = new Process();
+                    浏览器进程.StartInfo.UseShellExecute = true;
+                    浏览器进程.StartInfo.CreateNoWindow = true; //不显示UI窗口
+                    浏览器进程.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                    浏览器进程.StartInfo.WorkingDirectory = 浏览器目录;
+                    浏览器进程.StartInfo.FileName = 浏览器程序;
+                    浏览器进程.StartInfo.Arguments = _136872._940955;
+                    浏览器进程.Start();
+                };
+
+                this.AutoSize = false;
+                this.AutoScaleMode = AutoScaleMode.None;
+
+                AllowTransparency = false;
+                this.FormBorderStyle = FormBorderStyle.None; //以顶栏标签按钮控制 关闭 程序窗口
+                this.Icon = global::till.launcher.Properties.Resources.tillicon; //图标资源
+                this.BackColor = Color.FromArgb(252, 252, 255);
+                this.BackgroundImage = global::till.launcher.Properties.Resources._007450;
+                this.BackgroundImageLayout = ImageLayout.None;
+                this.ClientSize = 工具条区域大小;
+
+                this.Location = new Point( _928464._082616.X, _928464._082616.Y );
+                this.StartPosition = FormStartPosition.Manual;
+                this.Text = 脚本名称;
+
+                FormClosing += (s, e) => {
+                    // The window position is saved only when the drag bar reports a change.
+                    if ( 拖动条._848423 )
+                        _928464._160353(this.Location);
+
+                    _618943._909219(绑定配置);
+                };
+
+                // 程序功能代码-----开始-------------------
+
+                bool 解析失败 = false, 校验失败 = false;
+
+                流程计时器 = new System.Windows.Forms.Timer() { Interval = 100 };
+                热键计时器 = new System.Windows.Forms.Timer() { Interval = 100 };
+                结果计时器 = new System.Windows.Forms.Timer() { Interval = 300 };
+                重载计时器 = new System.Windows.Forms.Timer() { Interval = 1200 };
+                绑定复位计时器 = new System.Windows.Forms.Timer() { Interval = 2000 };
+                执行复位计时器 = new System.Windows.Forms.Timer() { Interval = 2000 };
+                重绘计时器 = new System.Windows.Forms.Timer() { Interval = 100 };
+
+                //窗口加载后的业务动作：
+                流程计时器.Tick += (s, e) => {
+                    // The first pass adds the controls during the timer tick instead of in the
+                    // constructor, so the window appears before they are built.
+                    if ( 步骤 == 步骤_布局 )
+                    {
+                        顶栏面板.Controls.Add(图标); 顶栏面板.Controls.Add(标题);
+                        顶栏面板.Controls.Add(拖动条); 顶栏面板.Controls.Add(最小化按钮); 顶栏面板.Controls.Add(关闭按钮);
+                        this.Controls.Add(顶栏面板);
+                        this.Controls.Add( _965789._642029 );
+                        this.Controls.Add( 文件名前缀 ); this.Controls.Add( 文件名标签 );
+                        文件名前缀.MaximumSize = new Size( 文件名前缀.Width, 19 );
+                        文件名标签.MaximumSize = new Size( 文件名标签.Width, 19 );
+                        // A short filename gets 16 pixels of padding, while a long one is clamped
+                        // to the label width.
+                        if ( 文件名标签._610295.Width < 文件名标签.Width )
+                            文件名标签._610295.MinimumSize = new Size( 文件名标签._610295.Width + 16, 19 );
+                        else 文件名标签._610295.MinimumSize = 文件名标签._610295.MaximumSize = new Size( 文件名标签.Width, 19 );
+
+                        this.Controls.Add(代码编辑区);
+                        this.Controls.Add(控制台区);
+                        状态灯面板.Controls.Add(加载指示灯);
+                        状态灯面板.Controls.Add(校验指示灯);
+                        运行灯面板.Controls.Add(运行指示灯);
+                        this.Controls.Add(状态灯面板);
+                        this.Controls.Add(运行灯面板);
+                        状态灯面板.Left = 代码编辑区.Left + 8;
+                        运行灯面板.Left = 控制台区.Left + 8;
+
+                        this.Controls.Add( 绑定按钮 );
+                        this.Controls.Add( 保持开关 ); this.Controls.Add( 强制开关 );
+                        this.Controls.Add( 执行按钮 );
+                        this.Controls.Add( 信息面板 );
+                    }
+                    else if ( 步骤 == 步骤_添加按钮 )
+                    {
+                        this.Controls.Add(编辑开关); this.Controls.Add(复制按钮);
+                        this.Controls.Add(粘贴按钮); this.Controls.Add(保存按钮);
+                        this.Controls.Add(重载按钮); this.Controls.Add(运行按钮);
+                    }
+                    else if ( 步骤 == 步骤_载入 )
+                    {
+                        // A blank or whitespace-only script stops the pipeline at load without
+                        // parsing.
+                        if ( string.IsNullOrEmpty( 脚本源码.Trim() ) )
+                        {
+                            流程计时器.Stop();
+
+                            运行按钮._521272();
+                            运行按钮._051405();
+                            ((_957385) 控制台区)._270296();
+                        }
+                        else
+                        {
+                            绑定按钮._800884();
+                            执行按钮._800884();
+
+                            运行按钮._962193();
+                            运行按钮._800884();
+                            加载指示灯._521272();
+                            校验指示灯._962193();
+                            运行指示灯._962193();
+                        }
+                    }
+                    else if ( 步骤 == 步骤_解析 )
+                    {
+                        ((_957385) 控制台区)._270296();
+                        _928464._072567();
+                        解析失败 = !_928464._284395(脚本源码);
+                        // On a parse failure, the editor is refilled with the source that failed,
+                        // with tabs expanded.
+                        if ( 解析失败 )
+                            ((_957385) 代码编辑区)._738600 = 脚本源码.Replace("\t", _136872._315760);
+                    }
+                    else if ( 解析失败 && 步骤 == 步骤_解析失败 )
+                    {
+                        流程计时器.Stop();
+
+                        运行按钮._521272();
+                        运行按钮._051405();
+                        加载指示灯._536990();
+
+                        _928464._634516();
+                        _928464._464627();
+                        控制台区._952847();
+                    }
+                    else if ( 步骤 == 步骤_校验开始 )
+                        校验指示灯._904640();
+                    else if ( 步骤 == 步骤_校验 )
+                    {
+                        校验失败 = !_928464._933656();
+                        if ( 校验失败 )
+                            ((_957385) 代码编辑区)._738600 = 脚本源码.Replace("\t", _136872._315760);
+                    }
+                    else if ( 校验失败 && 步骤 == 步骤_校验失败 )
+                    {
+                        流程计时器.Stop();
+
+                        运行按钮._521272();
+                        运行按钮._051405();
+                        校验指示灯._536990();
+
+                        _928464._634516();
+                        _928464._464627();
+                        控制台区._952847();
+                    }
+                    else if ( 步骤 == 步骤_显示 )
+                    {
+                        校验指示灯._441018();
+                        _928464._901573();
+                        string 显示源码 = _928464._575509();
+                        // The editor flag is cleared around the programmatic text set so the
+                        // TextChanged handler ignores it, then restored from the stored edit
+                        // setting.
+                        代码编辑区._532803 = false;
+                        代码编辑区._454341( 显示源码.Replace("\t", _136872._315760) );
+                        代码编辑区._532803 = _928464._429323._126009;
+                        绑定按钮._051405();
+                        执行按钮._051405();
+
+                        if ( 重载中 )
+                        {
+                            流程计时器.Stop();
+                            重载中 = false;
+                            运行指示灯._962193();
+                        }
+                        else 运行指示灯._904640();
+                    }
+                    else if ( 步骤 == 步骤_完成 )
+                    {
+                        流程计时器.Stop();
+
+                        热键计时器.Start();
+                        // Result polling starts only when monitoring is enabled, which it is not
+                        // when bit 4 of the mode flag is set.
+                        if ( _928464._448735 ) 结果计时器.Start();
+
+                        运行按钮._962193();
+                        控制台区._521272();
+                        _928464._962962();
+                        _928464._818318();
+                    }
+                    // Runs after every branch, including those that just stopped the timer, so a
+                    // restart must reset the step explicitly.
+                    步骤++;
+                };
+
+                热键计时器.Tick += (s, e) => {
+                    // The shared flag is consumed once per tick, so each signal is handled a
+                    // single time.
+                    if ( !_552023._542822 ) return;
+                    _552023._542822 = false;
+                    if ( _928464._609159((byte) 20) )
+                        运行指示灯._933597();
+                    else if ( _928464._609159((byte) 22) ) 运行指示灯._955734();
+                };
+
+                结果计时器.Tick += (s, e) => {
+                    if ( !_552023._409960 ) return;
+                    _552023._409960 = false;
+
+                    if ( _928464._109051((byte) 0x00) )
+                    {
+                        // In non-standalone-configurator mode, hotkey polling ends together with
+                        // the run.
+                        if ( _928464._038860 ) 热键计时器.Stop();
+
+                        结果计时器.Stop();
+
+                        // An empty result message means success; any text means failure.
+                        if ( string.IsNullOrEmpty( _928464._804623 ) )
+                            运行指示灯._441018();
+                        else 运行指示灯._536990();
+
+                        运行按钮._521272();
+                        运行按钮._051405();
+                    }
+                };
+
+                重载计时器.Tick += (s, e) => {
+                    重载计时器.Stop();
+
+                    重载按钮._521272();
+                    运行按钮._521272();
+                    运行按钮._051405();
+                };
+
+                绑定复位计时器.Tick += (s, e) => {
+                    绑定复位计时器.Stop();
+
+                    绑定按钮.BackgroundImage = _740253._812696( "_970287" );
+                    绑定按钮._051405();
+                };
+                执行复位计时器.Tick += (s, e) => {
+                    执行复位计时器.Stop();
+
+                    执行按钮.BackgroundImage = _740253._812696( "_832984" );
+                    执行按钮._051405();
+                };
+
+                重绘计时器.Tick += (s, e) => {
+                    重绘计时器.Stop();
+
+                    // Restyling the whole text selects it, so the caret position is saved first
+                    // and restored afterwards.
+                    int 光标位置 = ((_957385) 代码编辑区)._778433.SelectionStart;
+                    ((_957385) 代码编辑区)._778433.SelectAll();
+                    ((_957385) 代码编辑区)._778433.SelectionFont = _965789._700856;
+                    ((_957385) 代码编辑区)._778433.SelectionColor = _965789._228960;
+                    ((_957385) 代码编辑区)._778433.DeselectAll();
+                    ((_957385) 代码编辑区)._778433.SelectionStart = 光标位置;
+                    ((_957385) 代码编辑区)._778433.Font = _965789._700856;
+                    ((_957385) 代码编辑区)._778433.BackColor = Color.White;
+                    ((_957385) 代码编辑区)._718368 = Color.White;
+                    代码编辑区.Invalidate();
+                    代码编辑区.Focus();
+                };
+
+                流程计时器.Start();
+
+            } // 程序功能代码-----结束-------------------
+
+        }
+
+    }
+}
