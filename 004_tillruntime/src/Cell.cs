@@ -17,57 +17,57 @@ namespace till.runtime
         internal Clause Kind;
 
         internal bool HasContent;
-        internal bool IsWhitespace;
+        internal bool IsArrow;
         /// <summary>
         /// Stored as a byte, so text longer than 255 characters wraps the length.
         /// </summary>
         internal byte TextLength;
 
-        internal bool IsDecimal;
-        internal bool IsOperand;
-        internal bool IsOpening;
+        internal bool IsDot;
+        internal bool IsComma;
+        internal bool IsOpenParen;
 
-        internal bool IsClosing;
-        internal bool IsAddPlus;
-        internal bool IsSubtract;
-        internal bool IsMulDiv;
-        internal bool IsDelimiter;
-        internal bool IsOperator;
-        internal bool IsEvaluator;
-        internal bool IsExpandTilde;
-        internal bool IsIdle;
+        internal bool IsCloseParen;
+        internal bool IsPlus;
+        internal bool IsMinus;
+        internal bool IsMultiply;
+        internal bool IsDivide;
+        internal bool IsBinaryArithmetic;
+        internal bool IsArithmetic;
+        internal bool IsOpenBracket;
+        internal bool IsCloseBracket;
 
-        internal bool IsObjectLabel;
-        internal bool IsFunctionLabel;
-        internal bool IsTrapOpener;
-        internal bool IsFunctionProperty;
-        internal bool IsKeywordProperty;
-        internal bool IsTrueToken;
-        internal bool IsFalseToken;
+        internal bool IsOpenBrace;
+        internal bool IsCloseBrace;
+        internal bool IsOpener;
+        internal bool IsTitle;
+        internal bool IsAuthor;
+        internal bool IsTrue;
+        internal bool IsFalse;
 
-        internal bool IsAssign;
-        internal bool IsDoWhile;
-        internal bool IsEvaluate;
-        internal bool IsWithin;
-        internal bool IsDefer;
-        internal bool IsRetrieve;
-        internal bool IsDoIf;
-        internal bool IsElseIf;
-        internal bool IsDoElse;
-        internal bool IsTryMark;
-        internal bool IsAbortTrap;
-        internal bool IsFatalError;
+        internal bool IsChevron;
+        internal bool IsTilde;
+        internal bool IsSeparator;
+        internal bool IsLeftArrow;
+        internal bool IsMiddle;
+        internal bool IsRightArrow;
+        internal bool IsQuestion;
+        internal bool IsDoubleRightArrow;
+        internal bool IsElseMarker;
+        internal bool IsStageMarker;
+        internal bool IsBegin;
+        internal bool IsEnd;
 
-        internal Pane TypeConversion;
-        internal bool IsTypeDefToken;
-        internal bool IsVarDefToken;
+        internal Pane ComparisonZone;
+        internal bool IsComparison;
+        internal bool IsEquality;
 
-        internal Group VarType;
+        internal Group OperatorGroup;
         internal bool IsIndexed;
         internal int Index;
 
-        internal bool IsVariable;
-        internal bool IsDeclared;
+        internal bool IsMemberField;
+        internal bool IsQualified;
 
         internal bool IsScalar;
         internal bool IsConstantScalar;
@@ -77,22 +77,22 @@ namespace till.runtime
         internal string Label;
         internal string Key;
         internal Item Parent;
-        internal bool HasName;
-        internal bool HasIndexer;
-        internal bool HasVarType;
+        internal bool IsListMember;
+        internal bool IsMapMember;
+        internal bool IsScalarMember;
 
-        internal bool HasFunctionCall;
+        internal bool IsCommandRef;
         internal bool IsTagged;
-        internal bool HasTrapDef;
+        internal bool IsChained;
 
         internal string Source;
         internal bool IsTypedContent;
-        internal bool HasContentFlags;
+        internal bool IsBuiltin;
         internal bool IsReference;
 
-        internal bool HasRelation;
-        internal bool IsProtoRelation;
-        internal bool IsAnti;
+        internal bool IsInline;
+        internal bool IsDeferred;
+        internal bool IsExported;
 
         // Constructors
         internal Cell(bool hasContent) => this.HasContent = hasContent;
@@ -253,7 +253,7 @@ namespace till.runtime
         /// </summary>
         internal void SetContentFlags(Expression content)
         {
-            HasContent = HasContentFlags = true;
+            HasContent = IsBuiltin = true;
             if (content is Scalar) IsScalar = true;
             else if (content is GroupItem) IsList = true;
             else if (content is MapValue) IsMap = true;

@@ -134,7 +134,7 @@ namespace till.runtime
             }
             // end of low priority
 
-            foreach (var word in ScriptHost.Parser._116062)
+            foreach (var word in ScriptHost.Parser.KnownNames)
             {
                 cursor.Reset();
                 foreach (Match match in SyntaxPatterns.WholeWordPattern(word).Matches(Editor.Text))

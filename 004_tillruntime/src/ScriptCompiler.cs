@@ -104,7 +104,7 @@ namespace till.runtime
                                 Clause t = new Clause(line, tline, 2) { IsCompiled = true };
                                 // The first token of the clause carries the marker flags as well
                                 // as the clause itself.
-                                t.Tokens.First.Value.IsCompiled = t.Tokens.First.Value.IsMarker = true;
+                                t.Tokens.First.Value.IsBegin = t.Tokens.First.Value.IsStageMarker = true;
                                 Lines.AddLast(t);
                             }
                             else if (tline == "ᐤ" || tline == "^")
@@ -117,14 +117,14 @@ namespace till.runtime
                             {
                                 tline = "✖✖";
                                 Clause t = new Clause(line, tline, 2) { IsCompiled = true };
-                                t.Tokens.First.Value.IsDoubleMarker = t.Tokens.First.Value.IsMarker = true;
+                                t.Tokens.First.Value.IsEnd = t.Tokens.First.Value.IsStageMarker = true;
                                 Lines.AddLast(t);
                             }
                             else if (tline == "⇧" || tline == "%~")
                             {
                                 tline = "⇧";
                                 Clause t = new Clause(line, tline, 2) { IsCompiled = true };
-                                t.Tokens.First.Value.IsLift = t.Tokens.First.Value.IsMarker = true;
+                                t.Tokens.First.Value.IsMiddle = t.Tokens.First.Value.IsStageMarker = true;
                                 Lines.AddLast(t);
                             }
                             else special = false;
@@ -342,7 +342,7 @@ namespace till.runtime
                 for (; node != null; node = node.Previous)
                 {
                     Cell cell = node.Value;
-                    if (!cell.IsLiteral)
+                    if (!cell.IsConstantScalar)
                     {
                         // Marker on its own
                         if (cell.TextLength == 1) found = cell.Text == "»" || cell.Text == ":";
@@ -383,7 +383,7 @@ namespace till.runtime
                     node = clause.Tokens.First.Next;
                     for (; node != marker; node = node.Next)
                     {
-                        if (node.Value.IsBlocking)
+                        if (node.Value.IsOpener)
                         {
                             found = false;
                             break;
@@ -396,7 +396,7 @@ namespace till.runtime
                 Cell markerCell = marker.Value;
                 // Once a line is accepted as a definition it is flagged, and the marker is
                 // normalised to » whichever character was used.
-                clause.IsVariable = true; markerCell.IsDefinition = true; markerCell.HasContent = true;
+                clause.IsVariable = true; markerCell.IsChevron = true; markerCell.HasContent = true;
 
                 markerCell.SetText("»");
 
@@ -540,7 +540,7 @@ namespace till.runtime
                                     if (!(atStart || wasOperator))
                                         parts.Add(Cell.FromText(text.Substring(start, pos - start), true));
                                     Cell op = new Cell(ch, true);
-                                    OperatorTable.TokenMutators[ch].Apply(op);
+                                    OperatorTable.TokenMutators[ch].Transform(op);
                                     parts.Add(op);
                                     split = true;
                                 }
@@ -568,9 +568,9 @@ namespace till.runtime
                                     node = node != null ? clause.Tokens.AddAfter(node, part) :
                                         clause.Tokens.AddFirst(part);
                                     // Operator parts that already have content are kept out of
-                                    // Words, unless they are marked IsKept. Words holds only parts
+                                    // Words, unless they are marked IsOpener. Words holds only parts
                                     // that still need binding.
-                                    if (part.HasContent && !part.IsKept) return;
+                                    if (part.HasContent && !part.IsOpener) return;
                                     wordNode = wordNode != null ? clause.Words.AddAfter(wordNode, part) :
                                         clause.Words.AddFirst(part);
                                 });
@@ -625,7 +625,7 @@ namespace till.runtime
                                     if (!(atStart || wasOperator))
                                         parts.Add(Cell.FromText(text.Substring(start, pos - start), true));
                                     Cell op = new Cell(ch, true);
-                                    OperatorTable.TokenMutators[ch].Apply(op);
+                                    OperatorTable.TokenMutators[ch].Transform(op);
                                     parts.Add(op);
                                     split = true;
                                 }
@@ -650,7 +650,7 @@ namespace till.runtime
                                 {
                                     node = node != null ? clause.Tokens.AddAfter(node, part) :
                                         clause.Tokens.AddFirst(part);
-                                    if (part.HasContent && !part.IsKept) return;
+                                    if (part.HasContent && !part.IsOpener) return;
                                     wordNode = wordNode != null ? clause.Words.AddAfter(wordNode, part) :
                                         clause.Words.AddFirst(part);
                                 });
@@ -705,7 +705,7 @@ namespace till.runtime
                                     if (!(atStart || wasOperator))
                                         parts.Add(Cell.FromText(text.Substring(start, pos - start), true));
                                     Cell op = new Cell("--", true);
-                                    OperatorTable.TokenMutators["--"].Apply(op);
+                                    OperatorTable.TokenMutators["--"].Transform(op);
                                     parts.Add(op);
                                     split = true;
                                     // Moves past the second "-". The pos++ below then moves past
@@ -733,7 +733,7 @@ namespace till.runtime
                                 {
                                     node = node != null ? clause.Tokens.AddAfter(node, part) :
                                         clause.Tokens.AddFirst(part);
-                                    if (part.HasContent && !part.IsKept) return;
+                                    if (part.HasContent && !part.IsOpener) return;
                                     wordNode = wordNode != null ? clause.Words.AddAfter(wordNode, part) :
                                         clause.Words.AddFirst(part);
                                 });
@@ -772,7 +772,7 @@ namespace till.runtime
                             // not rebuilt as a new cell.
                             if (OperatorTable.Delimiters.Contains(text))
                             {
-                                OperatorTable.TokenMutators[text].Apply(cell);
+                                OperatorTable.TokenMutators[text].Transform(cell);
                                 clause.Words.Remove(wordNode);
                             }
                         }
@@ -825,7 +825,7 @@ namespace till.runtime
                                     // throws.
                                     if (op == null) op = ch;
                                     Cell opCell = new Cell(op, true);
-                                    OperatorTable.TokenMutators[op].Apply(opCell);
+                                    OperatorTable.TokenMutators[op].Transform(opCell);
                                     parts.Add(opCell);
 
                                     // Skips the characters that were consumed by a merged or
@@ -854,7 +854,7 @@ namespace till.runtime
                                 {
                                     node = node != null ? clause.Tokens.AddAfter(node, part) :
                                         clause.Tokens.AddFirst(part);
-                                    if (part.HasContent && !part.IsKept) return;
+                                    if (part.HasContent && !part.IsOpener) return;
                                     wordNode = wordNode != null ? clause.Words.AddAfter(wordNode, part) :
                                         clause.Words.AddFirst(part);
                                 });
@@ -981,15 +981,15 @@ namespace till.runtime
                     // Single-character item
                     if (cell.TextLength == 1)
                     {
-                        deferred = cell.IsDeferredMarker;
-                        bool exported = cell.IsExportMarker;
+                        deferred = cell.IsQuestion;
+                        bool exported = cell.IsTilde;
 
                         isMarker = deferred || exported;
 
                         // A hidden cell locks the slot of the marker queued just before it. Before
                         // any marker has been queued, this goes to a throwaway slot.
-                        if (cell.IsHidden) previous.IsLocked = true;
-                        if (cell.IsVisibleMarker) slot.IsVisible = true;
+                        if (cell.IsCloseParen) previous.IsLocked = true;
+                        if (cell.IsOpenParen) slot.IsVisible = true;
                     }
 
                     if (isMarker)
@@ -1027,7 +1027,7 @@ namespace till.runtime
                     next = node.Next;
 
                     Cell cell = node.Value;
-                    if (cell.HasContent && !cell.IsKept)
+                    if (cell.HasContent && !cell.IsOpener)
                         clause.Words.Remove(node);
                 }
             });

@@ -11,7 +11,7 @@ namespace till.runtime
 
         internal string Content { get { return TextLabel.Text.Trim(); } set { TextLabel.Text = value; } }
 
-        public SizedLabel(int x, int y, string text, Size2 size = Size2.S, Color color = default(Color))
+        public SizedLabel(int x, int y, string text, Size2 size = Size2.Small, Color color = default(Color))
         {
             AutoSize = true;
             AutoSizeMode = AutoSizeMode.GrowAndShrink;
@@ -24,7 +24,7 @@ namespace till.runtime
             ForeColor = color == default(Color) ? AppSettings.DarkSlate : color;
             switch (size)
             {
-                case Size2.L:
+                case Size2.Large:
                     Font = AppSettings.PrimaryFontXL;
                     Height = 24;
                     break;
@@ -34,7 +34,7 @@ namespace till.runtime
                     Height = 24;
                     break;
 
-                case Size2.M:
+                case Size2.Medium:
                     Font = AppSettings.PrimaryFontL;
                     Height = 22;
                     break;
@@ -44,7 +44,7 @@ namespace till.runtime
                     Height = 22;
                     break;
 
-                case Size2.S:
+                case Size2.Small:
                     Font = AppSettings.PrimaryFontS;
                     Height = 20;
                     break;

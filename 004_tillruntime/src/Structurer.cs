@@ -96,7 +96,7 @@ namespace till.runtime
 					// before anything is registered.
 					if (SymbolTable.Executor.Scopes.ContainsKey(name)) throw ScriptException.CreateDuplicateFunctionError(name);
 					SymbolTable.Executor.Scopes.Add(nameCell.Text, scope); //  decide type LATER!
-					Symbol symbol = compiler.Root.Functions[name];
+					Symbol symbol = compiler.Root.Lookup[name];
 					symbol.Body = clause;
 					var cursor = nameNode.Next;
 					// For a header that carries its body on the same line, the tokens after the
@@ -104,7 +104,7 @@ namespace till.runtime
 					// the following lines.
 					if (clause.IsRecursive)
 					{
-						while (!cursor.Value.IsHeaderEnd)       //  skip attribute list
+						while (!cursor.Value.IsChevron)       //  skip attribute list
 							cursor = cursor.Next;
 						var bodyStart = cursor.Next;
 						var inner = new Clause();                          //  new member scope
@@ -141,7 +141,7 @@ namespace till.runtime
 						isFirstMember = false;
 						// Only a first member whose header ends right after its name, so with no
 						// parameters, becomes the entry scope.
-						if (clause.Tokens.First.Next.Value.IsHeaderEnd)
+						if (clause.Tokens.First.Next.Value.IsChevron)
 						{
 							SymbolTable.Executor.MainScope = scope;
 							compiler.Root.EntryClause = clause;
@@ -211,8 +211,8 @@ namespace till.runtime
 						var lead = cellNode.Value;
 						lead.Kind = active;
 						lead.IsInline = true;									//	the first member of the new scope is always inline
-						lead.IsDeferred = slotCell.IsMultiLine;
-						lead.IsExported = slotCell.IsSingleLine;
+						lead.IsDeferred = slotCell.IsQuestion;
+						lead.IsExported = slotCell.IsTilde;
 						isOutermost = parents.Count == 0;
 						bool isFirstPart = true;									//	make a new scope
 						bool hasMore = true;
@@ -238,8 +238,8 @@ namespace till.runtime
 									active.SubClauses.AddLast(parent);              //  container scope
 									hasMore = pending.Count > 0;
 								}
-								if (cell.IsMultiLine) active.IsDeferred = true;
-								else if (cell.IsSingleLine) { active.IsExported = true; pendingLoops.Add(active); }
+								if (cell.IsQuestion) active.IsDeferred = true;
+								else if (cell.IsTilde) { active.IsExported = true; pendingLoops.Add(active); }
 								// The token after a separator is assumed to exist, so a separator
 								// cannot end the line.
 								nextCell.Value.Kind = parent;
@@ -254,8 +254,8 @@ namespace till.runtime
 										parent.IsInline = true;
 										nextCell.Value.IsInline = true;
 										var nextSlotCell = slot.Cell;
-										nextCell.Value.IsDeferred = nextSlotCell.IsMultiLine;
-										nextCell.Value.IsExported = nextSlotCell.IsSingleLine;
+										nextCell.Value.IsDeferred = nextSlotCell.IsQuestion;
+										nextCell.Value.IsExported = nextSlotCell.IsTilde;
 									}
 								}
 							}
@@ -269,8 +269,8 @@ namespace till.runtime
 									nextCell.Value.Kind = parent;
 									nextCell.Value.IsInline = true;
 									var nextSlotCell = slot.Cell;
-									nextCell.Value.IsDeferred = nextSlotCell.IsMultiLine;
-									nextCell.Value.IsExported = nextSlotCell.IsSingleLine;
+									nextCell.Value.IsDeferred = nextSlotCell.IsQuestion;
+									nextCell.Value.IsExported = nextSlotCell.IsTilde;
 								}
 							}
 							// A separator at the start of a line or right after another separator
@@ -532,7 +532,7 @@ namespace till.runtime
 					// A word followed by a new marker becomes a map. Every unresolved word before
 					// it on the line is chained to it, and every other use of each such name is
 					// marked too.
-					if (!cell.HasContent && !cell.IsMap && nextCell != null && nextCell.Value.IsNewMarker)
+					if (!cell.HasContent && !cell.IsMap && nextCell != null && nextCell.Value.IsOpenBrace)
 					{
 						cell.IsMap = true;
 						MarkLoopCandidates(node.Next, cell);
@@ -590,13 +590,13 @@ namespace till.runtime
 					// A word becomes a list if its name is plural or a colon follows it. With a
 					// colon, the words before it up to an arrow operator are chained to the list
 					// and keep a link to its token.
-					if (!cell.HasContent && !cell.IsList && (TextRules.IsPluralName(cell.Text) || nextCell != null && nextCell.Value.IsColon))
+					if (!cell.HasContent && !cell.IsList && (TextRules.IsPluralName(cell.Text) || nextCell != null && nextCell.Value.IsOpenBracket))
 					{
 						cell.IsList = true;
 						MarkRetainedValues(node.Next, cell);
 						MarkRetainedValues(scope.SubClauses.First, cell);
 						if (isGlobal) blocks.ForEach(block => MarkRetainedValues(block.SubClauses.First, cell));
-						if (nextCell != null && nextCell.Value.IsColon)
+						if (nextCell != null && nextCell.Value.IsOpenBracket)
 						{
 							// The cell came from this scope's Words, and every word is also a
 							// token, so Find does not return null here.
@@ -604,7 +604,7 @@ namespace till.runtime
 							for (LinkedListNode<Cell> previousNode = cellNode.Previous; previousNode != null; previousNode = previousNode.Previous)
 							{
 								var previous = previousNode.Value;
-								if (!previous.IsArrowOperator)
+								if (!previous.IsLeftArrow)
 								{
 									if (!previous.HasContent && !previous.IsList)
 									{
@@ -654,7 +654,7 @@ namespace till.runtime
 			var firstNode = statement.Tokens.First;
 			var secondNode = firstNode.Next;
 			var head = firstNode.Value;
-			if (head.IsSingleLine) statement.IsLocked = statement.IsPublic = true;
+			if (head.IsTilde) statement.IsLocked = statement.IsPublic = true;
 			else
 			{
 				if (head.IsList)            //  postfix operator
@@ -799,15 +799,15 @@ namespace till.runtime
 				for (; cellNode != null; cellNode = cellNode.Next)
 				{
 					var cell = cellNode.Value;
-					if (cell.IsNewMarker)
+					if (cell.IsOpenBrace)
 					{
 						opened = true;
 						cellNode = cellNode.Next;
 						cell = cellNode.Value;
 					}
-					if (!cell.IsListEnd)
+					if (!cell.IsCloseBrace)
 					{
-						if (opened && !cell.IsComma && !cell.IsHeaderEnd)
+						if (opened && !cell.IsComma && !cell.IsChevron)
 						{
 							isName = !isName;
 							// Name tokens are marked as having content, so no later pass turns
@@ -855,7 +855,7 @@ namespace till.runtime
 						var operatorNode = tokenNode.Next;
 						// Only "map -> member" forms qualify a member; the token after the member
 						// decides whether the member is a list, a map or a scalar.
-						if (operatorNode != null && operatorNode.Value.IsArrowOperator)
+						if (operatorNode != null && operatorNode.Value.IsLeftArrow)
 						{
 							var memberNode = operatorNode.Next;
 							var member = memberNode.Value;
@@ -882,7 +882,7 @@ namespace till.runtime
 									var list = new GroupItem(qualified);
 									member.Parent = list;
 								}
-								else if (hasAfter && (member.IsScalar && (after.IsColon || after.IsList)))
+								else if (hasAfter && (member.IsScalar && (after.IsOpenBracket || after.IsList)))
 								{
 									member.IsListMember = true;
 									var list = new GroupItem(qualified);
@@ -899,7 +899,7 @@ namespace till.runtime
 									var nested = new MapValue(qualified) { Label = qualified };
 									member.Parent = nested;
 								}
-								else if (hasAfter && (member.IsScalar && (after.IsNewMarker || after.IsMap)))
+								else if (hasAfter && (member.IsScalar && (after.IsOpenBrace || after.IsMap)))
 								{
 									member.IsMapMember = true;
 									var nested = new MapValue(qualified) { Label = qualified };
@@ -1062,7 +1062,7 @@ namespace till.runtime
 				DumpTypifyData(block.SubClauses.First, argumentIds);
 			});
 			Debug.Print("\nTYPIFY DATA\n");
-			foreach (var entry in compiler.Root.Functions)
+			foreach (var entry in compiler.Root.Lookup)
 			{
 				string name = entry.Key;
 				var function = entry.Value;
@@ -1093,7 +1093,7 @@ namespace till.runtime
 					var name = cell.Text;
 					if (cell.IsReference && !symbol.IsPublic)
 					{
-						var called = compiler.Root.Functions[name];
+						var called = compiler.Root.Lookup[name];
 						if (!symbol.Children.Contains(called)) symbol.Children.Add(called);
 					}
 				}
@@ -1135,7 +1135,7 @@ namespace till.runtime
 								// On the final parameter, a plain trailing token that is not
 								// itself a call is not treated as an argument, because more tokens
 								// follow it.
-								if (isLast && cellNode.Next != null && !argument.IsBuiltin && !argument.IsReference && !argument.IsInvocable) { break; }
+								if (isLast && cellNode.Next != null && !argument.IsBuiltin && !argument.IsReference && !argument.IsCommandRef) { break; }
 								var parameter = parameters[index];
 								// A parameter fixed by an earlier call site keeps its kind and
 								// still counts towards the typed total.
@@ -1259,13 +1259,13 @@ namespace till.runtime
 					if (cell.IsBuiltin) return BuildFunctionCall(node);
 					if (cell.IsTagged) return BuildLambda(node);
 					if (cell.IsReference) return BuildNewObject(node);
-					if (cell.IsList || cell.IsColon) return cell.IsChained ? BuildLoopHeader(node) : BuildCondition(node);
-					if (cell.IsMap || cell.IsNewMarker) return cell.IsChained ? BuildSwitchBody(node) : BuildCaseStatement(node);
+					if (cell.IsList || cell.IsOpenBracket) return cell.IsChained ? BuildLoopHeader(node) : BuildCondition(node);
+					if (cell.IsMap || cell.IsOpenBrace) return cell.IsChained ? BuildSwitchBody(node) : BuildCaseStatement(node);
 					if (cell.IsStageMarker) return BuildJumpStatement(node);
 					// Returning early for a single cell keeps nextNode from being dereferenced
 					// below.
 					if (isLast) return cell.ContentOrRef;
-					if (nextNode.Value.IsAssignmentOperator) return BuildCompoundExpression(node);    //  cond stuff
+					if (nextNode.Value.IsArithmetic) return BuildCompoundExpression(node);    //  cond stuff
 					if (cell.IsOpenParen)      //  parenthesis
 					{
 						LinkedList<Token> tokens;
@@ -1308,12 +1308,12 @@ namespace till.runtime
 				if (cell.IsBuiltin) return BuildFunctionCall(node);
 				else if (cell.IsTagged) return BuildLambda(node);
 				else if (cell.IsReference) return BuildNewObject(node);
-				else if (cell.IsList || cell.IsColon) return cell.IsChained ? BuildLoopHeader(node) : BuildCondition(node);
-				else if (cell.IsMap || cell.IsNewMarker)
+				else if (cell.IsList || cell.IsOpenBracket) return cell.IsChained ? BuildLoopHeader(node) : BuildCondition(node);
+				else if (cell.IsMap || cell.IsOpenBrace)
 					return cell.IsChained ? BuildSwitchBody(node) : (!cell.IsQualified ? BuildCaseStatement(node) : cell.Extra);
 				else if (cell.IsStageMarker) return BuildJumpStatement(node);
 				else if (isLast) return cell.ContentOrRef;
-				else if (nextNode.Value.IsAssignmentOperator) return BuildCompoundExpression(node);    //  cond stuff
+				else if (nextNode.Value.IsArithmetic) return BuildCompoundExpression(node);    //  cond stuff
 				else if (cell.IsOpenParen)      //  parenthesis
 				{
 					LinkedList<Token> tokens;
@@ -1366,7 +1366,7 @@ namespace till.runtime
 			var restNode = operandNode?.Next;
 			var left = node.Value;
 			var operation = operatorNode.Value;
-			if (operandNode == null) return new Assignment { Operand = left.Content, Kind = operation.Operator };
+			if (operandNode == null) return new Assignment { Operand = left.Content, Kind = operation.OperatorGroup };
 			else
 			{
 				Expression right;
@@ -1378,7 +1378,7 @@ namespace till.runtime
 					right = BuildExpression(operandNode);
 				}
 				if (right == null) return null;
-				else return new Assignment { Operand = left.Content, Target = right, Kind = operation.Operator };
+				else return new Assignment { Operand = left.Content, Target = right, Kind = operation.OperatorGroup };
 			}
 		}
 		/// <summary>
@@ -1409,7 +1409,7 @@ namespace till.runtime
 				else
 				{
 					afterValue = false;
-					if (cell.IsOperator) tokens.AddLast(new Token(cell.Operator));
+					if (cell.IsBinaryArithmetic) tokens.AddLast(new Token(cell.OperatorGroup));
 					else if (cell.IsOpenParen)
 					{
 						depth++;
@@ -1455,15 +1455,15 @@ namespace till.runtime
 			}
 			// A leading colon builds a bare list from the following items, skipping colons and
 			// commas, up to a terminator.
-			if (cell.IsColon)			//	related to calling by a package
+			if (cell.IsOpenBracket)			//	related to calling by a package
 			{
 				list = new GroupItem();
 				for (LinkedListNode<Cell> itemNode = nextNode; itemNode != null; itemNode = itemNode.Next)
 				{
 					var item = itemNode.Value;
-					if (!item.IsTerminator)
+					if (!item.IsCloseBracket)
 					{
-						if (!item.IsColon && !item.IsComma) list.Children.Add(item.ContentOrRef as Item);
+						if (!item.IsOpenBracket && !item.IsComma) list.Children.Add(item.ContentOrRef as Item);
 					}
 					else break;
 				}
@@ -1477,16 +1477,16 @@ namespace till.runtime
 					if (itemNode != null)
 					{
 						Cell item = itemNode.Value;
-						if (item.IsColon || item.IsScalar)
+						if (item.IsOpenBracket || item.IsScalar)
 						{
 							declaration.ParameterTypes = new List<Item>();
-							if (item.IsColon) itemNode = itemNode.Next;
+							if (item.IsOpenBracket) itemNode = itemNode.Next;
 							for (; itemNode != null; itemNode = itemNode.Next)
 							{
 								Cell parameter = itemNode.Value;
-								if (!parameter.IsTerminator)
+								if (!parameter.IsCloseBracket)
 								{
-									if (!parameter.IsColon && !parameter.IsComma) declaration.ParameterTypes.Add(parameter.ContentOrRef as Item);
+									if (!parameter.IsOpenBracket && !parameter.IsComma) declaration.ParameterTypes.Add(parameter.ContentOrRef as Item);
 								}
 								else break;
 							}
@@ -1494,7 +1494,7 @@ namespace till.runtime
 						else
 						{
 							declaration.IsGenerator = true;
-							if (item.IsArrowOperator)
+							if (item.IsLeftArrow)
 							{
 								declaration.IsReturning = true;
 								itemNode = itemNode.Next;
@@ -1513,11 +1513,11 @@ namespace till.runtime
 					{
 						var next = nextNode.Value;
 						Cell second = null;
-						bool isArrow = next.IsArrowOperator;
-						bool isPush = next.IsPushOperator;
-						bool isNullCheck = next.IsNullCheckOperator;
+						bool isArrow = next.IsLeftArrow;
+						bool isPush = next.IsRightArrow;
+						bool isNullCheck = next.IsDoubleRightArrow;
 						bool hasOperator = isArrow || isPush || isNullCheck;
-						if (next.IsColon) return new ListReference(list) { Parent = BuildCondition(nextNode) };
+						if (next.IsOpenBracket) return new ListReference(list) { Parent = BuildCondition(nextNode) };
 						else if (next.IsBuiltin || next.IsReference || next.IsList || next.IsMap) return new ListReference(list) { Parent = BuildExpression(nextNode) };	//	recursively desugar
 						else if (next.IsOpenParen) return new ListReference(list) { Parent = CollectTailTokens(ref nextNode) };		//	parenthesis expansion
 						if (!hasSecond)
@@ -1534,9 +1534,9 @@ namespace till.runtime
 						}
 						//--------------------------------
 						second = secondNode.Value;
-						bool secondArrow = second.IsArrowOperator;
-						bool secondPush = second.IsPushOperator;
-						bool secondNullCheck = second.IsNullCheckOperator;
+						bool secondArrow = second.IsLeftArrow;
+						bool secondPush = second.IsRightArrow;
+						bool secondNullCheck = second.IsDoubleRightArrow;
 						bool secondHasOperator = secondArrow || secondPush || secondNullCheck;
 						// A list followed by two plain operands is an indexed reference: the first
 						// operand is the index and the second is the operand.
@@ -1610,7 +1610,7 @@ namespace till.runtime
 				}
 			}
 			// A leading new marker builds an anonymous map from alternating key and value tokens.
-			if (cell.IsNewMarker)         //  new ( parts
+			if (cell.IsOpenBrace)         //  new ( parts
 			{
 				var itemNode = nextNode;
 				map = new MapValue { IsVisible = true };
@@ -1619,9 +1619,9 @@ namespace till.runtime
 				for (; itemNode != null; itemNode = itemNode.Next)
 				{
 					var item = itemNode.Value;
-					if (!item.IsListEnd)
+					if (!item.IsCloseBrace)
 					{
-						if (!item.IsNewMarker && !item.IsComma && !item.IsHeaderEnd)
+						if (!item.IsOpenBrace && !item.IsComma && !item.IsChevron)
 						{
 							item.HasContent = true;
 							isKey = !isKey;
@@ -1636,10 +1636,10 @@ namespace till.runtime
 			{
 				var next = nextNode.Value;
 				Cell second;
-				bool isArrow = next.IsArrowOperator;
-				bool isPush = next.IsPushOperator;
+				bool isArrow = next.IsLeftArrow;
+				bool isPush = next.IsRightArrow;
 				bool hasOperator = isArrow || isPush;
-				if (next.IsNewMarker)
+				if (next.IsOpenBrace)
 				{
 					if (cell.IsQualified)
 					{
@@ -1650,9 +1650,9 @@ namespace till.runtime
 						for (; itemNode != null; itemNode = itemNode.Next)
 						{
 							var item = itemNode.Value;
-							if (!item.IsListEnd)
+							if (!item.IsCloseBrace)
 							{
-								if (!item.IsNewMarker && !item.IsComma && !item.IsHeaderEnd)
+								if (!item.IsOpenBrace && !item.IsComma && !item.IsChevron)
 								{
 									item.HasContent = true;
 									isKey = !isKey;
@@ -1764,7 +1764,7 @@ namespace till.runtime
 			BlockNode block = null;
 			// Finds the first cell that is followed by a new marker; the node before the last one
 			// is never checked against a null Next.
-			for (; node != null; node = node.Next) if (node.Next.Value.IsNewMarker)
+			for (; node != null; node = node.Next) if (node.Next.Value.IsOpenBrace)
 				{
 					block = BuildCaseStatement(node) as BlockNode;
 					break;
@@ -1775,7 +1775,7 @@ namespace till.runtime
 			for (; node != null; node = node.Next)
 			{
 				var cell = node.Value;
-				if (!cell.IsNewMarker)
+				if (!cell.IsOpenBrace)
 				{
 					// Every chained map before the new marker becomes an entry, paired with its
 					// invocation block.
@@ -1812,7 +1812,7 @@ namespace till.runtime
 					if (ScalarFactory.IsItemValue(subject) && (isComparison || next.HoldsScalar))
 					{
 						// Without a comparison operator the kind defaults to ALSO.
-						var comparison = new CompareExpression(subject) { Operator = isComparison ? (Pane)next.ComparisonKind : Pane.ALSO };
+						var comparison = new CompareExpression(subject) { Operator = isComparison ? (Pane)next.ComparisonZone : Pane.Zone0 };
 						if (!isComparison && count == 2)
 						{
 							comparison.Right = nextNode.Value.ContentOrRef;
@@ -1988,8 +1988,8 @@ namespace till.runtime
 				}
 				else call.Arguments.Add(Atom.Null);
 			}
-			if (cell.IsRefFunction) TextRules.CaptureFirstArgument(call);         //  ref and deref native funcs
-			if (cell.IsDerefFunction) TextRules.CaptureSecondArgument(call);
+			if (cell.IsTitle) TextRules.CaptureFirstArgument(call);         //  ref and deref native funcs
+			if (cell.IsAuthor) TextRules.CaptureSecondArgument(call);
 			return call;
 		}
 		internal Expression BuildLambda(LinkedListNode<Cell> node)

@@ -281,8 +281,8 @@ namespace till.runtime
         internal static ProgramBody ConvertBlock(CalculationNode node)
         {
             var result = new ProgramBody();
-            for (var i = node.Engine._814689.First; i != null; i = i.Next)
-                result.Block._814689.Add(ConvertStatementItem(i.Value));
+            for (var i = node.Engine.Tokens.First; i != null; i = i.Next)
+                result.Block.Tokens.Add(ConvertStatementItem(i.Value));
             return result;
         }
 

@@ -252,10 +252,10 @@ namespace till.runtime {
             {
                 "?",
                 new TokenHandler (() => {
-                    // "?" and "~" are the only entries flagged IsUnaryMark.
+                    // "?" and "~" are the only entries flagged IsSeparator.
                     return new Cell ("?", true) {
                          IsQuestion = true,
-                         IsUnaryMark = true
+                         IsSeparator = true
                     };
                 })
             },
@@ -263,7 +263,7 @@ namespace till.runtime {
                 "⇋",
                 new TokenHandler (() => {
                     return new Cell ("⇋", true) {
-                        IsSwap = true
+                        IsElseMarker = true
                     };
                 })
             },
@@ -272,7 +272,7 @@ namespace till.runtime {
                 new TokenHandler (() => {
                     return new Cell ("~", true) {
                         IsTilde = true,
-                        IsUnaryMark = true
+                        IsSeparator = true
                     };
                 })
             },
@@ -280,8 +280,8 @@ namespace till.runtime {
                 "✖",
                 new TokenHandler (() => {
                     return new Cell ("✖", true) {
-                        IsModulusFamily = true,
-                        IsModulus = true
+                        IsStageMarker = true,
+                        IsBegin = true
                     };
                 })
             },
@@ -289,8 +289,8 @@ namespace till.runtime {
                 "⇧",
                 new TokenHandler (() => {
                     return new Cell ("⇧", true) {
-                        IsModulusFamily = true,
-                        IsShift = true
+                        IsStageMarker = true,
+                        IsMiddle = true
                     };
                 })
             },
@@ -298,8 +298,8 @@ namespace till.runtime {
                 "✖✖",
                 new TokenHandler (() => {
                     return new Cell ("✖✖", true) {
-                        IsModulusFamily = true,
-                        IsDoubleModulus = true
+                        IsStageMarker = true,
+                        IsEnd = true
                     };
                 })
             },
@@ -574,7 +574,7 @@ namespace till.runtime {
                 "?",
                 new TokenHandler ((t) => {
                     t.SetText ("?");
-                    t.HasContent = t.IsQuestion = t.IsUnaryMark = true;
+                    t.HasContent = t.IsQuestion = t.IsSeparator = true;
                     return null;
                 })
             },
@@ -582,7 +582,7 @@ namespace till.runtime {
                 "⇋",
                 new TokenHandler ((t) => {
                     t.SetText ("⇋");
-                    t.HasContent = t.IsSwap = true;
+                    t.HasContent = t.IsElseMarker = true;
                     return null;
                 })
             },
@@ -590,7 +590,7 @@ namespace till.runtime {
                 "~",
                 new TokenHandler ((t) => {
                     t.SetText ("~");
-                    t.HasContent = t.IsTilde = t.IsUnaryMark = true;
+                    t.HasContent = t.IsTilde = t.IsSeparator = true;
                     return null;
                 })
             },
@@ -598,7 +598,7 @@ namespace till.runtime {
                 "✖",
                 new TokenHandler ((t) => {
                     t.SetText ("✖");
-                    t.HasContent = t.IsModulusFamily = t.IsModulus = true;
+                    t.HasContent = t.IsStageMarker = t.IsBegin = true;
                     return null;
                 })
             },
@@ -606,7 +606,7 @@ namespace till.runtime {
                 "⇧",
                 new TokenHandler ((t) => {
                     t.SetText ("⇧");
-                    t.HasContent = t.IsModulusFamily = t.IsShift = true;
+                    t.HasContent = t.IsStageMarker = t.IsMiddle = true;
                     return null;
                 })
             },
@@ -614,7 +614,7 @@ namespace till.runtime {
                 "✖✖",
                 new TokenHandler ((t) => {
                     t.SetText ("✖✖");
-                    t.HasContent = t.IsModulusFamily = t.IsDoubleModulus = true;
+                    t.HasContent = t.IsStageMarker = t.IsEnd = true;
                     return null;
                 })
             },
