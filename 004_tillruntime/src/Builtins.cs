@@ -583,7 +583,7 @@ namespace till.runtime
 
         if (StringHelper.EndsWithSeparator(directory))
           foreach (object entry in Directory.GetFiles(directory))
-            list.Children.Add((Item) ScalarFactory.StringScalar(entry));
+            list.Children.Add((Item) ScalarFactory.StringScalar((string)entry));
       }
 
       return list;
@@ -991,7 +991,7 @@ namespace till.runtime
         if (args[1] is Scalar scalarValue)
           ItemStorage.SetFromVariable(key.StringValue, scalarValue, persist.BoolValue);
         else if (args[1] is GroupItem listValue)
-          ItemStorage.SetFromList(key.StringValue, listValue, persist.BoolValue);
+          ItemStorage.SetItem(key.StringValue, listValue, persist.BoolValue);
       }
 
       return null;

@@ -168,7 +168,7 @@ namespace till.runtime
                     ? SymbolTable.RuntimeValues[Index]
                     : (!IsReference)
                     ? Content
-                    : SymbolTable.Executor.Variables[Reference.Name];
+                    : SymbolTable.Executor.Scopes[Reference.Name];
             }
         }
 

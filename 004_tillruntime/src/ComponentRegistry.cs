@@ -251,9 +251,9 @@ internal class ComponentRegistry
     if (count == 0) return null;
 
     if (count == 1)
-      return client.SendText(ItemChecks.ItemToText(arguments[0]), false).ToItem();
+      return client.SendText(ItemChecks.ItemToText(arguments[0]), false).ToNode();
 
-    return client.SendText(ItemChecks.ItemToText(arguments[0]), ItemChecks.ItemIsTruthy(arguments[1])).ToItem();
+    return client.SendText(ItemChecks.ItemToText(arguments[0]), ItemChecks.ItemIsTruthy(arguments[1])).ToNode();
     }
 
   private static Item SendData(TcpSender client, List<Item> arguments)
@@ -264,9 +264,9 @@ internal class ComponentRegistry
     byte[] data = CollectionUtil.ToByteArray(arguments[0] as GroupItem);
 
     if (count == 1)
-      return client.SendBytes(data, false).ToItem();
+      return client.SendBytes(data, false).ToNode();
 
-    return client.SendBytes(data, ItemChecks.ItemIsTruthy(arguments[1])).ToItem();
+    return client.SendBytes(data, ItemChecks.ItemIsTruthy(arguments[1])).ToNode();
     }
   }
 }

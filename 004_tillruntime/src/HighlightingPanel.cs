@@ -85,7 +85,7 @@ namespace till.runtime
 
             // low priority
 
-            foreach (var word in SymbolTable.Executor._450041.Keys)
+            foreach (var word in SymbolTable.Executor.Scopes.Keys)
             {
                 cursor.Reset();
                 foreach (Match match in SyntaxPatterns.WholeWordPattern(word).Matches(Editor.Text))

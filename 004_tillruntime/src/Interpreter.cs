@@ -701,7 +701,7 @@ namespace till.runtime
                 }
             }
 
-            sequence = SymbolTable.Executor.Functions[node.Name].Slot;
+            sequence = SymbolTable.Executor.Scopes[node.Name].Slot;
             // The call node is stored on the sequence so the body can find this call's bindings
             // while it runs.
             sequence.Lookup = node;
@@ -781,8 +781,8 @@ namespace till.runtime
         {
             node.Items.ForEach((group) =>
             {
-                if (node.IsEmpty) group.Children.Clear();
-                else ItemCloner.CopyListInto(group, node.Values);
+                if (node.IsEnabled) group.Children.Clear();
+                else ItemCloner.CopyListInto(group, node.ParameterTypes);
             });
 
             return null;

@@ -115,7 +115,7 @@ public class ScriptHost
       if (AttachOnStart && !ConsoleAttached)
         {
         ConsoleAttached = true;
-        AttachConsole(-1);
+        if (Environment.OSVersion.Platform == PlatformID.Win32NT) AttachConsole(-1);
         }
 
       if (!Initialized)

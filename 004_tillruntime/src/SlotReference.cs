@@ -39,7 +39,7 @@ namespace till.runtime
             // An indexed scalar is fixed as Index now; anything else is kept in Source and
             // evaluated in TryGetIndex.
             if (operand is Scalar)
-                if (IsIndexed = (operand as Scalar).IsIndexed) Index = ScalarFactory.ScalarToInt(operand as Scalar);
+                if (IsIndexed = (operand as Scalar).IsVisible) Index = ScalarFactory.ScalarToInt(operand as Scalar);
                 else Source = operand;
             else Source = operand;
         }

@@ -604,7 +604,7 @@ namespace till.runtime
 							for (LinkedListNode<Cell> previousNode = cellNode.Previous; previousNode != null; previousNode = previousNode.Previous)
 							{
 								var previous = previousNode.Value;
-								if (!previous.IsLeftArrow)
+								if (!previous.IsRightArrow)
 								{
 									if (!previous.HasContent && !previous.IsList)
 									{
@@ -855,7 +855,7 @@ namespace till.runtime
 						var operatorNode = tokenNode.Next;
 						// Only "map -> member" forms qualify a member; the token after the member
 						// decides whether the member is a list, a map or a scalar.
-						if (operatorNode != null && operatorNode.Value.IsLeftArrow)
+						if (operatorNode != null && operatorNode.Value.IsRightArrow)
 						{
 							var memberNode = operatorNode.Next;
 							var member = memberNode.Value;
@@ -1494,7 +1494,7 @@ namespace till.runtime
 						else
 						{
 							declaration.IsGenerator = true;
-							if (item.IsLeftArrow)
+							if (item.IsRightArrow)
 							{
 								declaration.IsReturning = true;
 								itemNode = itemNode.Next;
@@ -1513,8 +1513,8 @@ namespace till.runtime
 					{
 						var next = nextNode.Value;
 						Cell second = null;
-						bool isArrow = next.IsLeftArrow;
-						bool isPush = next.IsRightArrow;
+						bool isArrow = next.IsRightArrow;
+						bool isPush = next.IsLeftArrow;
 						bool isNullCheck = next.IsDoubleRightArrow;
 						bool hasOperator = isArrow || isPush || isNullCheck;
 						if (next.IsOpenBracket) return new ListReference(list) { Parent = BuildCondition(nextNode) };
@@ -1534,8 +1534,8 @@ namespace till.runtime
 						}
 						//--------------------------------
 						second = secondNode.Value;
-						bool secondArrow = second.IsLeftArrow;
-						bool secondPush = second.IsRightArrow;
+						bool secondArrow = second.IsRightArrow;
+						bool secondPush = second.IsLeftArrow;
 						bool secondNullCheck = second.IsDoubleRightArrow;
 						bool secondHasOperator = secondArrow || secondPush || secondNullCheck;
 						// A list followed by two plain operands is an indexed reference: the first
@@ -1583,9 +1583,9 @@ namespace till.runtime
 			var declaration = BuildCondition(cell.LinkNode) as FunctionDeclaration;
 			parameters = declaration != null ? declaration.ParameterTypes : null;
 			var statement = new BlockStatement();
-			statement.Parameters = parameters;
+			statement.ParameterTypes = parameters;
 			statement.Items = cell.ListItems;
-			statement.IsEmpty = parameters == null || parameters.Count == 0;
+			statement.IsEnabled = parameters == null || parameters.Count == 0;
 			return statement;
 		}
 		//--------------------------------------------------------------------------------
@@ -1636,8 +1636,8 @@ namespace till.runtime
 			{
 				var next = nextNode.Value;
 				Cell second;
-				bool isArrow = next.IsLeftArrow;
-				bool isPush = next.IsRightArrow;
+				bool isArrow = next.IsRightArrow;
+				bool isPush = next.IsLeftArrow;
 				bool hasOperator = isArrow || isPush;
 				if (next.IsOpenBrace)
 				{
@@ -1661,7 +1661,6 @@ namespace till.runtime
 									// end of the slot list.
 									if (!isKey) { block.Items[index].Record = item.Content as Item; index++; }
 								}
-								else break;
 							}
 							else break;
 						}

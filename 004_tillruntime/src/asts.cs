@@ -76,11 +76,11 @@ namespace till.runtime
         {
             ResetCounters();
 
-            if (SymbolTable.Executor._481914 != null)
-                Snapshot.SourceName = SymbolTable.Executor._481914._739544;
+            if (SymbolTable.Executor.MainScope != null)
+                Snapshot.SourceName = SymbolTable.Executor.MainScope.Name;
 
             ExportLocalKeys();
-            AddNodes(SymbolTable.Executor._703313, Snapshot.Nodes);
+            AddNodes(SymbolTable.Executor.Items, Snapshot.Nodes);
 
             ExportTypes();
 
@@ -108,7 +108,7 @@ namespace till.runtime
 
         internal static void ExportTypes()
         {
-            SymbolTable.Executor._450041.Values.ToList().ForEach(scope =>
+            SymbolTable.Executor.Scopes.Values.ToList().ForEach(scope =>
             {
                 var module = new ModuleDecl
                 {
@@ -127,7 +127,7 @@ namespace till.runtime
                     Name = i.Value.Name,
                     Offset = i.Key,
                     ValueType = Channel.Secondary,
-                    ReturnType = SymbolTable.SymbolsById[i.Key]._314326
+                    ReturnType = SymbolTable.SymbolsById[i.Key].Access
                 });
         }
 
@@ -367,7 +367,7 @@ namespace till.runtime
             var result = new ObjectReference
             {
                 Name = node.Name,
-                Index = node._932054,
+                Index = node.Height,
                 TypeName = node.Tag
             };
             AddNullableNodes(node.Arguments, result.Members);

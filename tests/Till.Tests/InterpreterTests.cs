@@ -1,0 +1,67 @@
+using System.IO;
+using till.runtime;
+using Xunit;
+
+namespace till.tests
+{
+    public class InterpreterTests
+    {
+        static void AssertOut(string source, params string[] lines)
+        {
+            var result = Runtime.Run(source);
+            Assert.True(result.Compiled, result.Error);
+            Assert.Equal("", result.Error);
+            Assert.Equal(string.Join("\n", lines) + "\n", result.Out);
+        }
+
+        [Fact]
+        public void Arithmetic() => AssertOut(string.Join("\n",
+            "out 7 + 5", "out 7 / 2", "out 6 / 3", "out 2 + 3 * 4", "out 2147483647 + 1",
+            "out 123456789012345678901234567890 * 2", "out 0.5 + 0.25", "n 10", "n ++ 5", "out n"),
+            "12", "3.5", "2", "14", "2147483648", "246913578024691357802469135780", "0.75", "15");
+
+        [Fact]
+        public void StringBuiltins() => AssertOut(string.Join("\n",
+            "s 'Hello World'", "out string.upper s", "out len s", "out string.replace s 'World' 'Till'",
+            "out string.section s 6 5", "out string.index s 'o'", "out string.split 'a,b,c' ','", "out 'n=' + 5"),
+            "HELLO WORLD", "11", "Hello Till", "World", "4", "[ 'a', 'b', 'c' ]", "n=5");
+
+        [Fact]
+        public void ListAppendIndexAndRemove() => AssertOut(string.Join("\n",
+            "nums [10, 20, 30]", "nums -> 40", "out nums 3", "nums 1 25", "first nums ◄", "out first",
+            "nums 0 ◄", "out nums", "out len nums"),
+            "40", "10", "[ 30, 40 ]", "2");
+
+        [Fact]
+        public void MapMembers() => AssertOut(string.Join("\n",
+            "person { name 'Ann', age 41 }", "out person.name", "person 'age' 42", "out person.age",
+            "person -> 'city' 'Oslo'", "out person 'city'", "out len person"),
+            "Ann", "42", "Oslo", "3");
+
+        [Fact]
+        public void BranchesLoopsAndFunctions() => AssertOut(string.Join("\n",
+            "x 7", "x < 5 ?", "    out 'lt'", "\\", "    out 'ge'", "^",
+            "total 0", "i 5 ~", "    total ++ i", "^", "out total",
+            "nums [3, 8, 1]", "nums n ~", "    n > 5 ?", "        %", "    ^", "    out n", "^",
+            "k 4 ~", "    k = 2 ? %~", "    out 'k' + k", "^",
+            "out absval -4", "out absval 3",
+            "absval v :", "    v < 0 ?", "        %% 0 - v", "    ^", "    %% v"),
+            "ge", "10", "3", "k0", "k1", "k3", "4", "3");
+
+        [Fact]
+        public void ComparesNumbersTextAndTruth() => AssertOut(string.Join("\n",
+            "a 'abc'", "e ''", "a < 'abd' ? out 'y' \\ out 'n'", "a = 'abc' ? out 'y' \\ out 'n'",
+            "2 >= 2 ? out 'y' \\ out 'n'", "1.5 > 1 ? out 'y' \\ out 'n'", "3 <= 2 ? out 'y' \\ out 'n'",
+            "e ? out 'y' \\ out 'n'", "a ? out 'y' \\ out 'n'"),
+            "y", "y", "y", "y", "n", "n", "y");
+
+        [Fact]
+        public void DivisionByZeroEndsTheRunWithItsMessage()
+        {
+            var result = Runtime.Run("out 'before'\nz 0\nout 10 / z\nout 'after'", "divide");
+            Assert.Equal("before\n", result.Out);
+            Assert.Contains("division by zero!", result.Error);
+            Assert.Contains("division by zero!", File.ReadAllText(Path.Combine(result.Folder, "divide.tillerror")));
+        }
+    }
+}
