@@ -34,7 +34,7 @@ namespace till.launcher
         [STAThread]
         static void Main( string[] 参数 )
         {
-            bool 环境就绪 = _618943._809995() && _928464._809995();
+            bool 环境就绪 = AppTools.IsMainAssembly() && ScriptHost.HasValidArguments();
             if ( !环境就绪 )
             {
                 Environment.Exit( 退出码_环境错误 );
@@ -50,12 +50,12 @@ namespace till.launcher
                 {
                     // The raw argument is stored first, so the existence check below still has a
                     // path when the lookup returns null.
-                    脚本文件 = _450978._389388(脚本路径 = 参数[0]);
+                    脚本文件 = FileHelper.FindSourceFile(脚本路径 = 参数[0]);
                     if ( 脚本文件 != null )
                     {
                         脚本路径 = 脚本文件.FullName;
                         脚本名称 = 脚本文件.Name;
-                        _928464._521427(脚本文件);
+                        ScriptHost.SetScript(脚本文件);
 
                         if ( 长度 > 1 )
                         {
@@ -82,7 +82,7 @@ namespace till.launcher
                                 {
                                     // A mode flag of 0, or no second argument at all, is the only
                                     // way to get the editor window.
-                                    _552023._995434 = ( 参数值_41 == 0 );
+                                    DebugFlags.VerboseEnabled = ( 参数值_41 == 0 );
                                     // Bits of the mode flag, lowest first: 1 standalone window, 2
                                     // standalone configurator, 4 no result monitoring, 8 bound
                                     // execution, 16 direct execution. For example, 12 sets bits 4
@@ -97,24 +97,25 @@ namespace till.launcher
                                     // branch.
                                     if ( 无结果监视 ) 独立配置器 = true;
 
-                                    _928464._038860 = !独立配置器; _928464._448735 = !无结果监视;
-                                    _552023._774665 = true;
-                                    _928464._575789(); _928464._947645();
+                                    ScriptHost.ConsoleEnabled = !独立配置器; ScriptHost.NetworkEnabled = !无结果监视;
+                                    // Only the window stays open after a run; a background run ends its process.
+                                    DebugFlags.KeepRunning = DebugFlags.VerboseEnabled;
+                                    ScriptHost.InitializeMainModule(); ScriptHost.InitializeConsoleSession();
 
                                     // The branches are tried in a fixed order: window, then
                                     // standalone window, then bound execution, then direct
                                     // execution, then configurator. When several bits are set, the
                                     // lowest-listed branch that matches wins. For example, 24 runs
                                     // bound execution and ignores the direct-execution bit.
-                                    if ( _552023._995434 )
+                                    if ( DebugFlags.VerboseEnabled )
                                     {
-                                        _928464._580284();
-                                        _928464._429323 = new _357345();
+                                        ScriptHost.InitializeAll();
+                                        ScriptHost.ScreenLocation = new SavedState();
                                         // The window instance is keyed by the hash of the full
                                         // script path. The hash comes from string.GetHashCode,
                                         // which on .NET Framework is stable per runtime but not
                                         // guaranteed across runtimes.
-                                        _928464._429323._616294( 脚本路径.GetHashCode(), 独立窗);
+                                        ScriptHost.ScreenLocation.Load( 脚本路径.GetHashCode(), 独立窗);
 
                                         TillForm 主窗口 = new TillForm();
 
@@ -123,23 +124,23 @@ namespace till.launcher
                                     }
                                     else if ( 独立窗 ) //独立窗
                                     {
-                                        _928464._340701();
-                                        _928464._429323 = new _357345();
-                                        _928464._429323._616294(脚本路径.GetHashCode(), true);
+                                        ScriptHost.StartConsole();
+                                        ScriptHost.ScreenLocation = new SavedState();
+                                        ScriptHost.ScreenLocation.Load(脚本路径.GetHashCode(), true);
                                     }
                                     else if ( 绑定执行 )
                                     {
-                                        _928464._580284();
+                                        ScriptHost.InitializeAll();
 
                                         // Parsing must succeed before validation runs; the &&
                                         // short-circuits so validation is skipped when parsing
                                         // fails.
-                                        bool 就绪 = _928464._284395(脚本源码) && _928464._933656();
+                                        bool 就绪 = ScriptHost.ParseSource(脚本源码) && ScriptHost.CompileProgram();
                                         bool 执行成功 = 就绪;
                                         if ( 就绪 )
                                         {
-                                            _928464._962962();
-                                            执行成功 = _928464._049995(独立配置器, _928464._448735, ref 绑定配置);
+                                            ScriptHost.Initialize();
+                                            执行成功 = ScriptHost.TryParseOption(独立配置器, ScriptHost.NetworkEnabled, ref 绑定配置);
                                         }
                                         // Bound and direct execution share exit code 4 for any
                                         // failure, whether in parsing, validation or the run
@@ -148,25 +149,25 @@ namespace till.launcher
                                     }
                                     else if ( 直接执行 )
                                     {
-                                        _928464._580284();
+                                        ScriptHost.InitializeAll();
 
-                                        bool 就绪 = _928464._284395(脚本源码) && _928464._933656();
+                                        bool 就绪 = ScriptHost.ParseSource(脚本源码) && ScriptHost.CompileProgram();
                                         bool 执行成功 = 就绪;
                                         if ( 就绪 )
                                         {
-                                            _928464._962962();
-                                            执行成功 = _928464._018101();
+                                            ScriptHost.Initialize();
+                                            执行成功 = ScriptHost.SaveProgram();
                                         }
                                         if (!执行成功) Environment.Exit(退出码_绑定失败);
                                     }
                                     else if ( 独立配置器 ) //独立配置器
                                     {
-                                        _928464._580284();
+                                        ScriptHost.InitializeAll();
 
-                                        if ( 独立配置器 && _928464._284395(脚本源码) && _928464._933656() )
+                                        if ( 独立配置器 && ScriptHost.ParseSource(脚本源码) && ScriptHost.CompileProgram() )
                                         {
-                                            _928464._962962();
-                                            _928464._818318();
+                                            ScriptHost.Initialize();
+                                            ScriptHost.Run();
                                             // A message loop with no form keeps the configurator
                                             // process alive after Main would otherwise return.
                                             Application.Run();
@@ -191,26 +192,26 @@ namespace till.launcher
         public TillForm()
         {
             {
-                _618943._379140((byte) 2);
-                _928464._734442 = new ResourceSet(_965789._094997 + _965789._139031);
+                AppTools.GetVersion((byte) 2);
+                ScriptHost.Resources = new ResourceSet(AppSettings.ProgramFolder + AppSettings.ResourceFile);
 
                 int 顶栏高度 = 46, UI间距 = 24, 绿字区域宽度 = 660;
                 // Despite the name, this is the total window width: 24 + 500 + 24 + 360 + 24 =
                 // 932.
                 int 代码区高度 = 500, 终端区高度 = 360, 代码区暗边高度 = 24 + 代码区高度 + 24 + 终端区高度 + 24;
 
-                _745140 代码编辑区 = null;
-                _298754 控制台区 = null;
+                HighlightingPanel 代码编辑区 = null;
+                ConsolePanel 控制台区 = null;
                 Panel 状态灯面板 = null, 运行灯面板 = null;
-                _091264 加载指示灯 = null;
-                _952619 校验指示灯 = null;
-                _343664 运行指示灯 = null;
-                _980274 复制按钮 = null, 粘贴按钮 = null, 保存按钮 = null;
-                _611312 重载按钮 = null, 运行按钮 = null, 绑定按钮 = null, 执行按钮 = null;
-                _201821 编辑开关 = null, 保持开关 = null, 强制开关 = null;
+                StateButton 加载指示灯 = null;
+                BlinkingButton 校验指示灯 = null;
+                TwoToneBlinkingButton 运行指示灯 = null;
+                ImageButton 复制按钮 = null, 粘贴按钮 = null, 保存按钮 = null;
+                ImageToggle 重载按钮 = null, 运行按钮 = null, 绑定按钮 = null, 执行按钮 = null;
+                ImageSwitch 编辑开关 = null, 保持开关 = null, 强制开关 = null;
                 System.Windows.Forms.Timer 流程计时器 = null, 热键计时器 = null, 结果计时器 = null, 重载计时器 = null,
                     绑定复位计时器 = null, 执行复位计时器 = null, 重绘计时器 = null;
-                bool 初始绑定状态 = _928464._429323._955990 || _928464._429323._763122;
+                bool 初始绑定状态 = ScriptHost.ScreenLocation.IsLocked || ScriptHost.ScreenLocation.IsVisible;
 
                 // Step numbers are spaced so the timer idles through the gaps. Layout is 1,
                 // buttons 3, load 4, parse 5, parse failure 7, check start 8, check 9, check
@@ -252,7 +253,7 @@ namespace till.launcher
                 标题.Location = new Point(58, 9);
                 标题.Font = new Font("Segoe UI Semibold", 16f, GraphicsUnit.Point);
                 标题.BackColor = Color.Transparent;
-                标题.ForeColor = _965789._645530;
+                标题.ForeColor = AppSettings.DarkSlate;
                 标题.Text = "TILL LAUNCHER";
                 标题.AutoSize = true;
 
@@ -263,7 +264,7 @@ namespace till.launcher
                 int 拖动条左 = 标题.Location.X + 标题.Width + 拖动边距;
                 int 拖动条宽 = 标题右侧空间 - 2 * 拖动边距;
                 int 拖动条高 = 顶栏面板.Height - 4;
-                _624741 拖动条 = new _624741(this, 顶栏面板, 拖动条左, 拖动条宽, 拖动条高);
+                DragHandle 拖动条 = new DragHandle(this, 顶栏面板, 拖动条左, 拖动条宽, 拖动条高);
 
                 Label 最小化按钮 = new Label();
                 最小化按钮.BackColor = Color.Transparent;
@@ -287,9 +288,9 @@ namespace till.launcher
                 // 顶栏组件-----结束----------------------------
 
                 int 按钮行顶 = 顶栏高度 + 14;
-                _432072 文件名前缀 = new _432072(32, 按钮行顶, _965789._748154, (_483711) 4, default(Color));
+                SizedLabel 文件名前缀 = new SizedLabel(32, 按钮行顶, AppSettings.FileCaption, (Size2) 4, default(Color));
                 文件名前缀.Width = 57;
-                _432072 文件名标签 = new _432072(32 + 文件名前缀.Width, 按钮行顶 - 1, _450978._461018(脚本名称), (_483711) 5, default(Color));
+                SizedLabel 文件名标签 = new SizedLabel(32 + 文件名前缀.Width, 按钮行顶 - 1, FileHelper.GetFileStem(脚本名称), (Size2) 5, default(Color));
                 文件名前缀.AutoSize = false;
                 文件名标签.AutoSize = false;
                 文件名标签.Width = 255;
@@ -304,44 +305,44 @@ namespace till.launcher
                 if ( 前缀右 > 按钮左 - 12 ) 按钮左 = 前缀右 + 12;
 
                 按钮左 += 24;
-                编辑开关 = new _201821(按钮左, 按钮行顶, "_400315", (s, e) => {
+                编辑开关 = new ImageSwitch(按钮左, 按钮行顶, "_400315", (s, e) => {
                     // The edit toggle, the editor's internal flag and the stored setting are kept
                     // equal, and the setting is saved after each change.
-                    代码编辑区._532803 = _928464._429323._126009 = 编辑开关._265033;
-                    ((_140290) _928464._429323)._463707();
-                }, _928464._429323._126009);
+                    代码编辑区.IsLocked = ScriptHost.ScreenLocation.IsEnabled = 编辑开关.IsOn;
+                    ((StateFile) ScriptHost.ScreenLocation).Save();
+                }, ScriptHost.ScreenLocation.IsEnabled);
 
                 按钮左 += 24;
-                复制按钮 = new _980274(按钮左, 按钮行顶, "_986196", (s, e) =>
-                    Clipboard.SetText(_248759._894176(((_957385) 代码编辑区)._738600)));
+                复制按钮 = new ImageButton(按钮左, 按钮行顶, "_986196", (s, e) =>
+                    Clipboard.SetText(StringHelper.NormalizeNewlines(((RoundedTextPanel) 代码编辑区).Content)));
 
                 按钮左 += 24;
-                粘贴按钮 = new _980274(按钮左, 按钮行顶, "_502219", (s, e) => {
+                粘贴按钮 = new ImageButton(按钮左, 按钮行顶, "_502219", (s, e) => {
                     // Pasting replaces the whole script with clipboard text and switches into edit
                     // mode, so the pasted text is what the next run uses.
-                    代码编辑区._532803 = _928464._429323._126009 = true;
-                    ((_140290) _928464._429323)._463707();
+                    代码编辑区.IsLocked = ScriptHost.ScreenLocation.IsEnabled = true;
+                    ((StateFile) ScriptHost.ScreenLocation).Save();
                     脚本源码 = Clipboard.GetText();
-                    ((_957385) 代码编辑区)._738600 = 脚本源码.Replace("\t", _136872._315760);
+                    ((RoundedTextPanel) 代码编辑区).Content = 脚本源码.Replace("\t", AppConstants.Indent);
                 });
 
                 按钮左 += 24;
-                保存按钮 = new _980274(按钮左, 按钮行顶, "_878780", (s, e) =>
-                    _450978._567102(脚本路径, ((_957385) 代码编辑区)._738600));
+                保存按钮 = new ImageButton(按钮左, 按钮行顶, "_878780", (s, e) =>
+                    FileHelper.WriteAllText(脚本路径, ((RoundedTextPanel) 代码编辑区).Content));
 
                 按钮左 += 24;
-                重载按钮 = new _611312(按钮左, 按钮行顶, "_045090", (s, e) => {
-                    重载按钮._962193();
-                    加载指示灯._962193();
-                    校验指示灯._962193();
-                    运行指示灯._962193();
-                    _928464._965176();
-                    控制台区._962193();
+                重载按钮 = new ImageToggle(按钮左, 按钮行顶, "_045090", (s, e) => {
+                    重载按钮.TurnOff();
+                    加载指示灯.Normalize();
+                    校验指示灯.Normalize();
+                    运行指示灯.Normalize();
+                    ScriptHost.RequestExit();
+                    控制台区.ResetState();
                     // The reloading flag makes the display step stop the pipeline after showing
                     // the source, so a reload never starts a run.
                     重载中 = true;
-                    脚本源码 = ((_957385) 代码编辑区)._738600;
-                    _928464._429323._616294(脚本路径.GetHashCode(), false);
+                    脚本源码 = ((RoundedTextPanel) 代码编辑区).Content;
+                    ScriptHost.ScreenLocation.Load(脚本路径.GetHashCode(), false);
                     // Setting the step to load skips layout and button creation, which were
                     // already done on the first pass.
                     步骤 = 步骤_载入;
@@ -350,20 +351,20 @@ namespace till.launcher
                 }, true);
 
                 按钮左 += 24;
-                运行按钮 = new _611312(按钮左, 按钮行顶, "_153006", (s, e) => {
-                    运行按钮._962193();
-                    运行按钮._800884();
-                    加载指示灯._962193();
-                    校验指示灯._962193();
-                    运行指示灯._962193();
-                    _928464._794306();
+                运行按钮 = new ImageToggle(按钮左, 按钮行顶, "_153006", (s, e) => {
+                    运行按钮.TurnOff();
+                    运行按钮.DisableButton();
+                    加载指示灯.Normalize();
+                    校验指示灯.Normalize();
+                    运行指示灯.Normalize();
+                    ScriptHost.StopAll();
                     步骤 = 步骤_载入;
                     // In edit mode the editor text is run. Otherwise the file is re-read from
                     // disk, and if that read fails the code falls back to the editor text and
                     // forces edit mode on.
-                    if ( _928464._429323._126009 )
+                    if ( ScriptHost.ScreenLocation.IsEnabled )
                     {
-                        脚本源码 = ((_957385) 代码编辑区)._738600;
+                        脚本源码 = ((RoundedTextPanel) 代码编辑区).Content;
                     }
                     else
                     {
@@ -373,11 +374,11 @@ namespace till.launcher
                         finally {
                             if ( !读取成功 )
                             {
-                                脚本源码 = ((_957385) 代码编辑区)._738600;
-                                编辑开关._265033 = true;
-                                编辑开关._761384();
-                                代码编辑区._532803 = _928464._429323._126009 = true;
-                                ((_140290) _928464._429323)._463707();
+                                脚本源码 = ((RoundedTextPanel) 代码编辑区).Content;
+                                编辑开关.IsOn = true;
+                                编辑开关.UpdateImage();
+                                代码编辑区.IsLocked = ScriptHost.ScreenLocation.IsEnabled = true;
+                                ((StateFile) ScriptHost.ScreenLocation).Save();
                             }
                         }
                     }
@@ -385,106 +386,106 @@ namespace till.launcher
                 }, false);
 
                 int 编辑区顶 = 按钮行顶 + ( 文件名前缀.Height + 1 );
-                代码编辑区 = new _745140(UI间距, 编辑区顶, 代码区高度, 绿字区域宽度);
-                代码编辑区.Font = _965789._700856;
-                ((_957385) 代码编辑区)._778433.TextChanged += (s, e) => {
+                代码编辑区 = new HighlightingPanel(UI间距, 编辑区顶, 代码区高度, 绿字区域宽度);
+                代码编辑区.Font = AppSettings.SymbolFont;
+                ((RoundedTextPanel) 代码编辑区).Editor.TextChanged += (s, e) => {
                     // The editor flag guards against reacting to programmatic text changes. It is
                     // cleared here so the first user edit only triggers once, until something sets
                     // it again.
-                    if ( !代码编辑区._532803 ) return;
-                    代码编辑区._532803 = false;
-                    运行指示灯._441018();
-                    _928464._794306();
+                    if ( !代码编辑区.IsLocked ) return;
+                    代码编辑区.IsLocked = false;
+                    运行指示灯.StopBlink();
+                    ScriptHost.StopAll();
                     重绘计时器.Start();
                 };
                 // F5 以编辑区的源代码重新运行
-                ((_957385) 代码编辑区)._778433.PreviewKeyDown += (s, e) => {
+                ((RoundedTextPanel) 代码编辑区).Editor.PreviewKeyDown += (s, e) => {
                     // F5 runs from the editor text without re-reading the file.
                     if ( e.KeyCode == Keys.F5 )
                     {
-                        ((_957385) 代码编辑区)._778433.DeselectAll();
+                        ((RoundedTextPanel) 代码编辑区).Editor.DeselectAll();
                         控制台区.Focus();
-                        加载指示灯._962193();
-                        校验指示灯._962193();
-                        运行指示灯._962193();
-                        _928464._794306();
+                        加载指示灯.Normalize();
+                        校验指示灯.Normalize();
+                        运行指示灯.Normalize();
+                        ScriptHost.StopAll();
                         步骤 = 步骤_载入;
-                        脚本源码 = ((_957385) 代码编辑区)._738600;
+                        脚本源码 = ((RoundedTextPanel) 代码编辑区).Content;
                         流程计时器.Start();
                     }
                     else
                     {
                         // Any other key switches on edit mode, so typing is never lost to a later
                         // reload from disk.
-                        if ( 编辑开关._265033 ) return;
-                        编辑开关._265033 = true;
-                        编辑开关._761384();
-                        _928464._429323._126009 = true;
-                        ((_140290) _928464._429323)._463707();
-                        代码编辑区._532803 = true;
+                        if ( 编辑开关.IsOn ) return;
+                        编辑开关.IsOn = true;
+                        编辑开关.UpdateImage();
+                        ScriptHost.ScreenLocation.IsEnabled = true;
+                        ((StateFile) ScriptHost.ScreenLocation).Save();
+                        代码编辑区.IsLocked = true;
                     }
                 };
 
-                控制台区 = new _298754(UI间距 + 代码区高度 + 24, 编辑区顶, 终端区高度, 绿字区域宽度);
-                ((_957385) 控制台区)._799453(Color.DarkGreen);
+                控制台区 = new ConsolePanel(UI间距 + 代码区高度 + 24, 编辑区顶, 终端区高度, 绿字区域宽度);
+                ((RoundedTextPanel) 控制台区).SetForegroundColor(Color.DarkGreen);
 
                 int 指示灯顶 = 编辑区顶 + ( 代码编辑区.Height + 2 );
                 状态灯面板 = new Panel() { Top = 指示灯顶, AutoSize = false, BackColor = Color.Transparent };
                 int 灯左 = 0;
-                加载指示灯 = new _091264(灯左, 0, Color.Yellow, true);
+                加载指示灯 = new StateButton(灯左, 0, Color.Yellow, true);
                 int 灯宽 = 加载指示灯.Width, 灯高 = 加载指示灯.Height, 灯间隔 = 7;
                 int 灯步长 = 灯宽 + 灯间隔;
                 状态灯面板.ClientSize = new Size(灯宽 + 2 * 灯步长, 灯高);
-                校验指示灯 = new _952619(灯左 + 灯步长, 0, Color.DeepSkyBlue, Color.CornflowerBlue, false);
+                校验指示灯 = new BlinkingButton(灯左 + 灯步长, 0, Color.DeepSkyBlue, Color.CornflowerBlue, false);
 
                 运行灯面板 = new Panel() { Top = 指示灯顶, AutoSize = false, BackColor = Color.Transparent };
                 运行灯面板.ClientSize = new Size(灯宽, 灯高);
-                运行指示灯 = new _343664(0, 0, Color.LimeGreen, Color.Lime, Color.Orange, false);
+                运行指示灯 = new TwoToneBlinkingButton(0, 0, Color.LimeGreen, Color.Lime, Color.Orange, false);
 
                 int 底栏左 = 控制台区.Left - 130;
                 int 绑定按钮左 = 底栏左 + 6, 底栏顶 = 指示灯顶 + ( 状态灯面板.Height + 16 );
-                绑定按钮 = new _611312(绑定按钮左, 底栏顶, "_970287", (s, e) => {
-                    _611312 按钮 = s as _611312;
-                    按钮._800884();
-                    按钮._962193();
-                    初始绑定状态 = _928464._429323._763122;
+                绑定按钮 = new ImageToggle(绑定按钮左, 底栏顶, "_970287", (s, e) => {
+                    ImageToggle 按钮 = s as ImageToggle;
+                    按钮.DisableButton();
+                    按钮.TurnOff();
+                    初始绑定状态 = ScriptHost.ScreenLocation.IsVisible;
                     // Binding uses the current keep and force settings. The keep state at the
                     // moment of the click is remembered so that turning force off can restore it.
-                    _928464._049995(_928464._429323._763122 || _928464._429323._955990, !_928464._429323._955990, ref 绑定配置);
+                    ScriptHost.TryParseOption(ScriptHost.ScreenLocation.IsVisible || ScriptHost.ScreenLocation.IsLocked, !ScriptHost.ScreenLocation.IsLocked, ref 绑定配置);
                     绑定复位计时器.Start();
                 }, true);
 
                 int 保持开关左 = 绑定按钮左 + ( 绑定按钮.Width + 12 );
-                保持开关 = new _201821(保持开关左, 底栏顶, "_380611", (s, e) => {
-                    强制开关._306083(false);
-                    _928464._429323._763122 = !保持开关._265033;
-                    _928464._429323._955990 = false;
-                    ((_140290) _928464._429323)._463707();
+                保持开关 = new ImageSwitch(保持开关左, 底栏顶, "_380611", (s, e) => {
+                    强制开关.SetState(false);
+                    ScriptHost.ScreenLocation.IsVisible = !保持开关.IsOn;
+                    ScriptHost.ScreenLocation.IsLocked = false;
+                    ((StateFile) ScriptHost.ScreenLocation).Save();
                 }, !初始绑定状态);
 
-                强制开关 = new _201821(保持开关左 + ( 保持开关.Width + 12 ), 底栏顶, "_739020", (s, e) => {
-                    bool 强制 = 强制开关._265033;
-                    _928464._429323._955990 = 强制;
+                强制开关 = new ImageSwitch(保持开关左 + ( 保持开关.Width + 12 ), 底栏顶, "_739020", (s, e) => {
+                    bool 强制 = 强制开关.IsOn;
+                    ScriptHost.ScreenLocation.IsLocked = 强制;
                     if ( 强制 )
                     {
-                        保持开关._306083(false);
-                        _928464._429323._763122 = true;
+                        保持开关.SetState(false);
+                        ScriptHost.ScreenLocation.IsVisible = true;
                     }
                     else
                     {
                         // Clearing force restores the keep toggle and stored value captured before
                         // force was enabled or at the last bind.
-                        保持开关._306083(!初始绑定状态);
-                        _928464._429323._763122 = 初始绑定状态;
+                        保持开关.SetState(!初始绑定状态);
+                        ScriptHost.ScreenLocation.IsVisible = 初始绑定状态;
                     }
-                    ((_140290) _928464._429323)._463707();
-                }, _928464._429323._955990);
+                    ((StateFile) ScriptHost.ScreenLocation).Save();
+                }, ScriptHost.ScreenLocation.IsLocked);
 
-                执行按钮 = new _611312(控制台区.Right - 157, 底栏顶, "_832984", (s, e) => {
-                    _611312 按钮 = s as _611312;
-                    按钮._800884();
-                    按钮._962193();
-                    _928464._018101();
+                执行按钮 = new ImageToggle(控制台区.Right - 157, 底栏顶, "_832984", (s, e) => {
+                    ImageToggle 按钮 = s as ImageToggle;
+                    按钮.DisableButton();
+                    按钮.TurnOff();
+                    ScriptHost.SaveProgram();
                     执行复位计时器.Start();
                 }, true);
 
@@ -497,8 +498,8 @@ namespace till.launcher
                 {
                     AutoSize = false, Size = new Size( 信息面板宽 - 8, 13),
                     Font = new Font("Segoe UI", 8f, FontStyle.Bold, GraphicsUnit.Point),
-                    BackColor = Color.Transparent, ForeColor = _965789._645530,
-                    Text = _136872._940952, Cursor = Cursors.Hand
+                    BackColor = Color.Transparent, ForeColor = AppSettings.DarkSlate,
+                    Text = AppConstants.PoweredByText, Cursor = Cursors.Hand
                 };
                 信息面板.Controls.Add(信息标签);
                 信息面板.Top = 工具条区域大小.Height - 信息面板高 - 10;
@@ -509,7 +510,7 @@ namespace till.launcher
                     if ( !悬停中 )
                     {
                         悬停中 = true;
-                        信息标签.Text = _136872._940955;
+                        信息标签.Text = AppConstants.SystemUrl;
                     }
                 };
                 // Entering the form's own surface resets the info label. Moving between child
@@ -518,7 +519,7 @@ namespace till.launcher
                     if ( 悬停中 )
                     {
                         悬停中 = false;
-                        信息标签.Text = _136872._940952;
+                        信息标签.Text = AppConstants.PoweredByText;
                     }
                 };
 
@@ -558,7 +559,7 @@ namespace till.launcher
                 }
                 信息标签.Click += (s, e) => {
                     悬停中 = false;
-                    信息标签.Text = _136872._940953;
+                    信息标签.Text = AppConstants.CopyrightText;
 
                     if ( string.IsNullOrEmpty( 浏览器程序 ) ) return;
 
@@ -568,7 +569,7 @@ namespace till.launcher
                     浏览器进程.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                     浏览器进程.StartInfo.WorkingDirectory = 浏览器目录;
                     浏览器进程.StartInfo.FileName = 浏览器程序;
-                    浏览器进程.StartInfo.Arguments = _136872._940955;
+                    浏览器进程.StartInfo.Arguments = AppConstants.SystemUrl;
                     浏览器进程.Start();
                 };
 
@@ -583,16 +584,16 @@ namespace till.launcher
                 this.BackgroundImageLayout = ImageLayout.None;
                 this.ClientSize = 工具条区域大小;
 
-                this.Location = new Point( _928464._082616.X, _928464._082616.Y );
+                this.Location = new Point( ScriptHost.ScreenPosition.X, ScriptHost.ScreenPosition.Y );
                 this.StartPosition = FormStartPosition.Manual;
                 this.Text = 脚本名称;
 
                 FormClosing += (s, e) => {
                     // The window position is saved only when the drag bar reports a change.
-                    if ( 拖动条._848423 )
-                        _928464._160353(this.Location);
+                    if ( 拖动条.Moved )
+                        ScriptHost.SetScreenPosition(this.Location);
 
-                    _618943._909219(绑定配置);
+                    AppTools.CleanBuildFolders(绑定配置);
                 };
 
                 // 程序功能代码-----开始-------------------
@@ -616,15 +617,15 @@ namespace till.launcher
                         顶栏面板.Controls.Add(图标); 顶栏面板.Controls.Add(标题);
                         顶栏面板.Controls.Add(拖动条); 顶栏面板.Controls.Add(最小化按钮); 顶栏面板.Controls.Add(关闭按钮);
                         this.Controls.Add(顶栏面板);
-                        this.Controls.Add( _965789._642029 );
+                        this.Controls.Add( AppSettings.MeasureBox );
                         this.Controls.Add( 文件名前缀 ); this.Controls.Add( 文件名标签 );
                         文件名前缀.MaximumSize = new Size( 文件名前缀.Width, 19 );
                         文件名标签.MaximumSize = new Size( 文件名标签.Width, 19 );
                         // A short filename gets 16 pixels of padding, while a long one is clamped
                         // to the label width.
-                        if ( 文件名标签._610295.Width < 文件名标签.Width )
-                            文件名标签._610295.MinimumSize = new Size( 文件名标签._610295.Width + 16, 19 );
-                        else 文件名标签._610295.MinimumSize = 文件名标签._610295.MaximumSize = new Size( 文件名标签.Width, 19 );
+                        if ( 文件名标签.TextLabel.Width < 文件名标签.Width )
+                            文件名标签.TextLabel.MinimumSize = new Size( 文件名标签.TextLabel.Width + 16, 19 );
+                        else 文件名标签.TextLabel.MinimumSize = 文件名标签.TextLabel.MaximumSize = new Size( 文件名标签.Width, 19 );
 
                         this.Controls.Add(代码编辑区);
                         this.Controls.Add(控制台区);
@@ -655,85 +656,85 @@ namespace till.launcher
                         {
                             流程计时器.Stop();
 
-                            运行按钮._521272();
-                            运行按钮._051405();
-                            ((_957385) 控制台区)._270296();
+                            运行按钮.TurnOn();
+                            运行按钮.EnableButton();
+                            ((RoundedTextPanel) 控制台区).ClearText();
                         }
                         else
                         {
-                            绑定按钮._800884();
-                            执行按钮._800884();
+                            绑定按钮.DisableButton();
+                            执行按钮.DisableButton();
 
-                            运行按钮._962193();
-                            运行按钮._800884();
-                            加载指示灯._521272();
-                            校验指示灯._962193();
-                            运行指示灯._962193();
+                            运行按钮.TurnOff();
+                            运行按钮.DisableButton();
+                            加载指示灯.Hover();
+                            校验指示灯.Normalize();
+                            运行指示灯.Normalize();
                         }
                     }
                     else if ( 步骤 == 步骤_解析 )
                     {
-                        ((_957385) 控制台区)._270296();
-                        _928464._072567();
-                        解析失败 = !_928464._284395(脚本源码);
+                        ((RoundedTextPanel) 控制台区).ClearText();
+                        ScriptHost.Reset();
+                        解析失败 = !ScriptHost.ParseSource(脚本源码);
                         // On a parse failure, the editor is refilled with the source that failed,
                         // with tabs expanded.
                         if ( 解析失败 )
-                            ((_957385) 代码编辑区)._738600 = 脚本源码.Replace("\t", _136872._315760);
+                            ((RoundedTextPanel) 代码编辑区).Content = 脚本源码.Replace("\t", AppConstants.Indent);
                     }
                     else if ( 解析失败 && 步骤 == 步骤_解析失败 )
                     {
                         流程计时器.Stop();
 
-                        运行按钮._521272();
-                        运行按钮._051405();
-                        加载指示灯._536990();
+                        运行按钮.TurnOn();
+                        运行按钮.EnableButton();
+                        加载指示灯.Press();
 
-                        _928464._634516();
-                        _928464._464627();
-                        控制台区._952847();
+                        ScriptHost.InitializeProcessState();
+                        ScriptHost.InitializeNetworkState();
+                        控制台区.EndSession();
                     }
                     else if ( 步骤 == 步骤_校验开始 )
-                        校验指示灯._904640();
+                        校验指示灯.StartBlink();
                     else if ( 步骤 == 步骤_校验 )
                     {
-                        校验失败 = !_928464._933656();
+                        校验失败 = !ScriptHost.CompileProgram();
                         if ( 校验失败 )
-                            ((_957385) 代码编辑区)._738600 = 脚本源码.Replace("\t", _136872._315760);
+                            ((RoundedTextPanel) 代码编辑区).Content = 脚本源码.Replace("\t", AppConstants.Indent);
                     }
                     else if ( 校验失败 && 步骤 == 步骤_校验失败 )
                     {
                         流程计时器.Stop();
 
-                        运行按钮._521272();
-                        运行按钮._051405();
-                        校验指示灯._536990();
+                        运行按钮.TurnOn();
+                        运行按钮.EnableButton();
+                        校验指示灯.Press();
 
-                        _928464._634516();
-                        _928464._464627();
-                        控制台区._952847();
+                        ScriptHost.InitializeProcessState();
+                        ScriptHost.InitializeNetworkState();
+                        控制台区.EndSession();
                     }
                     else if ( 步骤 == 步骤_显示 )
                     {
-                        校验指示灯._441018();
-                        _928464._901573();
-                        string 显示源码 = _928464._575509();
+                        校验指示灯.StopBlink();
+                        ScriptHost.CollectNames();
+                        string 显示源码 = ScriptHost.BuildSourceText();
                         // The editor flag is cleared around the programmatic text set so the
                         // TextChanged handler ignores it, then restored from the stored edit
                         // setting.
-                        代码编辑区._532803 = false;
-                        代码编辑区._454341( 显示源码.Replace("\t", _136872._315760) );
-                        代码编辑区._532803 = _928464._429323._126009;
-                        绑定按钮._051405();
-                        执行按钮._051405();
+                        代码编辑区.IsLocked = false;
+                        代码编辑区.SetHighlightedText( 显示源码.Replace("\t", AppConstants.Indent) );
+                        代码编辑区.IsLocked = ScriptHost.ScreenLocation.IsEnabled;
+                        绑定按钮.EnableButton();
+                        执行按钮.EnableButton();
 
                         if ( 重载中 )
                         {
                             流程计时器.Stop();
                             重载中 = false;
-                            运行指示灯._962193();
+                            运行指示灯.Normalize();
                         }
-                        else 运行指示灯._904640();
+                        else 运行指示灯.StartBlink();
                     }
                     else if ( 步骤 == 步骤_完成 )
                     {
@@ -742,12 +743,12 @@ namespace till.launcher
                         热键计时器.Start();
                         // Result polling starts only when monitoring is enabled, which it is not
                         // when bit 4 of the mode flag is set.
-                        if ( _928464._448735 ) 结果计时器.Start();
+                        if ( ScriptHost.NetworkEnabled ) 结果计时器.Start();
 
-                        运行按钮._962193();
-                        控制台区._521272();
-                        _928464._962962();
-                        _928464._818318();
+                        运行按钮.TurnOff();
+                        控制台区.StartSession();
+                        ScriptHost.Initialize();
+                        ScriptHost.Run();
                     }
                     // Runs after every branch, including those that just stopped the timer, so a
                     // restart must reset the step explicitly.
@@ -757,54 +758,54 @@ namespace till.launcher
                 热键计时器.Tick += (s, e) => {
                     // The shared flag is consumed once per tick, so each signal is handled a
                     // single time.
-                    if ( !_552023._542822 ) return;
-                    _552023._542822 = false;
-                    if ( _928464._609159((byte) 20) )
-                        运行指示灯._933597();
-                    else if ( _928464._609159((byte) 22) ) 运行指示灯._955734();
+                    if ( !DebugFlags.LogEnabled ) return;
+                    DebugFlags.LogEnabled = false;
+                    if ( ScriptHost.IsFlagSet((byte) 20) )
+                        运行指示灯.UseSecondBrush();
+                    else if ( ScriptHost.IsFlagSet((byte) 22) ) 运行指示灯.ToggleBrush();
                 };
 
                 结果计时器.Tick += (s, e) => {
-                    if ( !_552023._409960 ) return;
-                    _552023._409960 = false;
+                    if ( !DebugFlags.TraceEnabled ) return;
+                    DebugFlags.TraceEnabled = false;
 
-                    if ( _928464._109051((byte) 0x00) )
+                    if ( ScriptHost.IsNetFlagSet((byte) 0x00) )
                     {
                         // In non-standalone-configurator mode, hotkey polling ends together with
                         // the run.
-                        if ( _928464._038860 ) 热键计时器.Stop();
+                        if ( ScriptHost.ConsoleEnabled ) 热键计时器.Stop();
 
                         结果计时器.Stop();
 
                         // An empty result message means success; any text means failure.
-                        if ( string.IsNullOrEmpty( _928464._804623 ) )
-                            运行指示灯._441018();
-                        else 运行指示灯._536990();
+                        if ( string.IsNullOrEmpty( ScriptHost.Title ) )
+                            运行指示灯.StopBlink();
+                        else 运行指示灯.Press();
 
-                        运行按钮._521272();
-                        运行按钮._051405();
+                        运行按钮.TurnOn();
+                        运行按钮.EnableButton();
                     }
                 };
 
                 重载计时器.Tick += (s, e) => {
                     重载计时器.Stop();
 
-                    重载按钮._521272();
-                    运行按钮._521272();
-                    运行按钮._051405();
+                    重载按钮.TurnOn();
+                    运行按钮.TurnOn();
+                    运行按钮.EnableButton();
                 };
 
                 绑定复位计时器.Tick += (s, e) => {
                     绑定复位计时器.Stop();
 
-                    绑定按钮.BackgroundImage = _740253._812696( "_970287" );
-                    绑定按钮._051405();
+                    绑定按钮.BackgroundImage = ValueFormatter.LoadImage( "_970287" );
+                    绑定按钮.EnableButton();
                 };
                 执行复位计时器.Tick += (s, e) => {
                     执行复位计时器.Stop();
 
-                    执行按钮.BackgroundImage = _740253._812696( "_832984" );
-                    执行按钮._051405();
+                    执行按钮.BackgroundImage = ValueFormatter.LoadImage( "_832984" );
+                    执行按钮.EnableButton();
                 };
 
                 重绘计时器.Tick += (s, e) => {
@@ -812,15 +813,15 @@ namespace till.launcher
 
                     // Restyling the whole text selects it, so the caret position is saved first
                     // and restored afterwards.
-                    int 光标位置 = ((_957385) 代码编辑区)._778433.SelectionStart;
-                    ((_957385) 代码编辑区)._778433.SelectAll();
-                    ((_957385) 代码编辑区)._778433.SelectionFont = _965789._700856;
-                    ((_957385) 代码编辑区)._778433.SelectionColor = _965789._228960;
-                    ((_957385) 代码编辑区)._778433.DeselectAll();
-                    ((_957385) 代码编辑区)._778433.SelectionStart = 光标位置;
-                    ((_957385) 代码编辑区)._778433.Font = _965789._700856;
-                    ((_957385) 代码编辑区)._778433.BackColor = Color.White;
-                    ((_957385) 代码编辑区)._718368 = Color.White;
+                    int 光标位置 = ((RoundedTextPanel) 代码编辑区).Editor.SelectionStart;
+                    ((RoundedTextPanel) 代码编辑区).Editor.SelectAll();
+                    ((RoundedTextPanel) 代码编辑区).Editor.SelectionFont = AppSettings.SymbolFont;
+                    ((RoundedTextPanel) 代码编辑区).Editor.SelectionColor = AppSettings.Brown;
+                    ((RoundedTextPanel) 代码编辑区).Editor.DeselectAll();
+                    ((RoundedTextPanel) 代码编辑区).Editor.SelectionStart = 光标位置;
+                    ((RoundedTextPanel) 代码编辑区).Editor.Font = AppSettings.SymbolFont;
+                    ((RoundedTextPanel) 代码编辑区).Editor.BackColor = Color.White;
+                    ((RoundedTextPanel) 代码编辑区).BackgroundColor = Color.White;
                     代码编辑区.Invalidate();
                     代码编辑区.Focus();
                 };
