@@ -32,8 +32,8 @@ namespace till.runtime
         public static string LogFolder = Path.Combine(DataFolder, AppConstants.StorageFolder);
         public static string CacheFolder = Path.Combine(DataFolder, AppConstants.ModulesFolder);
         public static string PartsFolder = Path.Combine(DataFolder, AppConstants.AnalyseFolder, "p");
-        /// <summary>The folder of the programs; the window's images are in ResourceFile under it.</summary>
-        public static string ProgramFolder = AppDomain.CurrentDomain.BaseDirectory;
+        /// <summary>The folder of the runtime and the programs; the window's images are in ResourceFile under it.</summary>
+        public static string ProgramFolder = Path.GetDirectoryName(typeof(AppSettings).Assembly.Location) + Path.DirectorySeparatorChar;
         public static string ResourceFile = Path.Combine(AppConstants.ResFolder, AppConstants.ResourceFileName);
         /// <summary>The caption before the program's file name in the launcher.</summary>
         public static string FileCaption = "FILE:";

@@ -47,7 +47,7 @@ namespace till.runtime {
                     }
                 }
             }
-            if(reset) {
+            if(reset || !file.Exists) {
                 IsEnabled = true;
                 IsVisible = false;
                 IsLocked = false;
