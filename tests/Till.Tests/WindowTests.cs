@@ -64,7 +64,7 @@ namespace till.tests
         }
 
         [Fact]
-        public void ShowsARunErrorInRed()
+        public void ShowsARunErrorInRedUntilReloaded()
         {
             using (var window = Open("print 'before'\nz 0\nprint 10 / z\n"))
             {
@@ -72,11 +72,16 @@ namespace till.tests
                 string console = window.Do("text console");
                 Assert.Contains("before", console);
                 Assert.Contains("division by zero!", console);
+                window.Do("click reload");
+                Assert.Equal("20f0f0f0", window.Do("wait 20f0f0f0"));
+                // the reload parses and shows the program again, and runs nothing
+                for (int i = 0; i < 100 && (console = window.Do("text console").Trim()) != ""; i++) System.Threading.Thread.Sleep(50);
+                Assert.Equal("", console);
             }
         }
 
         [Fact]
-        public void EditRunSaveAndPaste()
+        public void EditRunSaveExecuteAndPaste()
         {
             string path = Path.Combine(folder, "prog.till");
             using (var window = Open("print 'from file'\n"))
@@ -94,6 +99,8 @@ namespace till.tests
                 window.Do("click edit");
                 window.Do("click run");
                 Assert.Contains("changed on disk", window.Do("waittext console changed on disk"));
+                window.Do("click execute");
+                Assert.Contains("print 'changed on disk'", File.ReadAllText(Path.Combine(home, ".config", "till", "modules", "prog.till")));
             }
         }
 
