@@ -63,7 +63,7 @@ namespace till.runtime {
         /// its message in LastError.
         /// </summary>
         internal void Connect() {
-            if(client.Connected)
+            if(client.Client?.Connected == true)
                 client.Close();
             var attempts = 3;
             var retry = true;
@@ -75,11 +75,11 @@ namespace till.runtime {
                     LastError = ex.Message;
                     retry = false;
                 }
-                if(!client.Connected && --attempts != 0)
+                if(client.Client?.Connected != true && --attempts != 0)
                     Thread.Sleep(100);
                 else break;
             }
-            Connected = client.Connected;
+            Connected = client.Client?.Connected == true;
         }
         internal void Disconnect() {
             if(stream != null)
@@ -100,7 +100,7 @@ namespace till.runtime {
         private ActionResult Send(byte[] data, bool noReply = false) {
             var success = true;
             var result = new ActionResult();
-            Connected = client.Connected;
+            Connected = client.Client?.Connected == true;
             if(AutoConnect || !Connected)
                 Connect();
             if(Connected) {

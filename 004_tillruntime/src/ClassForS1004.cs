@@ -83,6 +83,7 @@ namespace till.runtime {
                         output = text;
                     else if(StringHelper.HasText(text = process.StandardError.ReadToEnd()))
                         output = text;
+                    process.WaitForExit();
                     if(process.HasExited)
                         ExitCode = process.ExitCode;
                 }

@@ -83,7 +83,7 @@ namespace till.runtime
                 }
                 else if (BigInteger.TryParse(text, out BigInteger bigValue))
                     return BigIntScalar(bigValue);
-                else return (double.TryParse(text, out double doubleValue)) ? DoubleScalar(doubleValue) : null;
+                else return (double.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.CurrentCulture, out double doubleValue)) ? DoubleScalar(doubleValue) : null;
             }
         }
 

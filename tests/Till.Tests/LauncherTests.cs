@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.IO;
 using Xunit;
 
@@ -9,15 +8,9 @@ namespace till.tests
     {
         readonly string home = Programs.TempDir();
 
-        (int Code, string Out) Till(string args, string folder) =>
-            Programs.Run("till.exe", args, folder, new Dictionary<string, string> { ["HOME"] = home, ["XDG_CONFIG_HOME"] = Path.Combine(home, ".config") });
+        (int Code, string Out) Till(string args, string folder) => Programs.Till(args, folder, home);
 
-        static string Program(string name, string source)
-        {
-            string folder = Programs.TempDir();
-            File.WriteAllText(Path.Combine(folder, name), source);
-            return folder;
-        }
+        static string Program(string name, string source) => Programs.Folder(name, source);
 
         [Theory]
         [InlineData("")]

@@ -25,6 +25,18 @@ namespace till.tests
             return dir;
         }
 
+        /// <summary>A new folder that holds the file NAME with the text SOURCE.</summary>
+        public static string Folder(string name, string source)
+        {
+            string folder = TempDir();
+            File.WriteAllText(Path.Combine(folder, name), source);
+            return folder;
+        }
+
+        /// <summary>Runs till with the arguments in FOLDER, with HOME as the user's home.</summary>
+        public static (int Code, string Out) Till(string args, string folder, string home) =>
+            Run("till.exe", args, folder, new Dictionary<string, string> { ["HOME"] = home, ["XDG_CONFIG_HOME"] = Path.Combine(home, ".config") });
+
         /// <summary>Runs build/EXE with the arguments; returns the exit code and standard output.</summary>
         public static (int Code, string Out) Run(string exe, string args, string workDir = null, IDictionary<string, string> env = null, int timeoutMs = 120000)
         {
