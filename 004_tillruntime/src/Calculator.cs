@@ -35,7 +35,7 @@ namespace till.runtime
             if (lst.Count > 0)
             {
                 // Seed for a lone operand with no operators left, such as the 12 from 3 * 4.
-                result = lst.First.Value.Magnitude;
+                result = lst.First.Value.Number;
                 for (System.Collections.Generic.LinkedListNode<Token> idx = lst.First.Next; idx != null; idx = idx?.Next)
                 {
                     // Each step collapses one operator with its neighbours, so the order is left

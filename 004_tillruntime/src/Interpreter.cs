@@ -165,9 +165,9 @@ namespace till.runtime
                                     var product = (BigInteger)left.IntValue * right.IntValue;
 
                                     // The product is formed as a BigInteger so it cannot wrap; it
-                                    // is narrowed back to int only when it is no larger than
-                                    // AppSettings.MaxInt, otherwise it is stored as a big integer.
-                                    if (product <= AppSettings.MaxInt)
+                                    // is narrowed back to int only when it fits in an int,
+                                    // otherwise it is stored as a big integer.
+                                    if (product <= AppSettings.MaxInt && product >= int.MinValue)
                                         ScalarFactory.SetIntValue(result, (int)product, true);
                                     else
                                         ScalarFactory.SetBigIntValue(result, product);
@@ -415,7 +415,7 @@ namespace till.runtime
                                 case Phase.Running:
                                     var product = (BigInteger)left.IntValue * right.IntValue;
 
-                                    if (product <= AppSettings.MaxInt)
+                                    if (product <= AppSettings.MaxInt && product >= int.MinValue)
                                         ScalarFactory.SetIntValue(left, (int)product, true);
                                     else
                                         ScalarFactory.SetBigIntValue(left, product);
