@@ -95,7 +95,7 @@ namespace till.tillcmd {
               if(!string.IsNullOrEmpty(ResErr = LauncherProcess.StandardError.ReadToEnd()))
                 ExecMessage = ResErr;
               else
-              if(LauncherProcess.ExitCode != 0)
+              if(LauncherProcess.WaitForExit(int.MaxValue) && LauncherProcess.ExitCode != 0)
                 ExecMessage = LauncherProcess.ExitCode.ToString();
             }
           }

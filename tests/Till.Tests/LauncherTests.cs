@@ -24,6 +24,14 @@ namespace till.tests
         }
 
         [Fact]
+        public void AProgramWithoutOutputPrintsNothing()
+        {
+            var (code, output) = Till("quiet.till", Program("quiet.till", "f n :\n    n\n"));
+            Assert.Equal(0, code);
+            Assert.Equal("", output.Trim());
+        }
+
+        [Fact]
         public void ReportsWhatKeepsAProgramFromRunning()
         {
             string folder = Program("notes.txt", "text");
