@@ -619,7 +619,7 @@ namespace till.runtime
                                 // one followed by ">" stays as part of an arrow. For example "x-1"
                                 // is not split here.
                                 if (ch == "-" && (pos == last || (!int.TryParse(text[pos + 1].ToString(), out _) && text[pos + 1].ToString() != ">"))
-                                    && (!(pos != 0 && text[pos - 1] == '-') || !(text[pos - 1] == '<')))
+                                    && !(pos != 0 && (text[pos - 1] == '-' || text[pos - 1] == '<')))
                                 {
                                     isOperator = true;
                                     if (!(atStart || wasOperator))
@@ -794,9 +794,8 @@ namespace till.runtime
                                     string op = null;
 
                                     // The three-character lookahead needs pos + 3 to be at most
-                                    // last. When the first character has an entry in the
-                                    // three-character table, the two-character merge table is not
-                                    // checked at all.
+                                    // last. When it finds no match, the two-character merge table
+                                    // is checked.
                                     if (!atEnd && OperatorTable.ThreeCharReplacements.ContainsKey(ch) && pos < last - 2)
                                     {
                                         string following = text.Substring(pos + 1, 3);
@@ -806,7 +805,7 @@ namespace till.runtime
                                             op = OperatorTable.ThreeCharReplacements[ch][following];
                                         }
                                     }
-                                    else if (!atEnd && OperatorTable.OperatorMerges.ContainsKey(ch))
+                                    if (!tripled && !atEnd && OperatorTable.OperatorMerges.ContainsKey(ch))
                                     {
                                         c = text[pos + 1];
                                         string nextCh = c.ToString();

@@ -1945,9 +1945,9 @@ namespace till.runtime
 					bool isLast = node.Next == null;
 					bool isFinalParameter = index == last;
 					Expression argument;
-					// A bracketed argument consumes its tokens up to the close bracket, and the
-					// node moves along with it.
-					if (cell.IsOpenParen) argument = CollectTailTokens(ref node);
+					// A bracketed argument other than the final one consumes its tokens up to the
+					// close bracket, and the node moves along with it.
+					if (cell.IsOpenParen && !isFinalParameter) argument = CollectTailTokens(ref node);
 					else if (isLast) argument = cell.ContentOrRef ?? BuildExpressionNoCache(node);
 					else if (isFinalParameter) argument = BuildExpression(node);
 					else argument = cell.ContentOrRef ?? BuildExpressionNoCache(node);
@@ -1977,7 +1977,7 @@ namespace till.runtime
 					bool isLast = node.Next == null;
 					bool isFinalParameter = index == last;
 					Expression argument;
-					if (argumentCell.IsOpenParen) argument = CollectTailTokens(ref node);
+					if (argumentCell.IsOpenParen && !isFinalParameter) argument = CollectTailTokens(ref node);
 					else if (isLast) argument = argumentCell.ContentOrRef ?? BuildExpressionNoCache(node);
 					else if (isFinalParameter) argument = BuildExpression(node);
 					else argument = argumentCell.ContentOrRef ?? BuildExpressionNoCache(node);

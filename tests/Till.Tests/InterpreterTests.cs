@@ -18,8 +18,9 @@ namespace till.tests
         public void Arithmetic() => AssertOut(string.Join("\n",
             "out 7 + 5", "out 7 / 2", "out 6 / 3", "out 2 + 3 * 4", "out 2147483647 + 1",
             "out 123456789012345678901234567890 * 2", "out -65536 * 65536", "out 0.5 + 0.25", "n 10", "n ++ 5", "out n",
-            "y (n) * 2", "out y"),
-            "12", "3.5", "2", "14", "2147483648", "246913578024691357802469135780", "-4294967296", "0.75", "15", "30");
+            "y (n) * 2", "out y", "m 8", "k 2", "out (m + k) * 4", "out (m - k) / 3 + 1", "out math.max (k + 7) m"),
+            "12", "3.5", "2", "14", "2147483648", "246913578024691357802469135780", "-4294967296", "0.75", "15", "30",
+            "40", "3", "9");
 
         [Fact]
         public void StringBuiltins() => AssertOut(string.Join("\n",
@@ -30,8 +31,8 @@ namespace till.tests
         [Fact]
         public void ListAppendIndexAndRemove() => AssertOut(string.Join("\n",
             "nums [10, 20, 30]", "nums -> 40", "out nums 3", "nums 1 25", "first nums ◄", "out first",
-            "nums 0 ◄", "out nums", "out len nums"),
-            "40", "10", "[ 30, 40 ]", "2");
+            "nums 0 ◄", "out nums", "out len nums", "nums->50", "last nums<-", "out last", "nums<-", "out nums"),
+            "40", "10", "[ 30, 40 ]", "2", "30", "[ 50 ]");
 
         [Fact]
         public void MapMembers() => AssertOut(string.Join("\n",
