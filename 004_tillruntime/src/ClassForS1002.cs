@@ -140,7 +140,7 @@ namespace till.runtime {
                     }
                 }
             }
-            result.Success = success;
+            result.Success = success && Connected;
             return result;
         }
     }

@@ -1518,7 +1518,7 @@ namespace till.runtime
 						bool isNullCheck = next.IsDoubleRightArrow;
 						bool hasOperator = isArrow || isPush || isNullCheck;
 						if (next.IsOpenBracket) return new ListReference(list) { Parent = BuildCondition(nextNode) };
-						else if (next.IsBuiltin || next.IsReference || next.IsList || next.IsMap) return new ListReference(list) { Parent = BuildExpression(nextNode) };	//	recursively desugar
+						else if (next.IsBuiltin || next.IsReference || next.IsCommandRef || next.IsList || next.IsMap) return new ListReference(list) { Parent = BuildExpression(nextNode) };	//	recursively desugar
 						else if (next.IsOpenParen) return new ListReference(list) { Parent = CollectTailTokens(ref nextNode) };		//	parenthesis expansion
 						if (!hasSecond)
 						{
@@ -1669,7 +1669,7 @@ namespace till.runtime
 					}
 					else return new RecordReference(map) { Parent = BuildExpression(nextNode) };       //  default new
 				}
-				else if (next.IsBuiltin || next.IsReference || next.IsList || next.IsMap) return new RecordReference(map) { Parent = BuildExpression(nextNode) };
+				else if (next.IsBuiltin || next.IsReference || next.IsCommandRef || next.IsList || next.IsMap) return new RecordReference(map) { Parent = BuildExpression(nextNode) };
 				else if (next.IsOpenParen) return new RecordReference(map) { Parent = CollectTailTokens(ref nextNode) };
 				else if (!hasSecond)
 				{

@@ -29,6 +29,7 @@ namespace till.tests
                     "rows db.all 'SELECT id, name FROM people ORDER BY id'", "out rows",
                     "out db.value 'SELECT COUNT(*) FROM people WHERE id > 1'",
                     "names db.list 'SELECT name FROM people ORDER BY id'", "out names",
+                    "names db.list 'SELECT name FROM people ORDER BY id DESC'", "out names",
                     "out db.execute 'SELEC nonsense'", "out null db.sqlerror",
                     "out db.value 'SELECT name FROM people WHERE id = 1'",
                     "db.disconnect", "out db.connected"));
@@ -36,7 +37,7 @@ namespace till.tests
                 Assert.Equal(0, code);
                 Assert.Equal(string.Join("\n", "true", "true", "true",
                     "[ {", "  id: 1", "  name: 'Ann'", "}, {", "  id: 2", "  name: 'Bob'", "} ]",
-                    "1", "[ 'Ann', 'Bob' ]", "false", "false", "Ann", "false"), output.Replace("\r", "").Trim());
+                    "1", "[ 'Ann', 'Bob' ]", "[ 'Bob', 'Ann' ]", "false", "false", "Ann", "false"), output.Replace("\r", "").Trim());
             }
             finally { server.Kill(); }
         }

@@ -66,10 +66,11 @@ namespace till.tests
         public void ClientTalksToAServerInTheSameProgram()
         {
             int port = FreePort();
-            Assert.Equal("true\ntrue\n{\n  ok: true\n  text: 'PONG'\n  data: [ 80, 79, 78, 71 ]\n}\ntrue\ntrue", Run(string.Join("\n",
+            Assert.Equal("true\ntrue\n{\n  ok: true\n  text: 'PONG'\n  data: [ 80, 79, 78, 71 ]\n}\nPONG\nPING\ntrue\ntrue", Run(string.Join("\n",
                 "srv netserver '127.0.0.1' " + port, "reqbytes [80, 73, 78, 71]", "respbytes [80, 79, 78, 71]",
-                "srv.addcommand reqbytes respbytes", "srv.start", "out srv.started",
+                "srv.addcommand reqbytes respbytes", "srv.addcommand respbytes reqbytes", "srv.start", "out srv.started",
                 "cli netclient '127.0.0.1' " + port, "cli.connect", "out cli.connected", "out cli.sendtext 'PING'",
+                "r {}", "r cli.sendtext 'PING'", "out r 'text'", "r cli.sendtext 'PONG'", "out r 'text'",
                 "cli.disconnect", "cli.connect", "out null cli.neterror", "out cli.connected")));
         }
 
@@ -77,8 +78,9 @@ namespace till.tests
         public void ConnectingToAClosedPortLeavesTheMessageInNeterror()
         {
             string[] lines = Run(string.Join("\n",
-                "cli netclient '127.0.0.1' " + FreePort(), "cli.connect", "out cli.connected", "out null cli.neterror")).Split('\n');
-            Assert.Equal(new[] { "false", "false" }, lines);
+                "cli netclient '127.0.0.1' " + FreePort(), "cli.connect", "out cli.connected", "out null cli.neterror",
+                "r {}", "r cli.sendtext 'PING'", "out r 'ok'")).Split('\n');
+            Assert.Equal(new[] { "false", "false", "false" }, lines);
         }
 
         [Fact]
