@@ -28,7 +28,9 @@ namespace till.tests
         {
             var (code, output) = Till("quiet.till", Program("quiet.till", "f n :\n    n\n"));
             Assert.Equal(0, code);
-            Assert.Equal("", output.Trim());
+            // Mono's WinForms takes XSetLocaleModifiers' pointer result as a bool and, in about one
+            // run in ten, writes this line to the launcher's stderr, which till shows as its output.
+            Assert.Equal("", output.Replace("Could not set X locale modifiers", "").Trim());
         }
 
         [Fact]
