@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Microsoft.Win32;
 using System.Timers;
 
 #pragma warning disable IDE1006
@@ -57,9 +58,10 @@ namespace till.tillenv
                 try
                 {
                     path = Environment.GetEnvironmentVariable("path", envtarget);
-                    // Writing the unchanged machine PATH back tests for write access; without
-                    // admin rights this throws, and the code falls back to the user PATH.
-                    Environment.SetEnvironmentVariable("path", path, envtarget);
+                    // Opening the machine environment key for writing tests for write access
+                    // without changing PATH; without admin rights this throws, and the code falls
+                    // back to the user PATH.
+                    Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\Session Manager\Environment", true)?.Dispose();
                 }
                 catch
                 {
@@ -94,9 +96,10 @@ namespace till.tillenv
                         }
                         else
                         {
-                            // Contains is a plain substring test, so a longer directory that
-                            // starts with the same text also counts as present.
-                            bool ss = path.Contains(sslocation), pt = path.Contains(ttt);
+                            // Each entry is compared whole, so a longer directory that starts with
+                            // the same text does not count as present.
+                            string[] entries = path.Split(';');
+                            bool ss = entries.Contains(sslocation), pt = entries.Contains(ttt);
                             if (ss && pt)
                             {
                                 if (isok2)
