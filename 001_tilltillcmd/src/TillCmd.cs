@@ -87,12 +87,14 @@ namespace till.tillcmd {
         try {
           if((ExecResult = LauncherProcess.Start())) {
             string ResOut;
-            // Stderr is read only when stdout is empty, so at most one of them is shown.
+            // Stderr is read only when stdout is empty, so at most one of them is shown; it is read
+            // alongside, so a launcher that fills its pipe does not block.
+            var ErrRead = LauncherProcess.StandardError.ReadToEndAsync();
             if(!string.IsNullOrEmpty(ResOut = LauncherProcess.StandardOutput.ReadToEnd()))
               ExecMessage = ResOut;
             else {
               string ResErr;
-              if(!string.IsNullOrEmpty(ResErr = LauncherProcess.StandardError.ReadToEnd()))
+              if(!string.IsNullOrEmpty(ResErr = ErrRead.Result))
                 ExecMessage = ResErr;
               else
               if(LauncherProcess.WaitForExit(int.MaxValue) && LauncherProcess.ExitCode != 0)
