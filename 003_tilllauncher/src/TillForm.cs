@@ -313,8 +313,11 @@ namespace till.launcher
                 }, ScriptHost.ScreenLocation.IsEnabled);
 
                 按钮左 += 24;
-                复制按钮 = new ImageButton(按钮左, 按钮行顶, "_986196", (s, e) =>
-                    Clipboard.SetText(StringHelper.NormalizeNewlines(((RoundedTextPanel) 代码编辑区).Content)));
+                复制按钮 = new ImageButton(按钮左, 按钮行顶, "_986196", (s, e) => {
+                    // Clipboard.SetText refuses empty text, so an empty editor copies nothing.
+                    string 文本 = StringHelper.NormalizeNewlines(((RoundedTextPanel) 代码编辑区).Content);
+                    if ( 文本.Length > 0 ) Clipboard.SetText(文本);
+                });
 
                 按钮左 += 24;
                 粘贴按钮 = new ImageButton(按钮左, 按钮行顶, "_502219", (s, e) => {
@@ -359,6 +362,7 @@ namespace till.launcher
                     运行指示灯.Normalize();
                     ScriptHost.StopAll();
                     步骤 = 步骤_载入;
+                    重载中 = false;
                     // In edit mode the editor text is run. Otherwise the file is re-read from
                     // disk, and if that read fails the code falls back to the editor text and
                     // forces edit mode on.
@@ -410,6 +414,7 @@ namespace till.launcher
                         运行指示灯.Normalize();
                         ScriptHost.StopAll();
                         步骤 = 步骤_载入;
+                        重载中 = false;
                         脚本源码 = ((RoundedTextPanel) 代码编辑区).Content;
                         流程计时器.Start();
                     }
@@ -468,6 +473,7 @@ namespace till.launcher
                     ScriptHost.ScreenLocation.IsLocked = 强制;
                     if ( 强制 )
                     {
+                        初始绑定状态 = ScriptHost.ScreenLocation.IsVisible;
                         保持开关.SetState(false);
                         ScriptHost.ScreenLocation.IsVisible = true;
                     }
@@ -565,12 +571,13 @@ namespace till.launcher
 
                     Process 浏览器进程 = new Process();
                     浏览器进程.StartInfo.UseShellExecute = true;
-                    浏览器进程.StartInfo.CreateNoWindow = true; //不显示UI窗口
-                    浏览器进程.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                    浏览器进程.StartInfo.CreateNoWindow = false;
+                    浏览器进程.StartInfo.WindowStyle = ProcessWindowStyle.Normal;
                     浏览器进程.StartInfo.WorkingDirectory = 浏览器目录;
                     浏览器进程.StartInfo.FileName = 浏览器程序;
                     浏览器进程.StartInfo.Arguments = AppConstants.SystemUrl;
                     浏览器进程.Start();
+                    浏览器进程.Dispose();
                 };
 
                 this.AutoSize = false;

@@ -77,6 +77,13 @@ namespace till.tests
                 // the reload parses and shows the program again, and runs nothing
                 for (int i = 0; i < 100 && (console = window.Do("text console").Trim()) != ""; i++) System.Threading.Thread.Sleep(50);
                 Assert.Equal("", console);
+                // a reload that fails to parse does not keep the next run from running
+                window.Do("type x 1\\n^");
+                window.Do("click reload");
+                window.Do("waittext console inappropriate");
+                window.Do("type print 'after'");
+                window.Do("click run");
+                Assert.Contains("after", window.Do("waittext console after"));
             }
         }
 
@@ -101,6 +108,8 @@ namespace till.tests
                 Assert.Contains("changed on disk", window.Do("waittext console changed on disk"));
                 window.Do("click execute");
                 Assert.Contains("print 'changed on disk'", File.ReadAllText(Path.Combine(home, ".config", "till", "modules", "prog.till")));
+                window.Do("type ");
+                Assert.Equal("ok", window.Do("click copy"));
             }
         }
 
