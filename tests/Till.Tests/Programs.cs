@@ -57,13 +57,13 @@ namespace till.tests
             using (var process = Process.Start(info))
             {
                 var stderr = process.StandardError.ReadToEndAsync();
-                string stdout = process.StandardOutput.ReadToEnd();
+                var stdout = process.StandardOutput.ReadToEndAsync();
                 if (!process.WaitForExit(timeoutMs))
                 {
                     process.Kill();
                     throw new TimeoutException(exe + " " + args + " did not end");
                 }
-                return (process.ExitCode, stdout + stderr.Result);
+                return (process.ExitCode, stdout.Result + stderr.Result);
             }
         }
     }
