@@ -7,9 +7,9 @@ namespace till.runtime
         /// </summary>
         internal override Item ResolveSelf() => Interpreter.EvaluateBinary(this);
         /// <summary>
-        /// Only the Target subtree is run against the new owner; Operand is not.
+        /// The node takes the new owner, and the Target subtree is run against it; Operand is not.
         /// </summary>
-        internal override void SetOwner(Sequence owner) => TextRules.ExecuteStatement(Target, owner);
+        internal override void SetOwner(Sequence owner) { base.SetOwner(owner); TextRules.ExecuteStatement(Target, owner); }
         internal Group Kind;
         internal Expression Operand = null;
         internal Expression Target = null;

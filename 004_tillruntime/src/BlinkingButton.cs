@@ -37,6 +37,12 @@ namespace till.runtime
             base.SetState(state);
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing) { blinkTimer.Dispose(); BlinkBrush.Dispose(); }
+            base.Dispose(disposing);
+        }
+
         public virtual void StartBlink()
         {
             // SetState stops the timer, so the timer is started only after the state is set.

@@ -604,7 +604,7 @@ namespace till.runtime
       info.Members.Add("ok" , ScalarFactory.TrueScalar);        // ok
       info.Members.Add("error" , ScalarFactory.EmptyStringScalar);     // error message
       info.Members.Add("type" , ScalarFactory.EmptyStringScalar);      // dir | file
-      info.Members.Add("path" , pathScalar);              // full path
+      info.Members.Add("path" , ScalarFactory.CloneScalarItem(pathScalar));              // full path
       info.Members.Add("filename" , ScalarFactory.EmptyStringScalar);  // filename with extension
       info.Members.Add("name" , ScalarFactory.EmptyStringScalar);      // filename without extension
       info.Members.Add("ext" , ScalarFactory.EmptyStringScalar);       // file extension without dot
@@ -906,10 +906,10 @@ namespace till.runtime
 
     private static Item Section(List<Item> args) // section
     {
-      // start must be an int below the text's length. When the length argument is missing, the
+      // start must be a non-negative int below the text's length. When the length argument is missing, the
       // section runs to the end. A length that runs past the end gives an empty string rather than
       // null: "hello" with 1,3 gives "ell", with 1,9 gives "".
-      if (!(args[0] is Scalar value) || (!((args[1] is Scalar start) && ScalarFactory.IsIntScalar(start))) || (ScalarFactory.ScalarToText(value).Length <= ScalarFactory.ScalarToInt(start))) return null;
+      if (!(args[0] is Scalar value) || (!((args[1] is Scalar start) && ScalarFactory.IsIntScalar(start))) || ScalarFactory.ScalarToInt(start) < 0 || (ScalarFactory.ScalarToText(value).Length <= ScalarFactory.ScalarToInt(start))) return null;
 
       int length = -1;
       Item lengthArg = args[2];
@@ -930,7 +930,7 @@ namespace till.runtime
       GroupItem list = new GroupItem();
 
       if ((args[0] is Scalar value) && (args[1] is Scalar separator))
-        foreach (object part in ScalarFactory.ScalarToText(value).Split(char.Parse(ScalarFactory.ScalarToText(separator))))
+        foreach (object part in ScalarFactory.ScalarToText(value).Split(new[] { ScalarFactory.ScalarToText(separator) }, StringSplitOptions.None))
         {
           string text = part.ToString();
           // Pieces that are empty or only whitespace are dropped, so "a,,b" split on ',' gives
@@ -989,9 +989,9 @@ namespace till.runtime
 
         // Only scalars and lists can be stored; other value types are ignored.
         if (args[1] is Scalar scalarValue)
-          ItemStorage.SetFromVariable(key.StringValue, scalarValue, persist.BoolValue);
+          ItemStorage.SetFromVariable(ScalarFactory.ScalarToText(key), scalarValue, persist.BoolValue);
         else if (args[1] is GroupItem listValue)
-          ItemStorage.SetItem(key.StringValue, listValue, persist.BoolValue);
+          ItemStorage.SetItem(ScalarFactory.ScalarToText(key), listValue, persist.BoolValue);
       }
 
       return null;

@@ -63,8 +63,7 @@ namespace till.runtime {
         /// its message in LastError.
         /// </summary>
         internal void Connect() {
-            if(client.Client?.Connected == true)
-                client.Close();
+            client.Close();
             var attempts = 3;
             var retry = true;
             while(retry) {
@@ -177,6 +176,7 @@ namespace till.runtime {
                 while(true) {
                     try {
                         if(!connected) {
+                            client?.Close();
                             client = listener.AcceptTcpClient();
                             connected = true;
                             stream = client.GetStream();

@@ -68,7 +68,7 @@ namespace till.runtime {
         internal static void Reset() { data.Items.Clear(); Save(); }
         internal static void Load() {
             if(AppTools.TryReadFile(filePath, out var content))
-                data = JsonConvert.DeserializeObject<StorageData>(content);
+                data = JsonConvert.DeserializeObject<StorageData>(content) ?? new StorageData();
         }
         internal static void Save() { AppTools.WriteEncoded(filePath, JsonConvert.SerializeObject(data)); }
         /// <summary>

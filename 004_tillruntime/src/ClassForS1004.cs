@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace till.runtime {
     internal class ModuleBase : Item {
@@ -79,9 +80,11 @@ namespace till.runtime {
                 // Start the process with the info we specified.
                 if(process.Start()) {
                     var text = "";
+                    // Stderr is read alongside, so a child that fills its pipe does not block.
+                    var errors = process.StandardError.ReadToEndAsync();
                     if(StringHelper.HasText(text = process.StandardOutput.ReadToEnd()))
                         output = text;
-                    else if(StringHelper.HasText(text = process.StandardError.ReadToEnd()))
+                    else if(StringHelper.HasText(text = errors.Result))
                         output = text;
                     process.WaitForExit();
                     if(process.HasExited)
@@ -116,11 +119,12 @@ namespace till.runtime {
             return arguments.TrimEnd();
         }
         /// <summary>
-        /// Embedded double quotes are escaped with a backslash, and null becomes an empty quoted
-        /// argument. For example, a"b becomes "a\"b".
+        /// Embedded double quotes are escaped with a backslash, backslashes before a quote or at the
+        /// end are doubled, and null becomes an empty quoted argument. For example, a"b becomes
+        /// "a\"b" and a\ becomes "a\\".
         /// </summary>
         private static string Quote(string text) {
-            return "\"" + (text ?? "").Replace("\"", "\\\"") + "\"";
+            return "\"" + Regex.Replace(Regex.Replace(text ?? "", @"(\\*)""", @"$1$1\"""), @"(\\+)$", "$1$1") + "\"";
         }
     }
     internal class ValueHolder : ModuleBase {

@@ -137,7 +137,7 @@ namespace till.runtime
                 inputTimer.Stop();
 
             if (till.runtime.ScriptHost.NetworkEnabled)
-                promptTimer.Stop();
+                networkTimer.Stop();
         }
 
         public void ResumeInput()

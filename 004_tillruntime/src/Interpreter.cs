@@ -346,8 +346,8 @@ namespace till.runtime
                         {
                             if (ScalarFactory.IsIntScalar(left))
                             {
-                                if (left.IntValue < AppSettings.MaxInt) left.IntValue--;
-                                else ScalarFactory.SetBigIntValue(left, (BigInteger)AppSettings.MaxInt - 1);
+                                if (left.IntValue > int.MinValue) left.IntValue--;
+                                else ScalarFactory.SetBigIntValue(left, (BigInteger)int.MinValue - 1);
                             }
                             else if (ScalarFactory.IsBigIntScalar(left)) left.BigIntValue -= 1;
                             else if (ScalarFactory.IsDoubleScalar(left)) left.DoubleValue--;
@@ -950,12 +950,12 @@ namespace till.runtime
 
                         case GroupItem group:
                             ListFactory.ReplaceItems(
-                                node.Value as GroupItem, group.Children, true);
+                                SymbolTable.ItemsById[valueId] as GroupItem, group.Children, true);
                             result = loop.ResolveSelf();
                             // List values are copied back after the body runs, so changes made
                             // through the loop variable reach the object's entry.
                             ListFactory.ReplaceItems(group, (
-                                node.Value as GroupItem).Children, true);
+                                SymbolTable.ItemsById[valueId] as GroupItem).Children, true);
                             break;
                     }
                 }
@@ -994,8 +994,7 @@ namespace till.runtime
                             if (SymbolTable.ItemsById[slot.Id] is Scalar target)
                             {
                                 ScalarFactory.CopyScalarValue(target, value);
-                                child.Owner3.Members.Add(
-                                    slot.Name, target);
+                                child.Owner3.Members[slot.Name] = target;
                             }
                         });
 
@@ -1043,7 +1042,7 @@ namespace till.runtime
             && hasValue && key != null && source.Members.ContainsKey(key)
             )
             {
-                var existing = node.Owner2.Members[key];
+                var existing = source.Members[key];
                 if (existing is MapValue existingMap)
                 {
                     MapMerger.MergeEntries(node.Owner2, existingMap.Members, true);

@@ -172,7 +172,7 @@ namespace till.runtime {
             throw ScriptException.CreateModuleNotFoundError(path);
         }
         internal static bool EnsureDirectory(string path, bool recreate = false) {
-            bool success = false;
+            bool success = true;
             if (recreate && !DeleteDirectory(path)) return false;
             if (!Directory.Exists(path)) {
                 try {
@@ -465,7 +465,7 @@ namespace till.runtime {
                 (ScriptHost.ScriptSuffix == "" ? "false" : "true") +
                 template;
             FileHelper.WriteAllText(sourcePath, source);
-            var compiler = new System.Diagnostics.Process() {
+            using var compiler = new System.Diagnostics.Process() {
                 StartInfo = new System.Diagnostics.ProcessStartInfo() {
                     UseShellExecute = false, CreateNoWindow = true, WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden, RedirectStandardOutput = true, RedirectStandardError = true,
                     FileName = binFolder + AppConstants.CscPath + ".exe", Arguments = AppConstants.CompilerFlags + AppConstants.OutFlag
@@ -490,7 +490,7 @@ namespace till.runtime {
                     // treating the build as failed.
                     int retries = 30;
                     while (--retries >= 0 && !File.Exists(exePath)) System.Threading.Thread.Sleep(100);
-                    success = retries > 0;
+                    success = retries >= 0;
                 }
             }
 

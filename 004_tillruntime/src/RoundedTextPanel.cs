@@ -60,9 +60,9 @@ namespace till.runtime
         /// </summary>
         void DrawRoundedRectangle(int x, int y, int width, int height, int radius)
         {
-            var graphics = CreateGraphics();
-            var pen = new Pen(borderColor);
-            Brush brush = new SolidBrush(BackgroundColor);
+            using var graphics = CreateGraphics();
+            using var pen = new Pen(borderColor);
+            using Brush brush = new SolidBrush(BackgroundColor);
             int diameter = 2 * radius;
             graphics.FillRectangle(brush, x + radius, y + radius, width - diameter, height - diameter);
             graphics.FillPie(brush, x, y, diameter, diameter, 180, 90);

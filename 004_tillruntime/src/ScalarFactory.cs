@@ -57,10 +57,9 @@ namespace till.runtime
                 return IntScalar(intValue);
             else
             {
-                // The exponent form is always treated as whole. A mantissa with more fractional
-                // digits than the exponent gives a negative zero count, and the resulting value is
-                // scaled differently from the text.
-                if (text.Contains("E+"))
+                // The exponent form is treated as whole when it is a number; a mantissa with more
+                // fractional digits than the exponent keeps its fraction as a double.
+                if (text.Contains("E+") && double.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double exponentValue))
                 {
                     int exponentIndex = text.IndexOf("E");
                     string digits = text.Remove(exponentIndex);
@@ -70,6 +69,7 @@ namespace till.runtime
                     if (dotIndex >= 0)
                     {
                         digits = digits.Remove(dotIndex) + digits.Substring(dotIndex + 1);
+                        if (exponent < digits.Length - dotIndex) return DoubleScalar(exponentValue);
                         for (int count = exponent - digits.Length + dotIndex, i = 0; i < count; i++)
                             digits += "0";
                     }
@@ -333,8 +333,9 @@ namespace till.runtime
             else if (IsDoubleScalar(scalar))
             {
                 double doubleValue = scalar.DoubleValue;
-                // This BigInteger constructor throws OverflowException for NaN or infinity, so the
-                // Try method can still throw.
+                // This BigInteger constructor throws OverflowException for NaN or infinity, so those
+                // fail here.
+                if (double.IsNaN(doubleValue) || double.IsInfinity(doubleValue)) return false;
                 BigInteger floored = new BigInteger(Math.Floor(doubleValue));
                 r = floored;
                 return true;

@@ -111,7 +111,7 @@ namespace till.runtime
                                 Lines.AddLast(new Clause(line, "ᐤ", 2) { IsConstant = true });
                             else special = false;
                         }
-                        else if (special = (tline.Length == 2))
+                        else if (special = (tline.Length == 2 || tline == "⇧"))
                         {
                             if (tline == "✖✖" || tline == "%%")
                             {
@@ -303,7 +303,7 @@ namespace till.runtime
                 {
                     // The included file goes only through the tokenising and definition passes.
                     // Reference expansion and keyword binding happen once over the merged lines.
-                    ScriptCompiler included = new ScriptCompiler(source, fileName);
+                    ScriptCompiler included = new ScriptCompiler(source, fileName) { loadedFiles = loadedFiles };
 
                     included.SplitPlusOperators();
                     included.SplitMinusOperators();

@@ -18,8 +18,9 @@ namespace till.runtime {
             return connection != null && connection.State == ConnectionState.Open;
         }
         internal void Connect() {
-            // Cleared first, so a failed constructor leaves connection null. If Open fails, the
-            // connection object is kept but IsOpen reports false.
+            // Closed and cleared first, so a failed constructor leaves connection null. If Open
+            // fails, the connection object is kept but IsOpen reports false.
+            connection?.Dispose();
             connection = null;
             ErrorMessage = "";
             try {
@@ -66,7 +67,7 @@ namespace till.runtime {
             var command = new SqlCommand(query, connection);
             ErrorMessage = "";
             try {
-                var executed = command.ExecuteReader();
+                using var executed = command.ExecuteReader();
                 if(executed is SqlDataReader) {
                     var reader = executed as SqlDataReader;
                     var fieldCount = reader.FieldCount;
@@ -132,7 +133,7 @@ namespace till.runtime {
             var command = new SqlCommand(query, connection);
             ErrorMessage = "";
             try {
-                var executed = command.ExecuteReader();
+                using var executed = command.ExecuteReader();
                 if(executed is SqlDataReader) {
                     var reader = executed as SqlDataReader;
                     var fieldCount = reader.FieldCount;

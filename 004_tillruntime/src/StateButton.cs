@@ -34,9 +34,13 @@ namespace till.runtime
             BackColor = Color.Transparent;
             Location = new Point(x, y);
             ClientSize = new Size(width, height);
-            // A Graphics kept from construction is used to paint the fill; it is not e.Graphics,
-            // so paint clipping is ignored.
             Canvas = CreateGraphics();
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing) Canvas.Dispose();
+            base.Dispose(disposing);
         }
 
         protected override void OnPaint(PaintEventArgs e)
@@ -47,7 +51,7 @@ namespace till.runtime
 
             if (!BlinkVisible) return;
             // The fill leaves a 2-pixel border: a 40x24 image gives a 36x20 fill at (2,2).
-            Canvas.FillRectangle(CurrentBrush, 2, 2, InnerWidth, InnerHeight);
+            e.Graphics.FillRectangle(CurrentBrush, 2, 2, InnerWidth, InnerHeight);
         }
 
         protected virtual void SetState(Alignment state)

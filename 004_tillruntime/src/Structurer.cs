@@ -1162,12 +1162,15 @@ namespace till.runtime
 								index++;
 							}
 							// Once every parameter is typed the function is marked public, which
-							// stops later passes from typing or descending into it again; this
-							// guard also keeps mutual recursion from looping forever.
-							if (typed == count) symbol.IsPublic = true;         //  typify check!
+							// stops later passes from typing or descending into it again. While
+							// its body is walked it counts as public too, so a recursive call
+							// that cannot be typed yet does not loop forever.
+							bool allFixed = typed == count;
+							symbol.IsPublic = true;         //  typify check!
 							// Calls inside the body are typed with the kinds just fixed, so typing
 							// spreads through the call graph.
 							DumpTypifyData(symbol.Body.SubClauses.First);              //  pass it through the function!
+							symbol.IsPublic = allFixed;
 						}
 					}
 					// The argument walk may have run off the end of the line; stop scanning this

@@ -7,8 +7,8 @@ namespace till.runtime
     internal class SyntaxPatterns
     {
         /// <summary>
-        /// Escapes only the characters in RegexSpecialChars; other regex metacharacters in a
-        /// literal pass through unescaped.
+        /// Escapes the regex metacharacters in RegexSpecialChars; the closing brackets ] and } need
+        /// no escape outside a class.
         /// </summary>
         internal static string EscapeLiteral(string literal)
         {
@@ -48,7 +48,7 @@ namespace till.runtime
             return new Regex(@"\." + word + "(?=\\s)");
         }
 
-        internal static string RegexSpecialChars = ".{[()+?";
+        internal static string RegexSpecialChars = ".{[()+?*|\\^$";
         public static Regex LineBreakPattern = new Regex("(?<!\\r)\\n");
         /// <summary>
         /// Multiline mode makes ^ and $ work per line, so a line starting with ≡ or ! after any

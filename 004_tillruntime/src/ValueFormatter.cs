@@ -106,7 +106,7 @@ namespace till.runtime
             StringBuilder builder = new StringBuilder();
             builder.Append(StringHelper.HasText(map.Name) ? map.Name + ": " : "");
 
-            builder.AppendLine("{");
+            builder.Append("{ ");
             int count = map.Members.Count, position = 0;
             foreach (KeyValuePair<string, Item> member in map.Members)
             {

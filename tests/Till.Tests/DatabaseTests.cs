@@ -30,6 +30,7 @@ namespace till.tests
                     "out db.value 'SELECT COUNT(*) FROM people WHERE id > 1'",
                     "names db.list 'SELECT name FROM people ORDER BY id'", "out names",
                     "names db.list 'SELECT name FROM people ORDER BY id DESC'", "out names",
+                    "twice db.all 'SELECT id, id FROM people'",
                     "out db.execute 'SELEC nonsense'", "out null db.sqlerror",
                     "out db.value 'SELECT name FROM people WHERE id = 1'",
                     "db.disconnect", "out db.connected"));

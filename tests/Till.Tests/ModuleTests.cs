@@ -37,16 +37,20 @@ namespace till.tests
             Assert.Equal("1", Run(source, folder));
             Assert.Equal("2", Run(source, folder));
             Assert.Equal("false", Run("storage.unset 'counter'\nout storage.exists 'counter'", folder));
+            // an empty store file, as an interrupted write leaves it, counts as an empty store
+            File.WriteAllText(Assert.Single(Directory.GetFiles(Path.Combine(home, ".config", "till", "storage"))), "");
+            Assert.Equal("1", Run(source, folder));
         }
 
         [Fact]
         public void FilesAreWrittenAppendedListedAndRead()
         {
             string folder = Programs.TempDir();
-            Assert.Equal("one\ntwo\n2\n.txt\ntrue\nfalse", Run(string.Join("\n",
+            Assert.Equal("one\ntwo\n2\n.txt\ntrue\nfalse\ndata/a.txt", Run(string.Join("\n",
                 "io.write 'data/'", "io.write 'data/a.txt' 'one'", "io.append 'data/a.txt' newline + 'two'",
                 "io.copy 'data/a.txt' 'data/b.txt'", "out io.read 'data/b.txt'", "files io.files 'data/'", "out len files",
-                "out io.ext 'data/a.txt'", "out io.delete 'data/b.txt'", "out io.exists 'data/b.txt'"), folder));
+                "out io.ext 'data/a.txt'", "out io.delete 'data/b.txt'", "out io.exists 'data/b.txt'",
+                "p 'data/a.txt'", "info io.info p", "out p"), folder));
             Assert.Equal("one\r\ntwo", File.ReadAllText(Path.Combine(folder, "data", "a.txt")));
         }
 
@@ -59,8 +63,11 @@ namespace till.tests
         }
 
         [Fact]
-        public void ProcessRunReturnsTheOutputAndExitCode() => Assert.Equal("hi\n\n3", Run(string.Join("\n",
-            "commands ['-c', 'echo hi; exit 3']", "p process 'sh' commands", "out p.run", "out p.exitcode")));
+        public void ProcessRunReturnsTheOutputAndExitCode() => Assert.Equal("hi\n\n3\nend\n\na\\", Run(string.Join("\n",
+            "commands ['-c', 'echo hi; exit 3']", "p process 'sh' commands", "out p.run", "out p.exitcode",
+            // much on stderr before stdout closes, and an argument that ends with a backslash
+            "loud ['-c', 'yes x | head -c 200000 >&2; echo end']", "l process 'sh' loud", "out l.run",
+            "dir ['-c', 'echo $0', 'a\\']", "d process 'sh' dir", "out d.run")));
 
         [Fact]
         public void ClientTalksToAServerInTheSameProgram()

@@ -30,10 +30,12 @@ namespace till.tests
         public void IncludesAModuleFile()
         {
             string folder = Programs.TempDir();
-            File.WriteAllText(Path.Combine(folder, "lib.till"), "twice v :\n    v * 2\n");
+            File.WriteAllText(Path.Combine(folder, "lib.till"), "#mod lib2\ntwice v :\n    v * 2\n");
+            File.WriteAllText(Path.Combine(folder, "lib2.till"), "#mod lib\nthrice v :\n    v * 3\n");
             var result = Runtime.Compile("#mod lib\nout twice 21", "main", folder);
             Assert.True(result.Compiled, result.Error);
             Assert.Contains("twice", SymbolTable.Executor.Scopes.Keys);
+            Assert.Contains("thrice", SymbolTable.Executor.Scopes.Keys);
             Assert.IsType<Scope>(((FunctionCall)SymbolTable.Executor.Items.Single()).Arguments[0]);
         }
 
