@@ -19,9 +19,9 @@ namespace till.tests
             "out 7 + 5", "out 7 / 2", "out 6 / 3", "out 2 + 3 * 4", "out 2147483647 + 1",
             "out 123456789012345678901234567890 * 2", "out -65536 * 65536", "out 0.5 + 0.25", "n 10", "n ++ 5", "out n",
             "y (n) * 2", "out y", "m 8", "k 2", "out (m + k) * 4", "out (m - k) / 3 + 1", "out math.max (k + 7) m",
-            "out number.of '1.25E+1'", "out null number.of 'HE+LLO'"),
+            "out number.of '1.25E+1'", "out null number.of 'HE+LLO'", "p -65536", "p ** 65536", "out p"),
             "12", "3.5", "2", "14", "2147483648", "246913578024691357802469135780", "-4294967296", "0.75", "15", "30",
-            "40", "3", "9", "12.5", "true");
+            "40", "3", "9", "12.5", "true", "-4294967296");
 
         [Fact]
         public void StringBuiltins() => AssertOut(string.Join("\n",
