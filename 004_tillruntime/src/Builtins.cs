@@ -906,9 +906,9 @@ namespace till.runtime
 
     private static Item Section(List<Item> args) // section
     {
-      // start must be a non-negative int below the text's length. When the length argument is missing, the
-      // section runs to the end. A length that runs past the end gives an empty string rather than
-      // null: "hello" with 1,3 gives "ell", with 1,9 gives "".
+      // start must be a non-negative int below the text's length. When the length argument is
+      // missing, the section runs to the end. A length that runs past the end gives an empty string
+      // rather than null: "hello" with 1,3 gives "ell", with 1,9 gives "".
       if (!(args[0] is Scalar value) || (!((args[1] is Scalar start) && ScalarFactory.IsIntScalar(start))) || ScalarFactory.ScalarToInt(start) < 0 || (ScalarFactory.ScalarToText(value).Length <= ScalarFactory.ScalarToInt(start))) return null;
 
       int length = -1;
