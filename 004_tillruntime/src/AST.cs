@@ -26,12 +26,12 @@ namespace till.runtime {
         internal override Item ResolveSelf() { return Interpreter.EvaluatePropertySet(this); }
     }
     internal class ExpressionNode : Expression {
-        internal MapValue Owner2;
+        internal MapValue Map;
         internal string Text;
         internal Expression Source;
         internal bool IsLiteral = false;
         internal bool IsReference = false;
-        internal ExpressionNode(MapValue owner) { Owner2 = owner; }
+        internal ExpressionNode(MapValue owner) { Map = owner; }
         /// <summary>
         /// Literal nodes return the text captured at Bind time. Otherwise Source is resolved on
         /// each call, and a non-scalar result gives an empty string.
@@ -61,7 +61,7 @@ namespace till.runtime {
         /// A null Items list also counts as empty.
         /// </summary>
         internal void UpdateEmpty() { IsEmpty = Items == null || Items.Count == 0; }
-        internal MapValue Owner3;
+        internal MapValue Map;
         internal List<SymbolSlot> Items = new List<SymbolSlot>();
         internal bool IsEmpty = true;
         internal override Item ResolveSelf() { return Interpreter.EvaluateObjectClear(this); }

@@ -870,11 +870,11 @@ namespace till.runtime
       // The position must lie inside the text (0 to length-1), so inserting at the very end
       // returns null. The value and insertion are compared against one scalar type, the position
       // against another.
-      return (args[0] is Scalar value && value.ScalarType == Phase.Starting &&
-        args[1] is Scalar position && position.ScalarType == Phase.Running &&
+      return (args[0] is Scalar value && value.ScalarType == Phase.String &&
+        args[1] is Scalar position && position.ScalarType == Phase.Int &&
         ScalarFactory.ScalarToInt(position) >= 0 && 
         ScalarFactory.ScalarToInt(position) < ScalarFactory.ScalarToText(value).Length &&
-        args[2] is Scalar insertion && insertion.ScalarType == Phase.Starting
+        args[2] is Scalar insertion && insertion.ScalarType == Phase.String
       ) ? ScalarFactory.StringScalar(ScalarFactory.ScalarToText(value).Insert(ScalarFactory.ScalarToInt(position), ScalarFactory.ScalarToText(insertion))) : null;
     }
 
@@ -1018,23 +1018,23 @@ namespace till.runtime
           // entry would match.
           if (!(entry is Scalar candidate)) return (Item) ScalarFactory.FalseScalar;
 
-          if (needle.ScalarType == Phase.Starting)
+          if (needle.ScalarType == Phase.String)
           {
             if (ScalarFactory.ScalarToText(candidate) == ScalarFactory.ScalarToText(needle)) return (Item) ScalarFactory.TrueScalar;
           }
-          else if (needle.ScalarType == Phase.Running)
+          else if (needle.ScalarType == Phase.Int)
           {
             if (ScalarFactory.TryScalarToInt(candidate, out int intValue) && intValue == ScalarFactory.ScalarToInt(needle)) return (Item) ScalarFactory.TrueScalar;
           }
-          else if (needle.ScalarType == Phase.Pausing)
+          else if (needle.ScalarType == Phase.BigInt)
           {
             if (ScalarFactory.TryScalarToBigInt(candidate, out BigInteger bigValue) && bigValue == ScalarFactory.ScalarToBigInt(needle)) return (Item) ScalarFactory.TrueScalar;
           }
-          else if (needle.ScalarType == Phase.Stopping)
+          else if (needle.ScalarType == Phase.Double)
           {
             if (ScalarFactory.TryScalarToDouble(candidate, out double doubleValue) && doubleValue == ScalarFactory.ScalarToDouble(needle)) return (Item) ScalarFactory.TrueScalar;
           }
-          else if (needle.ScalarType == Phase.Finished)
+          else if (needle.ScalarType == Phase.Bool)
           {
             // For this type, items match by truthiness, so any two truthy values count as equal.
             if (ScalarFactory.ScalarIsTruthy(candidate) == ScalarFactory.ScalarIsTruthy(needle)) return (Item) ScalarFactory.TrueScalar;

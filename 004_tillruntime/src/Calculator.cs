@@ -17,7 +17,7 @@ namespace till.runtime
             System.Collections.Generic.LinkedList<Token> lst = CopyTokens();
             // first, 'multiplication' and 'division'
             for (System.Collections.Generic.LinkedListNode<Token> idx = lst.First.Next; idx != null; idx = idx?.Next)
-                if (idx.Value.Operator == Group.Slot3 || idx.Value.Operator == Group.Slot4)
+                if (idx.Value.Operator == Group.Multiply || idx.Value.Operator == Group.Divide)
                 {
                     // Operators sit at odd positions; the result replaces the operator token, then
                     // both neighbours are removed. Example: 2 + 3 * 4 becomes 2 + 12.
@@ -48,8 +48,8 @@ namespace till.runtime
                     lst.Remove(idx.Next);
                 }
             }
-            // The one surviving token is reset to Slot0 so it no longer reads as an operator.
-            lst.First.Value.Operator = Group.Slot0;
+            // The one surviving token is reset to None so it no longer reads as an operator.
+            lst.First.Value.Operator = Group.None;
             return Result = result;
         }
         internal System.Collections.Generic.LinkedList<Token> CopyTokens()

@@ -10,7 +10,7 @@ namespace till.runtime
 
     /// <summary>
     /// Compares two values: numbers by value, texts by ordinal order, booleans for equality.
-    /// With no operator (Zone0) the values are tested for equality.
+    /// With no operator (ALSO) the values are tested for equality.
     /// </summary>
     internal class CompareExpression : Condition
     {
@@ -32,15 +32,15 @@ namespace till.runtime
             else if (ScalarFactory.IsStringScalar(left) && ScalarFactory.IsStringScalar(right))
                 order = string.CompareOrdinal(left.StringValue, right.StringValue);
             else if (ScalarFactory.IsBoolScalar(left) && ScalarFactory.IsBoolScalar(right))
-                return (Operator == Pane.Zone3 || Operator == Pane.Zone0) && left.BoolValue == right.BoolValue;
+                return (Operator == Pane.Equal || Operator == Pane.ALSO) && left.BoolValue == right.BoolValue;
             else return false;
 
             switch (Operator)
             {
-                case Pane.Zone1: return order > 0;
-                case Pane.Zone2: return order >= 0;
-                case Pane.Zone4: return order <= 0;
-                case Pane.Zone5: return order < 0;
+                case Pane.Greater: return order > 0;
+                case Pane.GreaterOrEqual: return order >= 0;
+                case Pane.LessOrEqual: return order <= 0;
+                case Pane.Less: return order < 0;
                 default: return order == 0;
             }
         }

@@ -89,7 +89,7 @@ namespace till.runtime {
         internal double PopNumber() { return IsDeferred ? FrameStack.Pop().Calculate() : RootFrame.Calculate(); }
         /// <summary>
         /// Concatenates computed numbers and scalar references into text. Tokens with operator
-        /// Slot1 are skipped. Any other operator, or a reference that does not resolve to a Scalar,
+        /// Add are skipped. Any other operator, or a reference that does not resolve to a Scalar,
         /// makes the result false and leaves text partly built.
         /// </summary>
         internal bool TryBuildString(Calculator calculator, out string text) {
@@ -106,7 +106,7 @@ namespace till.runtime {
                         break;
                     }
                 }
-                else if(token.Operator != Group.Slot1) {
+                else if(token.Operator != Group.Add) {
                     built = false;
                     break;
                 }

@@ -6,7 +6,7 @@ namespace till.runtime
         /// Resolution goes through Interpreter.EvaluateListAppend.
         /// </summary>
         internal override Item ResolveSelf() => Interpreter.EvaluateListAppend(this);
-        internal GroupItem Owner5 = null;
+        internal GroupItem List = null;
         internal System.Collections.Generic.List<Item> ParameterTypes;
         internal bool IsEnabled = true;
         internal bool IsGenerator = false, IsReturning = false;

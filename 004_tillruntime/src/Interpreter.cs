@@ -35,8 +35,8 @@ namespace till.runtime
 
 
         /// <summary>
-        /// Evaluates a binary or compound operator. The operator is chosen by node.Kind: Slot1 to
-        /// Slot4 build and return a new scalar, while Slot5 to Slot8 write the result into the left
+        /// Evaluates a binary or compound operator. The operator is chosen by node.Kind: Add to
+        /// Divide build and return a new scalar, while AddInPlace to DivideInPlace write the result into the left
         /// scalar and return that same object. Returns null when the left side is not a scalar or
         /// no rule matches the operand types.
         /// </summary>
@@ -54,7 +54,7 @@ namespace till.runtime
 
                 switch (node.Kind)
                 {
-                    case Group.Slot1:
+                    case Group.Add:
                         if (right != null)
                         {
                             // Same-type operands are handled by type; mixed types fall through to
@@ -64,10 +64,10 @@ namespace till.runtime
                             {
                                 switch (left.ScalarType)
                                 {
-                                    case Phase.Starting:
+                                    case Phase.String:
                                         return ScalarFactory.StringScalar(left.StringValue + right.StringValue);
 
-                                    case Phase.Running:
+                                    case Phase.Int:
                                         // Adds in int only when both operands report IsSmallInt;
                                         // otherwise the sum is widened to BigInteger first so it
                                         // cannot wrap.
@@ -77,13 +77,13 @@ namespace till.runtime
                                             return ScalarFactory.BigIntScalar((BigInteger)left.IntValue
                                                                 + right.IntValue);
 
-                                    case Phase.Pausing:
+                                    case Phase.BigInt:
                                         return ScalarFactory.BigIntScalar(left.BigIntValue + right.BigIntValue);
 
-                                    case Phase.Finished:
+                                    case Phase.Bool:
                                         return ScalarFactory.BoolScalar(left.BoolValue || right.BoolValue);
 
-                                    case Phase.Stopping:
+                                    case Phase.Double:
                                         return ScalarFactory.DoubleScalar(left.DoubleValue + right.DoubleValue);
                                 }
                             }
@@ -113,29 +113,29 @@ namespace till.runtime
                             return ScalarFactory.StringScalar(ItemChecks.ItemToText(leftItem) + ValueFormatter.DescribeNested(rightItem));
                         break;
 
-                    case Group.Slot2:
+                    case Group.Subtract:
                         if (right == null) break;
 
                         if (left.ScalarType == right.ScalarType)
                         {
                             switch (left.ScalarType)
                             {
-                                case Phase.Running:
+                                case Phase.Int:
                                     if (left.IsSmallInt && right.IsSmallInt)
                                         return ScalarFactory.IntScalar(left.IntValue - right.IntValue);
                                     else
                                         return ScalarFactory.BigIntScalar((BigInteger)left.IntValue
                                                             - right.IntValue);
 
-                                case Phase.Pausing:
+                                case Phase.BigInt:
                                     return ScalarFactory.BigIntScalar(left.BigIntValue - right.BigIntValue);
 
-                                case Phase.Finished:
+                                case Phase.Bool:
                                     // For true/false values this operator evaluates left ||
                                     // !right.
                                     return ScalarFactory.BoolScalar(left.BoolValue || !right.BoolValue);
 
-                                case Phase.Stopping:
+                                case Phase.Double:
                                     return ScalarFactory.DoubleScalar(left.DoubleValue - right.DoubleValue);
                             }
                         }
@@ -153,14 +153,14 @@ namespace till.runtime
                         }
                         break;
 
-                    case Group.Slot3:
+                    case Group.Multiply:
                         if (right == null) break;
 
                         if (left.ScalarType == right.ScalarType)
                         {
                             switch (left.ScalarType)
                             {
-                                case Phase.Running:
+                                case Phase.Int:
                                     var result = new Scalar();
                                     var product = (BigInteger)left.IntValue * right.IntValue;
 
@@ -174,14 +174,14 @@ namespace till.runtime
 
                                     return result;
 
-                                case Phase.Pausing:
+                                case Phase.BigInt:
                                     return ScalarFactory.BigIntScalar(left.BigIntValue * right.BigIntValue);
 
-                                case Phase.Finished:
+                                case Phase.Bool:
                                     // For true/false values multiplication acts as logical AND.
                                     return ScalarFactory.BoolScalar(left.BoolValue && right.BoolValue);
 
-                                case Phase.Stopping:
+                                case Phase.Double:
                                     return ScalarFactory.DoubleScalar(left.DoubleValue * right.DoubleValue);
                             }
                         }
@@ -199,7 +199,7 @@ namespace till.runtime
                         }
                         break;
 
-                    case Group.Slot4:
+                    case Group.Divide:
                         // Division rejects a missing divisor outright instead of returning null.
                         if (right == null)
                             throw ScriptException.CreateVariableError("division by null variable!", right);
@@ -208,7 +208,7 @@ namespace till.runtime
                         {
                             switch (left.ScalarType)
                             {
-                                case Phase.Running:
+                                case Phase.Int:
                                     if (right.IntValue == 0)
                                         throw ScriptException.CreateVariableError("division by zero!", right);
                                     else
@@ -224,7 +224,7 @@ namespace till.runtime
                                                                     / ScalarFactory.ScalarToDouble(right));
                                     }
 
-                                case Phase.Pausing:
+                                case Phase.BigInt:
                                     if (right.BigIntValue == 0L)
                                         throw ScriptException.CreateVariableError("division by zero!", right);
                                     else
@@ -240,11 +240,11 @@ namespace till.runtime
                                                                  / ScalarFactory.ScalarToDouble(right));
                                     }
 
-                                case Phase.Finished:
+                                case Phase.Bool:
                                     // For true/false values division evaluates left && !right.
                                     return ScalarFactory.BoolScalar(left.BoolValue && !right.BoolValue);
 
-                                case Phase.Stopping:
+                                case Phase.Double:
                                     // A double divisor of exactly zero raises a script error
                                     // rather than producing infinity or NaN.
                                     if (right.DoubleValue == 0f)
@@ -266,7 +266,7 @@ namespace till.runtime
 
                     // Compound addition. With no right operand this is an increment of the left
                     // scalar; text and true/false values are left unchanged in that case.
-                    case Group.Slot5:
+                    case Group.AddInPlace:
                         if (right == null)
                         {
                             if (ScalarFactory.IsIntScalar(left))
@@ -284,11 +284,11 @@ namespace till.runtime
                         {
                             switch (left.ScalarType)
                             {
-                                case Phase.Starting:
+                                case Phase.String:
                                     left.StringValue += right.StringValue;
                                     break;
 
-                                case Phase.Running:
+                                case Phase.Int:
                                     // Same widening rule as plain addition, but the result is
                                     // written into the left scalar, which may change its type to
                                     // big integer.
@@ -298,15 +298,15 @@ namespace till.runtime
                                         ScalarFactory.SetBigIntValue(left, (BigInteger)left.IntValue + right.IntValue);
                                     break;
 
-                                case Phase.Pausing:
+                                case Phase.BigInt:
                                     left.BigIntValue += right.BigIntValue;
                                     break;
 
-                                case Phase.Finished:
+                                case Phase.Bool:
                                     left.BoolValue = left.BoolValue || right.BoolValue;
                                     break;
 
-                                case Phase.Stopping:
+                                case Phase.Double:
                                     left.DoubleValue += right.DoubleValue;
                                     break;
                             }
@@ -341,7 +341,7 @@ namespace till.runtime
                         return left;
 
                     // Compound subtraction; with no right operand this decrements the left scalar.
-                    case Group.Slot6:
+                    case Group.SubtractInPlace:
                         if (right == null)
                         {
                             if (ScalarFactory.IsIntScalar(left))
@@ -356,22 +356,22 @@ namespace till.runtime
                         {
                             switch (left.ScalarType)
                             {
-                                case Phase.Running:
+                                case Phase.Int:
                                     if (left.IsSmallInt && right.IsSmallInt)
                                         left.IntValue -= right.IntValue;
                                     else
                                         ScalarFactory.SetBigIntValue(left, (BigInteger)left.IntValue - right.IntValue);
                                     break;
 
-                                case Phase.Pausing:
+                                case Phase.BigInt:
                                     left.BigIntValue -= right.BigIntValue;
                                     break;
 
-                                case Phase.Finished:
+                                case Phase.Bool:
                                     left.BoolValue = left.BoolValue || !right.BoolValue;
                                     break;
 
-                                case Phase.Stopping:
+                                case Phase.Double:
                                     left.DoubleValue -= right.DoubleValue;
                                     break;
                             }
@@ -393,7 +393,7 @@ namespace till.runtime
                         return left;
 
                     // Compound multiplication; with no right operand the left scalar is squared.
-                    case Group.Slot7:
+                    case Group.MultiplyInPlace:
                         if (right == null)
                         {
                             if (ScalarFactory.IsIntScalar(left))
@@ -412,7 +412,7 @@ namespace till.runtime
                         {
                             switch (left.ScalarType)
                             {
-                                case Phase.Running:
+                                case Phase.Int:
                                     var product = (BigInteger)left.IntValue * right.IntValue;
 
                                     if (product <= AppSettings.MaxInt && product >= int.MinValue)
@@ -421,15 +421,15 @@ namespace till.runtime
                                         ScalarFactory.SetBigIntValue(left, product);
                                     break;
 
-                                case Phase.Pausing:
+                                case Phase.BigInt:
                                     left.BigIntValue *= right.BigIntValue;
                                     break;
 
-                                case Phase.Finished:
+                                case Phase.Bool:
                                     left.BoolValue = left.BoolValue && right.BoolValue;
                                     break;
 
-                                case Phase.Stopping:
+                                case Phase.Double:
                                     left.DoubleValue *= right.DoubleValue;
                                     break;
                             }
@@ -452,7 +452,7 @@ namespace till.runtime
 
                     // Compound division; errors on a missing or zero divisor and otherwise updates
                     // the left scalar in place.
-                    case Group.Slot8:
+                    case Group.DivideInPlace:
                         if (right == null)
                             throw ScriptException.CreateVariableError("division by null variable!", right);
 
@@ -460,7 +460,7 @@ namespace till.runtime
                         {
                             switch (left.ScalarType)
                             {
-                                case Phase.Running:
+                                case Phase.Int:
                                     if (right.IntValue == 0)
                                         throw ScriptException.CreateVariableError("division by zero!", right);
 
@@ -474,7 +474,7 @@ namespace till.runtime
                                                                 / ScalarFactory.ScalarToDouble(right));
                                     break;
 
-                                case Phase.Pausing:
+                                case Phase.BigInt:
                                     if (right.BigIntValue == 0L)
                                         throw ScriptException.CreateVariableError("division by zero!", right);
 
@@ -486,11 +486,11 @@ namespace till.runtime
                                                                 / ScalarFactory.ScalarToDouble(right));
                                     break;
 
-                                case Phase.Finished:
+                                case Phase.Bool:
                                     ScalarFactory.SetBoolValue(left, left.BoolValue && !right.BoolValue);
                                     break;
 
-                                case Phase.Stopping:
+                                case Phase.Double:
                                     if (right.DoubleValue == 0d)
                                         throw ScriptException.CreateVariableError("division by zero!", right);
                                     ScalarFactory.SetDoubleValue(left, left.DoubleValue / right.DoubleValue);
@@ -529,7 +529,7 @@ namespace till.runtime
         }
 
         /// <summary>
-        /// A missing subscript resets the variable to the Idle type; a scalar subscript copies its
+        /// A missing subscript resets the variable to the None type; a scalar subscript copies its
         /// value into the variable, and other item kinds leave it unchanged.
         /// </summary>
         internal static Item EvaluateAssignment(VariableReference node)
@@ -539,7 +539,7 @@ namespace till.runtime
                 var subscript = node.Subscript?.ResolveSelf();
 
                 if (subscript == null)
-                    node.Variable.ScalarType = Phase.Idle;
+                    node.Variable.ScalarType = Phase.None;
                 else switch (subscript)
                     {
                         case Scalar scalar:
@@ -756,9 +756,9 @@ namespace till.runtime
         /// </summary>
         internal static Item EvaluateListAppend(FunctionDeclaration node)
         {
-            if (node.IsEnabled) node.Owner5.Children.Clear();
+            if (node.IsEnabled) node.List.Children.Clear();
             else if (!node.IsGenerator) ItemCloner.CopyListInto(
-                node.Owner5, node.ParameterTypes);
+                node.List, node.ParameterTypes);
             else
             {
                 var result = node.Body.ResolveSelf();
@@ -766,15 +766,15 @@ namespace till.runtime
                 if (result is GroupItem group)
                 {
                     if (!node.IsReturning)
-                        ItemCloner.CopyListInto(node.Owner5, group.Children);
+                        ItemCloner.CopyListInto(node.List, group.Children);
                     else
-                        node.Owner5.Children.Add(ItemCloner.CloneList(group));
+                        node.List.Children.Add(ItemCloner.CloneList(group));
                 }
                 else if (node.IsReturning && result is MapValue map)
-                    node.Owner5.Children.Add(ItemCloner.CloneMap(map));
+                    node.List.Children.Add(ItemCloner.CloneMap(map));
             }
 
-            return node.Owner5;
+            return node.List;
         }
 
         internal static Item EvaluateListClear(BlockStatement node)
@@ -791,7 +791,7 @@ namespace till.runtime
         internal static Item EvaluateListFind(SlotReference node)
         {
             if (node.TryGetIndex(out int index))
-                return node.Owner4.Children[index];
+                return node.List.Children[index];
             else
             {
                 return null;
@@ -804,7 +804,7 @@ namespace till.runtime
         /// </summary>
         internal static Item EvaluateListAddRemove(IndirectReference node)
         {
-            var list = node.Owner4; //terms
+            var list = node.List; //terms
             var operand = node.Operand; //term
 
             Item value = null; // term's evaluated value
@@ -834,19 +834,19 @@ namespace till.runtime
 
                                 switch (scalar.ScalarType)
                                 {
-                                    case Phase.Running:
+                                    case Phase.Int:
                                         match = list.Children.Find(candidate =>
                                             candidate is Scalar other && other.IntValue == scalar.IntValue);
                                         break;
-                                    case Phase.Pausing:
+                                    case Phase.BigInt:
                                         match = list.Children.Find(candidate =>
                                             candidate is Scalar other && other.BigIntValue == scalar.BigIntValue);
                                         break;
-                                    case Phase.Stopping:
+                                    case Phase.Double:
                                         match = list.Children.Find(candidate =>
                                             candidate is Scalar other && other.DoubleValue == scalar.DoubleValue);
                                         break;
-                                    case Phase.Starting:
+                                    case Phase.String:
                                         match = list.Children.Find(candidate =>
                                             candidate is Scalar other && other.StringValue == scalar.StringValue);
                                         break;
@@ -907,7 +907,7 @@ namespace till.runtime
                             {
                                 // A failed removal at an index is reported as a script index error
                                 // naming the list and index.
-                                throw ScriptException.CreateIndexError(node.Owner4, index);
+                                throw ScriptException.CreateIndexError(node.List, index);
                             }
 
                             return removedItem;
@@ -972,10 +972,10 @@ namespace till.runtime
         internal static Item EvaluateObjectClear(BlockNode node)
         {
             if (node.IsEmpty)
-                node.Owner3.Members.Clear();
-            else ItemCloner.FillMapFromPairs(node.Owner3, node.Items);
+                node.Map.Members.Clear();
+            else ItemCloner.FillMapFromPairs(node.Map, node.Items);
 
-            return node.Owner3;
+            return node.Map;
         }
 
         /// <summary>
@@ -994,7 +994,7 @@ namespace till.runtime
                             if (SymbolTable.ItemsById[slot.Id] is Scalar target)
                             {
                                 ScalarFactory.CopyScalarValue(target, value);
-                                child.Owner3.Members[slot.Name] = target;
+                                child.Map.Members[slot.Name] = target;
                             }
                         });
 
@@ -1011,15 +1011,15 @@ namespace till.runtime
             && node.Source.ResolveSelf() is MapValue source
             )
             {
-                MapMerger.MergeEntries(node.Owner2, source.Members, true);
-                return node.Owner2;
+                MapMerger.MergeEntries(node.Map, source.Members, true);
+                return node.Map;
             }
             else
             {
                 var key = node.GetText();
 
-                if (key != null && node.Owner2.Members.ContainsKey(key))
-                    return node.Owner2.Members[key];
+                if (key != null && node.Map.Members.ContainsKey(key))
+                    return node.Map.Members[key];
                 else
                     return null;
             }
@@ -1031,7 +1031,7 @@ namespace till.runtime
         /// </summary>
         internal static Item EvaluatePropertySet(OperatorNode node)
         {
-            var owner = node.Owner2;
+            var owner = node.Map;
             var value = node.Operand?.ResolveSelf();
             bool hasValue = value != null;
 
@@ -1045,8 +1045,8 @@ namespace till.runtime
                 var existing = source.Members[key];
                 if (existing is MapValue existingMap)
                 {
-                    MapMerger.MergeEntries(node.Owner2, existingMap.Members, true);
-                    return node.Owner2;
+                    MapMerger.MergeEntries(node.Map, existingMap.Members, true);
+                    return node.Map;
                 }
             }
 
@@ -1090,11 +1090,11 @@ namespace till.runtime
 
         /// <summary>
         /// Assigns a property through a target item; when no target is given, a new one of the
-        /// value's kind is made, a scalar one starting as Idle.
+        /// value's kind is made, a scalar one starting as None.
         /// </summary>
         internal static Item EvaluatePropertyAssign(BranchNode node)
         {
-            var owner = node.Owner2;
+            var owner = node.Map;
             var value = node.Operand?.ResolveSelf();
             bool hasValue = value != null;
 
@@ -1108,7 +1108,7 @@ namespace till.runtime
                     case Scalar _:
                         target = new Scalar(value.Name)
                         {
-                            ScalarType = Phase.Idle
+                            ScalarType = Phase.None
                         };
                         break;
                     case GroupItem _:
@@ -1150,11 +1150,11 @@ namespace till.runtime
 
         /// <summary>
         /// Removes a property and returns a clone of its old value, or null when the key is absent.
-        /// A scalar linked to a stored item also resets that item to Idle.
+        /// A scalar linked to a stored item also resets that item to None.
         /// </summary>
         internal static Item EvaluatePropertyRemove(ValueNode node)
         {
-            var owner = node.Owner2;
+            var owner = node.Map;
             var key = node.GetText();
             Item removed = null;
 
@@ -1166,7 +1166,7 @@ namespace till.runtime
                 switch (existing)
                 {
                     case Scalar scalar when scalar.Height > 0:
-                        (SymbolTable.ItemsById[scalar.Height] as Scalar).ScalarType = Phase.Idle;
+                        (SymbolTable.ItemsById[scalar.Height] as Scalar).ScalarType = Phase.None;
                         break;
                 }
             }

@@ -9,7 +9,7 @@ namespace till.runtime
             => item == null
             || item.IsDefault
             || item == Item.Default
-            || item is Scalar scalar && scalar.ScalarType == Phase.Idle;
+            || item is Scalar scalar && scalar.ScalarType == Phase.None;
 
         internal static string ItemToText(Item item)
             => item is Scalar scalar ? ScalarFactory.ScalarToText(scalar) : "";

@@ -75,7 +75,7 @@ namespace till.runtime {
         /// Keys are unique. With overwrite false, an existing item is kept unchanged, but the file
         /// is still rewritten. Every call saves the whole store.
         /// </summary>
-        internal static void SetItem(string key, object value, Bank scope = Bank.First, Phase dataType = Phase.Idle, bool overwrite = true) {
+        internal static void SetItem(string key, object value, Bank scope = Bank.First, Phase dataType = Phase.None, bool overwrite = true) {
             // A null key is rejected, because the file could not look up such an item again.
             if(key == null) throw new System.Exception("storage item key is missing!");
             if(!HasItem(key)) data.Items.Add(new StorageItem() { Key = key, Scope = scope, DataType = dataType, Value = value });
@@ -99,7 +99,7 @@ namespace till.runtime {
                 if(child is Scalar scalar)
                     values.Add(scalar.Value);
             });
-            SetItem(key, new Newtonsoft.Json.Linq.JArray(values.ToArray()), Bank.Third, Phase.Idle, overwrite);
+            SetItem(key, new Newtonsoft.Json.Linq.JArray(values.ToArray()), Bank.Third, Phase.None, overwrite);
         }
         /// <summary>
         /// A missing key removes nothing but still saves.
@@ -115,6 +115,6 @@ namespace till.runtime {
         public string Key;
         public object Value;
         public Bank Scope = Bank.First;
-        public Phase DataType = Phase.Idle;
+        public Phase DataType = Phase.None;
     }
 }

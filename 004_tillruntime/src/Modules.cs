@@ -17,10 +17,10 @@ namespace till.runtime {
         internal override Item ResolveSelf() { return ComponentRegistry.ExecuteInvocation(this); }
     }
     internal class CallNode : Expression { // subroutine blok
-        internal string Name2;
+        internal string MethodName;
         internal List<Item> Arguments;
         internal ModuleBase Target = null;
-        internal override Item ResolveSelf() { return ComponentRegistry.InvokeMethod(Target, Name2, Arguments); }
+        internal override Item ResolveSelf() { return ComponentRegistry.InvokeMethod(Target, MethodName, Arguments); }
     }
     internal class ProcessRunner : ModuleBase { // process
         private readonly Process process = new Process();

@@ -127,7 +127,7 @@ namespace till.runtime
     internal VariableAssignment(Scalar variable)
       {
       this.Variable = variable;
-      this.Variable.ScalarType = Phase.Running;
+      this.Variable.ScalarType = Phase.Int;
       Slot = new Sequence(Threshold.Fifty);
       }
 

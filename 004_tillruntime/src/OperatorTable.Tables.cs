@@ -195,13 +195,13 @@ namespace till.runtime {
             {
                 "=",
                 new TokenHandler (() => {
-                    // The comparison entries keep one distinct zone each, from Zone1 for ">" to
-                    // Zone5 for "<"; two comparisons sharing a zone would become indistinguishable
+                    // The comparison entries keep one distinct zone each, from Greater for ">" to
+                    // Less for "<"; two comparisons sharing a zone would become indistinguishable
                     // by zone.
                     return new Cell ("=", true) {
                         IsComparison = true,
                         IsEquality = true,
-                        ComparisonZone = Pane.Zone3
+                        ComparisonZone = Pane.Equal
                     };
                 })
             },
@@ -210,7 +210,7 @@ namespace till.runtime {
                 new TokenHandler (() => {
                     return new Cell ("<", true) {
                         IsComparison = true,
-                        ComparisonZone = Pane.Zone5
+                        ComparisonZone = Pane.Less
                     };
                 })
             },
@@ -219,7 +219,7 @@ namespace till.runtime {
                 new TokenHandler (() => {
                     return new Cell ("<=", true) {
                         IsComparison = true,
-                        ComparisonZone = Pane.Zone4
+                        ComparisonZone = Pane.LessOrEqual
                     };
                 })
             },
@@ -228,7 +228,7 @@ namespace till.runtime {
                 new TokenHandler (() => {
                     return new Cell (">", true) {
                         IsComparison = true,
-                        ComparisonZone = Pane.Zone1
+                        ComparisonZone = Pane.Greater
                     };
                 })
             },
@@ -237,7 +237,7 @@ namespace till.runtime {
                 new TokenHandler (() => {
                     return new Cell (">=", true) {
                         IsComparison = true,
-                        ComparisonZone = Pane.Zone2
+                        ComparisonZone = Pane.GreaterOrEqual
                     };
                 })
             },
@@ -360,11 +360,11 @@ namespace till.runtime {
                 "+",
                 new TokenHandler (() => {
                     // The four single operators are the only ones flagged IsBinaryArithmetic; the
-                    // doubled forms from Slot5 to Slot8 carry only IsArithmetic.
+                    // doubled forms from AddInPlace to DivideInPlace carry only IsArithmetic.
                     return new Cell ("+", true) {
                         IsArithmetic = true,
                         IsBinaryArithmetic = true,
-                        OperatorGroup = Group.Slot1,
+                        OperatorGroup = Group.Add,
                         IsPlus = true
                     };
                 })
@@ -375,7 +375,7 @@ namespace till.runtime {
                     return new Cell ("-", true) {
                         IsArithmetic = true,
                         IsBinaryArithmetic = true,
-                        OperatorGroup = Group.Slot2,
+                        OperatorGroup = Group.Subtract,
                         IsMinus = true
                     };
                 })
@@ -386,7 +386,7 @@ namespace till.runtime {
                     return new Cell ("•", true) {
                         IsArithmetic = true,
                         IsBinaryArithmetic = true,
-                        OperatorGroup = Group.Slot3,
+                        OperatorGroup = Group.Multiply,
                         IsMultiply = true
                     };
                 })
@@ -397,7 +397,7 @@ namespace till.runtime {
                     return new Cell ("÷", true) {
                         IsArithmetic = true,
                         IsBinaryArithmetic = true,
-                        OperatorGroup = Group.Slot4,
+                        OperatorGroup = Group.Divide,
                         IsDivide = true
                     };
                 })
@@ -405,11 +405,11 @@ namespace till.runtime {
             {
                 "++",
                 new TokenHandler (() => {
-                    // Slot5 to Slot8 mirror Slot1 to Slot4 for the doubled forms, so each
+                    // AddInPlace to DivideInPlace mirror Add to Divide for the doubled forms, so each
                     // arithmetic operator keeps its own group.
                     return new Cell ("++", true) {
                         IsArithmetic = true,
-                        OperatorGroup = Group.Slot5
+                        OperatorGroup = Group.AddInPlace
                     };
                 })
             },
@@ -418,7 +418,7 @@ namespace till.runtime {
                 new TokenHandler (() => {
                     return new Cell ("--", true) {
                         IsArithmetic = true,
-                        OperatorGroup = Group.Slot6
+                        OperatorGroup = Group.SubtractInPlace
                     };
                 })
             },
@@ -427,7 +427,7 @@ namespace till.runtime {
                 new TokenHandler (() => {
                     return new Cell ("••", true) {
                         IsArithmetic = true,
-                        OperatorGroup = Group.Slot7
+                        OperatorGroup = Group.MultiplyInPlace
                     };
                 })
             },
@@ -436,7 +436,7 @@ namespace till.runtime {
                 new TokenHandler (() => {
                     return new Cell ("÷÷", true) {
                         IsArithmetic = true,
-                        OperatorGroup = Group.Slot8
+                        OperatorGroup = Group.DivideInPlace
                     };
                 })
             },
@@ -522,7 +522,7 @@ namespace till.runtime {
                     t.HasContent = t.IsComparison = t.IsEquality = true;
                     // Must match the zone the factory gives the same symbol, or built and mutated
                     // tokens would compare differently.
-                    t.ComparisonZone = Pane.Zone3;
+                    t.ComparisonZone = Pane.Equal;
                     return null;
                 })
             },
@@ -531,7 +531,7 @@ namespace till.runtime {
                 new TokenHandler ((t) => {
                     t.SetText ("<");
                     t.HasContent = t.IsComparison = true;
-                    t.ComparisonZone = Pane.Zone5;
+                    t.ComparisonZone = Pane.Less;
                     return null;
                 })
             },
@@ -540,7 +540,7 @@ namespace till.runtime {
                 new TokenHandler ((t) => {
                     t.SetText ("<=");
                     t.HasContent = t.IsComparison = true;
-                    t.ComparisonZone = Pane.Zone4;
+                    t.ComparisonZone = Pane.LessOrEqual;
                     return null;
                 })
             },
@@ -549,7 +549,7 @@ namespace till.runtime {
                 new TokenHandler ((t) => {
                     t.SetText (">");
                     t.HasContent = t.IsComparison = true;
-                    t.ComparisonZone = Pane.Zone1;
+                    t.ComparisonZone = Pane.Greater;
                     return null;
                 })
             },
@@ -558,7 +558,7 @@ namespace till.runtime {
                 new TokenHandler ((t) => {
                     t.SetText (">=");
                     t.HasContent = t.IsComparison = true;
-                    t.ComparisonZone = Pane.Zone2;
+                    t.ComparisonZone = Pane.GreaterOrEqual;
                     return null;
                 })
             },
@@ -669,7 +669,7 @@ namespace till.runtime {
                     t.HasContent = t.IsArithmetic = t.IsBinaryArithmetic = t.IsPlus = true;
                     // Must match the factory's group for "+", for the same reason the comparison
                     // zones must match.
-                    t.OperatorGroup = Group.Slot1;
+                    t.OperatorGroup = Group.Add;
                     return null;
                 })
             },
@@ -678,7 +678,7 @@ namespace till.runtime {
                 new TokenHandler ((t) => {
                     t.SetText ("-");
                     t.HasContent = t.IsArithmetic = t.IsBinaryArithmetic = t.IsMinus = true;
-                    t.OperatorGroup = Group.Slot2;
+                    t.OperatorGroup = Group.Subtract;
                     return null;
                 })
             },
@@ -687,7 +687,7 @@ namespace till.runtime {
                 new TokenHandler ((t) => {
                     t.SetText ("•");
                     t.HasContent = t.IsArithmetic = t.IsBinaryArithmetic = t.IsMultiply = true;
-                    t.OperatorGroup = Group.Slot3;
+                    t.OperatorGroup = Group.Multiply;
                     return null;
                 })
             },
@@ -696,7 +696,7 @@ namespace till.runtime {
                 new TokenHandler ((t) => {
                     t.SetText ("÷");
                     t.HasContent = t.IsArithmetic = t.IsBinaryArithmetic = t.IsDivide = true;
-                    t.OperatorGroup = Group.Slot4;
+                    t.OperatorGroup = Group.Divide;
                     return null;
                 })
             },
@@ -707,7 +707,7 @@ namespace till.runtime {
                     // forms.
                     t.SetText ("++");
                     t.HasContent = t.IsArithmetic = true;
-                    t.OperatorGroup = Group.Slot5;
+                    t.OperatorGroup = Group.AddInPlace;
                     return null;
                 })
             },
@@ -716,7 +716,7 @@ namespace till.runtime {
                 new TokenHandler ((t) => {
                     t.SetText ("--");
                     t.HasContent = t.IsArithmetic = true;
-                    t.OperatorGroup = Group.Slot6;
+                    t.OperatorGroup = Group.SubtractInPlace;
                     return null;
                 })
             },
@@ -725,7 +725,7 @@ namespace till.runtime {
                 new TokenHandler ((t) => {
                     t.SetText ("••");
                     t.HasContent = t.IsArithmetic = true;
-                    t.OperatorGroup = Group.Slot7;
+                    t.OperatorGroup = Group.MultiplyInPlace;
                     return null;
                 })
             },
@@ -734,7 +734,7 @@ namespace till.runtime {
                 new TokenHandler ((t) => {
                     t.SetText ("÷÷");
                     t.HasContent = t.IsArithmetic = true;
-                    t.OperatorGroup = Group.Slot8;
+                    t.OperatorGroup = Group.DivideInPlace;
                     return null;
                 })
             },

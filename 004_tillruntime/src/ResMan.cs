@@ -85,7 +85,7 @@ namespace till.runtime {
         /// apostrophes and fullwidth "？" into "?". For example, "'it`s'" becomes "it's".
         /// </summary>
         internal static string StripQuotes(string text) => text.Substring(StartsWithQuote(text) ? 1 : 0, text.Length - (StartsWithQuote(text) ? 1 : 0) - (EndsWithQuote(text) ? 1 : 0)).Replace("`", "'").Replace("？", "?");
-        internal static Group ToValueKind(Cell cell) => cell.IsPlus ? Group.Slot1 : cell.IsMinus ? Group.Slot2 : cell.IsMultiply ? Group.Slot3 : cell.IsDivide ? Group.Slot4 : Group.Slot0;
+        internal static Group ToValueKind(Cell cell) => cell.IsPlus ? Group.Add : cell.IsMinus ? Group.Subtract : cell.IsMultiply ? Group.Multiply : cell.IsDivide ? Group.Divide : Group.None;
         internal static void ExecuteStatement(Expression expression, Sequence owner) {
             switch (expression) {
             case InvocableNode node: node.Slot.SetOwner(owner); break;

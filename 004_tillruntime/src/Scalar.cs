@@ -20,19 +20,19 @@ namespace till.runtime
             {
                 switch (ScalarType)
                 {
-                    case Phase.Starting:
+                    case Phase.String:
                         return StringValue;
 
-                    case Phase.Running:
+                    case Phase.Int:
                         return IntValue;
 
-                    case Phase.Pausing:
+                    case Phase.BigInt:
                         return BigIntValue;
 
-                    case Phase.Stopping:
+                    case Phase.Double:
                         return DoubleValue;
 
-                    case Phase.Finished:
+                    case Phase.Bool:
                         return BoolValue;
 
                     default:
@@ -43,11 +43,11 @@ namespace till.runtime
             {
                 switch (ScalarType)
                 {
-                    case Phase.Starting:
+                    case Phase.String:
                         StringValue = (string)value;
                         break;
 
-                    case Phase.Running:
+                    case Phase.Int:
                         {
                             // A long that fits in an int stays an int. A larger one switches this
                             // scalar to a big integer. The strict < excludes int.MaxValue itself.
@@ -64,7 +64,7 @@ namespace till.runtime
                             break;
                         }
 
-                    case Phase.Pausing:
+                    case Phase.BigInt:
                         {
                             if (value.GetType() == typeof(long))
                             {
@@ -80,11 +80,11 @@ namespace till.runtime
                             break;
                         }
 
-                    case Phase.Stopping:
+                    case Phase.Double:
                         DoubleValue = (double)value;
                         break;
 
-                    case Phase.Finished:
+                    case Phase.Bool:
                         BoolValue = (bool)value;
                         break;
                 }
@@ -93,7 +93,7 @@ namespace till.runtime
         /// <summary>
         /// Default true; this is only meaningful while the scalar is an int.
         /// </summary>
-        internal bool IsSmallInt = true; // when ScalarType == Phase.Running
+        internal bool IsSmallInt = true; // when ScalarType == Phase.Int
 
         /// <summary>
         /// Scalars built with a name keep the base visibility; only this constructor makes them
@@ -135,7 +135,7 @@ namespace till.runtime
             // A scalar's name takes priority over its value when shown. String values are quoted.
             string text = Name ?? ScalarFactory.ScalarToText(this);
 
-            return (ScalarType == Phase.Starting)
+            return (ScalarType == Phase.String)
                 ? "'" + ValueFormatter.Truncate(text) + "'"
                 : ValueFormatter.Truncate(text);
         }

@@ -92,7 +92,7 @@ namespace till.runtime
         internal static Scalar StringScalar(string value) => new Scalar
         {
             StringValue = value,
-            ScalarType = Phase.Starting
+            ScalarType = Phase.String
         };
 
         /// <summary>
@@ -106,7 +106,7 @@ namespace till.runtime
             return new Scalar
             {
                 IntValue = intValue,
-                ScalarType = Phase.Running,
+                ScalarType = Phase.Int,
                 IsSmallInt = intValue <= AppSettings.HalfIntMax && intValue >= AppSettings.HalfIntMin
             };
         }
@@ -114,7 +114,7 @@ namespace till.runtime
         internal static Scalar IntScalar(int value) => new Scalar
         {
             IntValue = value,
-            ScalarType = Phase.Running,
+            ScalarType = Phase.Int,
             IsSmallInt = value <= AppSettings.HalfIntMax && value >= AppSettings.HalfIntMin
         };
 
@@ -124,7 +124,7 @@ namespace till.runtime
         internal static Scalar IntScalarNonNull(int value) => new Scalar
         {
             IntValue = value,
-            ScalarType = Phase.Running,
+            ScalarType = Phase.Int,
             IsSmallInt = value <= AppSettings.HalfIntMax && value >= AppSettings.HalfIntMin,
             IsVisible = false
         };
@@ -132,13 +132,13 @@ namespace till.runtime
         internal static Scalar BigIntScalar(BigInteger value) => new Scalar
         {
             BigIntValue = value,
-            ScalarType = Phase.Pausing
+            ScalarType = Phase.BigInt
         };
 
         internal static Scalar DoubleScalar(double value) => new Scalar
         {
             DoubleValue = value,
-            ScalarType = Phase.Stopping
+            ScalarType = Phase.Double
         };
 
         /// <summary>
@@ -149,13 +149,13 @@ namespace till.runtime
         internal static Scalar TrueScalar => new Scalar
         {
             BoolValue = true,
-            ScalarType = Phase.Finished
+            ScalarType = Phase.Bool
         };
 
         internal static Scalar FalseScalar => new Scalar
         {
             BoolValue = false,
-            ScalarType = Phase.Finished
+            ScalarType = Phase.Bool
         };
 
         internal static bool IsScalarValue(object o) => ((o is string)
@@ -189,13 +189,13 @@ namespace till.runtime
         internal static bool IsBigIntObject(object o) => o.GetType() == typeof(BigInteger);
         internal static bool IsDoubleObject(object o) => o.GetType() == typeof(double);
         internal static bool IsBoolObject(object o) => o.GetType() == typeof(bool);
-        internal static bool IsStringScalar(Scalar scalar) => (scalar.ScalarType == Phase.Starting);
-        internal static bool IsIntScalar(Scalar scalar) => (scalar.ScalarType == Phase.Running);
-        internal static bool IsBigIntScalar(Scalar scalar) => (scalar.ScalarType == Phase.Pausing);
-        internal static bool IsDoubleScalar(Scalar scalar) => (scalar.ScalarType == Phase.Stopping);
+        internal static bool IsStringScalar(Scalar scalar) => (scalar.ScalarType == Phase.String);
+        internal static bool IsIntScalar(Scalar scalar) => (scalar.ScalarType == Phase.Int);
+        internal static bool IsBigIntScalar(Scalar scalar) => (scalar.ScalarType == Phase.BigInt);
+        internal static bool IsDoubleScalar(Scalar scalar) => (scalar.ScalarType == Phase.Double);
         internal static bool IsIntegral(Scalar scalar) => IsIntScalar(scalar) || IsBigIntScalar(scalar);
         internal static bool IsNumeric(Scalar scalar) => IsIntegral(scalar) || IsDoubleScalar(scalar);
-        internal static bool IsBoolScalar(Scalar scalar) => (scalar.ScalarType == Phase.Finished);
+        internal static bool IsBoolScalar(Scalar scalar) => (scalar.ScalarType == Phase.Bool);
 
         /// <summary>
         /// Bool scalars print as "true" or "false". A type without a value prints as "NULL".
@@ -204,19 +204,19 @@ namespace till.runtime
         {
             switch (scalar.ScalarType)
             {
-                case Phase.Starting:
+                case Phase.String:
                     return scalar.StringValue;
 
-                case Phase.Running:
+                case Phase.Int:
                     return scalar.IntValue.ToString();
 
-                case Phase.Stopping:
+                case Phase.Double:
                     return scalar.DoubleValue.ToString();
 
-                case Phase.Pausing:
+                case Phase.BigInt:
                     return scalar.BigIntValue.ToString();
 
-                case Phase.Finished:
+                case Phase.Bool:
                     return (!scalar.BoolValue) ? "false" : "true";
 
                 default:
@@ -231,16 +231,16 @@ namespace till.runtime
         {
             switch (scalar.ScalarType)
             {
-                case Phase.Starting:
+                case Phase.String:
                     return scalar.StringValue;
 
-                case Phase.Running:
+                case Phase.Int:
                     return scalar.IntValue.ToString();
 
-                case Phase.Stopping:
+                case Phase.Double:
                     return scalar.DoubleValue.ToString();
 
-                case Phase.Pausing:
+                case Phase.BigInt:
                     return scalar.BigIntValue.ToString();
 
                 default:
@@ -250,28 +250,28 @@ namespace till.runtime
 
         /// <summary>
         /// Strings are true when they have text, numbers when they are nonzero, bools by their
-        /// value. Idle and unknown types are false.
+        /// value. None and unknown types are false.
         /// </summary>
         internal static bool ScalarIsTrue(Scalar scalar)
         {
             switch (scalar.ScalarType)
             {
-                case Phase.Idle:
+                case Phase.None:
                     return false;
 
-                case Phase.Starting:
+                case Phase.String:
                     return StringHelper.HasText(scalar.StringValue);
 
-                case Phase.Running:
+                case Phase.Int:
                     return (scalar.IntValue != 0);
 
-                case Phase.Pausing:
+                case Phase.BigInt:
                     return (scalar.BigIntValue != 0);
 
-                case Phase.Stopping:
+                case Phase.Double:
                     return (scalar.DoubleValue != (double)0.0);
 
-                case Phase.Finished:
+                case Phase.Bool:
                     return scalar.BoolValue;
 
                 default:
@@ -496,25 +496,25 @@ namespace till.runtime
 
             switch (source.ScalarType)
             {
-                case Phase.Starting:
+                case Phase.String:
                     scalar.StringValue = source.StringValue;
                     break;
 
-                case Phase.Running:
+                case Phase.Int:
                     scalar.IntValue = source.IntValue;
                     // IsSmallInt is carried over only for ints.
                     scalar.IsSmallInt = source.IsSmallInt;
                     break;
 
-                case Phase.Pausing:
+                case Phase.BigInt:
                     scalar.BigIntValue = source.BigIntValue;
                     break;
 
-                case Phase.Finished:
+                case Phase.Bool:
                     scalar.BoolValue = source.BoolValue;
                     break;
 
-                case Phase.Stopping:
+                case Phase.Double:
                     scalar.DoubleValue = source.DoubleValue;
                     break;
             }
@@ -530,7 +530,7 @@ namespace till.runtime
         internal static void SetStringValue(Scalar scalar, string value)
         {
             scalar.StringValue = value;
-            scalar.ScalarType = Phase.Starting;
+            scalar.ScalarType = Phase.String;
         }
 
         /// <summary>
@@ -539,7 +539,7 @@ namespace till.runtime
         internal static void SetIntValue(Scalar scalar, int value, bool updateSmallInt = false)
         {
             scalar.IntValue = value;
-            scalar.ScalarType = Phase.Running;
+            scalar.ScalarType = Phase.Int;
 
             if (updateSmallInt)
                 scalar.IsSmallInt = scalar.IntValue <= AppSettings.HalfIntMax && scalar.IntValue >= AppSettings.HalfIntMin;
@@ -548,19 +548,19 @@ namespace till.runtime
         internal static void SetBigIntValue(Scalar scalar, BigInteger value)
         {
             scalar.BigIntValue = value;
-            scalar.ScalarType = Phase.Pausing;
+            scalar.ScalarType = Phase.BigInt;
         }
 
         internal static void SetDoubleValue(Scalar scalar, double value)
         {
             scalar.DoubleValue = value;
-            scalar.ScalarType = Phase.Stopping;
+            scalar.ScalarType = Phase.Double;
         }
 
         internal static void SetBoolValue(Scalar scalar, bool value)
         {
             scalar.BoolValue = value;
-            scalar.ScalarType = Phase.Finished;
+            scalar.ScalarType = Phase.Bool;
         }
     }
 }

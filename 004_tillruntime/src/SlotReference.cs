@@ -2,13 +2,13 @@ namespace till.runtime
 {
     internal class SlotReference : Expression
     {
-        internal GroupItem Owner4;
+        internal GroupItem List;
         internal int Index = 0;
         internal Expression Source = null;
         internal bool IsAssigned = true;
         internal bool IsIndexed = false, IsResolved = false, IsDeferred = false, IsCached = false, IsDirty = false;
 
-        internal SlotReference(GroupItem owner) => this.Owner4 = owner;
+        internal SlotReference(GroupItem owner) => this.List = owner;
         /// <summary>
         /// Returns false when Source gives no integer; throws when an index is outside 0 to
         /// Children.Count - 1.
@@ -29,8 +29,8 @@ namespace till.runtime
                 else result = false;
             }
             // With 3 children, indexes 0 to 2 pass and 3 throws.
-            if (result == true && (num < 0 || num >= Owner4.Children.Count))
-                throw ScriptException.CreateIndexError(Owner4, num);
+            if (result == true && (num < 0 || num >= List.Children.Count))
+                throw ScriptException.CreateIndexError(List, num);
             return result;
         }
         internal void Bind(Expression operand)

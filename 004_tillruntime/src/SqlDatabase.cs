@@ -78,9 +78,9 @@ namespace till.runtime {
                         Type fieldType = reader.GetFieldType(i);
                         var column = new Scalar(reader.GetName(i));
                         if(fieldType == typeof(string))
-                            column.ScalarType = Phase.Starting;
+                            column.ScalarType = Phase.String;
                         else if(fieldType == typeof(int))
-                            column.ScalarType = Phase.Running;
+                            column.ScalarType = Phase.Int;
                         columns[i] = column;
                     }
                     while(reader.Read()) {
@@ -143,9 +143,9 @@ namespace till.runtime {
                         Type fieldType = reader.GetFieldType(i);
                         var column = new Scalar(reader.GetName(i));
                         if(fieldType == typeof(string))
-                            column.ScalarType = Phase.Starting;
+                            column.ScalarType = Phase.String;
                         else if(fieldType == typeof(int))
-                            column.ScalarType = Phase.Running;
+                            column.ScalarType = Phase.Int;
                         columns[i] = column;
                     }
                     if(singleColumn) {

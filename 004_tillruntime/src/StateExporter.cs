@@ -139,102 +139,102 @@ namespace till.runtime
                     return null;
                 case Assignment assignment:
                     Snapshot.Ifs.Add(ConvertIfStatement(assignment));
-                    return new NodeReference { Kind = Code.Option1, Slot = IfCount++ };
+                    return new NodeReference { Kind = Code.Assignment, Slot = IfCount++ };
                 case CalculationNode calculation:
                     Snapshot.Blocks.Add(ConvertBlock(calculation));
-                    return new NodeReference { Kind = Code.Option2, Slot = BlockCount++ };
+                    return new NodeReference { Kind = Code.CalculationNode, Slot = BlockCount++ };
                 case VariableReference variableReference:
                     Snapshot.Assignments.Add(ConvertAssignment(variableReference));
-                    return new NodeReference { Kind = Code.Option3, Slot = AssignmentCount++ };
+                    return new NodeReference { Kind = Code.VariableReference, Slot = AssignmentCount++ };
                 case ListReference listReference:
                     Snapshot.CompoundAssignments.Add(ConvertCompoundAssignment(listReference));
-                    return new NodeReference { Kind = Code.Option4, Slot = CompoundAssignmentCount++ };
+                    return new NodeReference { Kind = Code.ListReference, Slot = CompoundAssignmentCount++ };
                 case RecordReference recordReference:
                     Snapshot.ExpressionStatements.Add(ConvertExpressionStatement(recordReference));
-                    return new NodeReference { Kind = Code.Option5, Slot = ExpressionStatementCount++ };
+                    return new NodeReference { Kind = Code.RecordReference, Slot = ExpressionStatementCount++ };
                 case UnaryExpression unary:
                     Snapshot.Constants.Add(ConvertConstant(unary));
-                    return new NodeReference { Kind = Code.Option6, Slot = ConstantCount++ };
+                    return new NodeReference { Kind = Code.UnaryExpression, Slot = ConstantCount++ };
                 case Scope scope:
                     Snapshot.Types.Add(ConvertType(scope));
-                    return new NodeReference { Kind = Code.Option7, Slot = TypeCount++ };
+                    return new NodeReference { Kind = Code.Scope, Slot = TypeCount++ };
                 case FunctionCall functionCall:
                     Snapshot.ArrayLiterals.Add(ConvertArrayLiteral(functionCall));
-                    return new NodeReference { Kind = Code.Option8, Slot = ArrayLiteralCount++ };
+                    return new NodeReference { Kind = Code.FunctionCall, Slot = ArrayLiteralCount++ };
                 case SequenceNode sequence:
                     Snapshot.ObjectCreations.Add(ConvertObjectCreation(sequence));
-                    return new NodeReference { Kind = Code.Option9, Slot = ObjectCreationCount++ };
+                    return new NodeReference { Kind = Code.SequenceNode, Slot = ObjectCreationCount++ };
                 case CallNode call:
                     Snapshot.MethodCalls.Add(ConvertMethodCall(call));
-                    return new NodeReference { Kind = Code.Option10, Slot = MethodCallCount++ };
+                    return new NodeReference { Kind = Code.CallNode, Slot = MethodCallCount++ };
                 case AssignStatement assignStatement:
                     Snapshot.MemberAccesses.Add(ConvertMemberAccess(assignStatement));
-                    return new NodeReference { Kind = Code.Option11, Slot = MemberAccessCount++ };
+                    return new NodeReference { Kind = Code.AssignStatement, Slot = MemberAccessCount++ };
                 case IfStatement ifStatement:
                     Snapshot.ExternalMemberAccesses.Add(ConvertExternalMemberAccess(ifStatement));
-                    return new NodeReference { Kind = Code.Option12, Slot = ExternalMemberAccessCount++ };
+                    return new NodeReference { Kind = Code.IfStatement, Slot = ExternalMemberAccessCount++ };
                 case BlockStatement blockStatement:
                     Snapshot.Lambdas.Add(ConvertLambda(blockStatement));
-                    return new NodeReference { Kind = Code.Option14, Slot = LambdaCount++ };
+                    return new NodeReference { Kind = Code.BlockStatement, Slot = LambdaCount++ };
                 case FunctionDeclaration functionDeclaration:
                     Snapshot.Casts.Add(ConvertCast(functionDeclaration));
-                    return new NodeReference { Kind = Code.Option13, Slot = CastCount++ };
+                    return new NodeReference { Kind = Code.FunctionDeclaration, Slot = CastCount++ };
                 case IndirectReference indirectReference:
                     Snapshot.Unaries.Add(ConvertUnary(indirectReference));
-                    return new NodeReference { Kind = Code.Option16, Slot = UnaryCount++ };
+                    return new NodeReference { Kind = Code.IndirectReference, Slot = UnaryCount++ };
                 case SlotReference slotReference:
                     Snapshot.Binaries.Add(ConvertBinary(slotReference));
-                    return new NodeReference { Kind = Code.Option15, Slot = BinaryCount++ };
+                    return new NodeReference { Kind = Code.SlotReference, Slot = BinaryCount++ };
                 case VariableAssignment variableAssignment:
                     Snapshot.Tries.Add(ConvertTry(variableAssignment));
-                    return new NodeReference { Kind = Code.Option17, Slot = TryCount++ };
+                    return new NodeReference { Kind = Code.VariableAssignment, Slot = TryCount++ };
                 case Declaration declaration:
                     Snapshot.Whiles.Add(ConvertWhile(declaration));
-                    return new NodeReference { Kind = Code.Option18, Slot = WhileCount++ };
+                    return new NodeReference { Kind = Code.Declaration, Slot = WhileCount++ };
                 case ListAddNode listAdd:
                     Snapshot.Foreaches.Add(ConvertForeach(listAdd));
-                    return new NodeReference { Kind = Code.Option19, Slot = ForeachCount++ };
+                    return new NodeReference { Kind = Code.ListAddNode, Slot = ForeachCount++ };
                 case RecordFieldNode recordField:
                     Snapshot.Switches.Add(ConvertSwitch(recordField));
-                    return new NodeReference { Kind = Code.Option20, Slot = SwitchCount++ };
+                    return new NodeReference { Kind = Code.RecordFieldNode, Slot = SwitchCount++ };
                 case ListNode listNode:
                     Snapshot.Classes.Add(ConvertClass(listNode));
-                    return new NodeReference { Kind = Code.Option22, Slot = ClassCount++ };
+                    return new NodeReference { Kind = Code.ListNode, Slot = ClassCount++ };
                 case BlockNode blockNode:
                     Snapshot.ArgumentLists.Add(ConvertArgumentList(blockNode));
-                    return new NodeReference { Kind = Code.Option21, Slot = ArgumentListCount++ };
+                    return new NodeReference { Kind = Code.BlockNode, Slot = ArgumentListCount++ };
                 case ValueNode valueNode:
                     Snapshot.Throws.Add(ConvertThrow(valueNode));
-                    return new NodeReference { Kind = Code.Option26, Slot = ThrowCount++ };
+                    return new NodeReference { Kind = Code.ValueNode, Slot = ThrowCount++ };
                 case BranchNode branchNode:
                     Snapshot.Awaits.Add(ConvertAwait(branchNode));
-                    return new NodeReference { Kind = Code.Option25, Slot = AwaitCount++ };
+                    return new NodeReference { Kind = Code.BranchNode, Slot = AwaitCount++ };
                 case OperatorNode operatorNode:
                     Snapshot.Yields.Add(ConvertYield(operatorNode));
-                    return new NodeReference { Kind = Code.Option24, Slot = YieldCount++ };
+                    return new NodeReference { Kind = Code.OperatorNode, Slot = YieldCount++ };
                 case ExpressionNode expressionNode:
                     Snapshot.Breaks.Add(ConvertBreak(expressionNode));
-                    return new NodeReference { Kind = Code.Option23, Slot = BreakCount++ };
+                    return new NodeReference { Kind = Code.ExpressionNode, Slot = BreakCount++ };
                 case Scalar scalar:
                     if (scalar.Width > 0)
-                        return new NodeReference { Name = node.Name, Kind = Code.Option27, Depth = scalar.Width };
+                        return new NodeReference { Name = node.Name, Kind = Code.Scalar, Depth = scalar.Width };
                     Snapshot.LocalValues.Add(ConvertLocalValue(scalar));
-                    return new NodeReference { Name = node.Name, Kind = Code.Option27, Slot = LocalValueCount++ };
+                    return new NodeReference { Name = node.Name, Kind = Code.Scalar, Slot = LocalValueCount++ };
                 case GroupItem group:
                     if (group.Width > 0)
-                        return new NodeReference { Name = node.Name, Kind = Code.Option28, Depth = group.Width };
+                        return new NodeReference { Name = node.Name, Kind = Code.GroupItem, Depth = group.Width };
                     Snapshot.ListValues.Add(ConvertListValue(group));
-                    return new NodeReference { Name = node.Name, Kind = Code.Option28, Slot = ListValueCount++ };
+                    return new NodeReference { Name = node.Name, Kind = Code.GroupItem, Slot = ListValueCount++ };
                 case MapValue map:
                     if (map.Width > 0)
-                        return new NodeReference { Name = node.Name, Kind = Code.Option29, Depth = map.Width };
+                        return new NodeReference { Name = node.Name, Kind = Code.MapValue, Depth = map.Width };
                     Snapshot.DictionaryValues.Add(ConvertDictionaryValue(map));
-                    return new NodeReference { Name = node.Name, Kind = Code.Option29, Slot = DictionaryValueCount++ };
+                    return new NodeReference { Name = node.Name, Kind = Code.MapValue, Slot = DictionaryValueCount++ };
                 case Item item:
                     if (item.Width > 0)
-                        return new NodeReference { Name = node.Name, Kind = Code.Option30, Depth = item.Width };
+                        return new NodeReference { Name = node.Name, Kind = Code.Item, Depth = item.Width };
                     Snapshot.ValueNodes.Add(ConvertValueNode(item));
-                    return new NodeReference { Name = node.Name, Kind = Code.Option30, Slot = ValueNodeCount++ };
+                    return new NodeReference { Name = node.Name, Kind = Code.Item, Slot = ValueNodeCount++ };
                 default:
                     break;
             }
@@ -389,7 +389,7 @@ namespace till.runtime
             {
                 Name = node.Name,
                 Target = ConvertTypeReference(node.Target),
-                MethodName = node.Name2
+                MethodName = node.MethodName
             };
             AddNullableNodes(node.Arguments, result.Arguments);
             return result;
@@ -448,7 +448,7 @@ namespace till.runtime
         {
             var result = new OperationDecl
             {
-                Header = ConvertListValue(node.Owner5),
+                Header = ConvertListValue(node.List),
                 Body = ConvertNode(node.Body),
                 IsReachable = node.IsEnabled,
                 IsExported = node.IsGenerator,
@@ -461,7 +461,7 @@ namespace till.runtime
         {
             var result = new MethodDecl
             {
-                Header = ConvertListValue(node.Owner5),
+                Header = ConvertListValue(node.List),
                 Body = ConvertNode(node.Body),
                 IsReachable = node.IsEnabled,
                 IsExported = node.IsGenerator,
@@ -478,7 +478,7 @@ namespace till.runtime
         {
             return new WhileLoop
             {
-                Header = ConvertListValue(node.Owner4),
+                Header = ConvertListValue(node.List),
                 Count = node.Index,
                 Step = ConvertNode(node.Source),
                 IsStatic = node.IsIndexed,
@@ -493,7 +493,7 @@ namespace till.runtime
         {
             return new ForLoop
             {
-                Header = ConvertListValue(node.Owner4),
+                Header = ConvertListValue(node.List),
                 Count = node.Index,
                 Step = ConvertNode(node.Source),
                 IsStatic = node.IsIndexed,
@@ -551,7 +551,7 @@ namespace till.runtime
             
             var result = new TypeDecl
             {
-                Owner = ConvertDictionaryValue(node.Owner3),
+                Owner = ConvertDictionaryValue(node.Map),
                 IsReachable = node.IsEmpty
             };
 
@@ -596,7 +596,7 @@ namespace till.runtime
         {
             return new BreakData
             {
-                Target = ConvertDictionaryValue(node.Owner2),
+                Target = ConvertDictionaryValue(node.Map),
                 Label = node.Text,
                 Operand = ConvertNode(node.Source),
                 IsGeneric = node.IsLiteral,
@@ -607,7 +607,7 @@ namespace till.runtime
         {
             return new YieldData
             {
-                Target = ConvertDictionaryValue(node.Owner2),
+                Target = ConvertDictionaryValue(node.Map),
                 Label = node.Text,
                 Operand = ConvertNode(node.Source),
                 IsGeneric = node.IsLiteral,
@@ -618,7 +618,7 @@ namespace till.runtime
         internal static PropertyDecl ConvertAwait(BranchNode node)
         {
             var result = new PropertyDecl();
-            result.Owner = ConvertDictionaryValue(node.Owner2);
+            result.Owner = ConvertDictionaryValue(node.Map);
             result.Name = node.Text;
             result.InitialValue = ConvertNode(node.Source);
             result.IsStatic = node.IsLiteral;
@@ -633,7 +633,7 @@ namespace till.runtime
         {
             return new ThrowData
             {
-                Target = ConvertDictionaryValue(node.Owner2),
+                Target = ConvertDictionaryValue(node.Map),
                 Message = node.Text,
                 Operand = ConvertNode(node.Source),
                 IsGeneric = node.IsLiteral,
@@ -712,17 +712,17 @@ namespace till.runtime
             {
                 case Scalar scalar:
                     Snapshot.LocalValues.Add(ConvertLocalValue(scalar));
-                    result.TypeRef = Code.Option27;
+                    result.TypeRef = Code.Scalar;
                     result.Rank = LocalValueCount++;
                     break;
                 case GroupItem group:
                     Snapshot.ListValues.Add(ConvertListValue(group));
-                    result.TypeRef = Code.Option28;
+                    result.TypeRef = Code.GroupItem;
                     result.Rank = ListValueCount++;
                     break;
                 case MapValue map:
                     Snapshot.DictionaryValues.Add(ConvertDictionaryValue(map));
-                    result.TypeRef = Code.Option29;
+                    result.TypeRef = Code.MapValue;
                     result.Rank = DictionaryValueCount++;
                     break;
                 default:

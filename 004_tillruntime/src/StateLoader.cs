@@ -68,10 +68,10 @@ namespace till.runtime
             int slot = reference.Slot;
             switch (reference.Kind)
             {
-                case Code.Option1:
+                case Code.Assignment:
                     var ifs = data.Ifs[slot];
                     return new Assignment { Kind = ifs.Target, Operand = Node(ifs.Left), Target = Node(ifs.Right) };
-                case Code.Option2:
+                case Code.CalculationNode:
                     var calculation = new CalculationNode();
                     foreach (var step in data.Blocks[slot].Block.Tokens)
                         calculation.Engine.Tokens.AddLast(new Token(step.Amount)
@@ -81,37 +81,37 @@ namespace till.runtime
                             IsBoolean = step.IsUnsafe, BoolValue = step.IsOptional, IsFalse = step.IsVolatile
                         });
                     return calculation;
-                case Code.Option3:
+                case Code.VariableReference:
                     var assignment = data.Assignments[slot];
                     return new VariableReference { Subscript = Node(assignment.Target), Variable = Scalar(assignment.Value) };
-                case Code.Option4:
+                case Code.ListReference:
                     var compound = data.CompoundAssignments[slot];
                     return new ListReference(List(compound.Value)) { Parent = Node(compound.Target) };
-                case Code.Option5:
+                case Code.RecordReference:
                     var typed = data.ExpressionStatements[slot];
                     return new RecordReference(Map(typed.Value)) { Parent = Node(typed.Target) };
-                case Code.Option6:
+                case Code.UnaryExpression:
                     var constant = data.Constants[slot];
                     return new UnaryExpression { Kind = constant.Kind, IsNegated = constant.IsNegated, Operand = Node(constant.Operand) };
-                case Code.Option7:
+                case Code.Scope:
                     var type = data.Types[slot];
                     var call = new Scope(type.Name);
                     call.Slot = Block(type.Root, call.Slot);
                     for (int i = 0; i < type.Entries.Count; i++)
                         call.Bindings.Add(Atom(type.Entries[i]), Node(type.Statements[i]));
                     return call;
-                case Code.Option8:
+                case Code.FunctionCall:
                     var literal = data.ArrayLiterals[slot];
                     var function = new FunctionCall(literal.Name);
                     function.Arguments.AddRange(literal.Elements.Select(Node));
                     return function;
-                case Code.Option9:
+                case Code.SequenceNode:
                     var creation = data.ObjectCreations[slot];
                     return new SequenceNode { Target = Module(creation.Target), IsEmpty = creation.IsPending, Items = creation.Arguments.Count == 0 ? null : Items(creation.Arguments) };
-                case Code.Option10:
+                case Code.CallNode:
                     var method = data.MethodCalls[slot];
-                    return new CallNode { Name = method.Name, Target = Module(method.Target), Name2 = method.MethodName, Arguments = method.Arguments.Count == 0 ? null : Items(method.Arguments) };
-                case Code.Option11:
+                    return new CallNode { Name = method.Name, Target = Module(method.Target), MethodName = method.MethodName, Arguments = method.Arguments.Count == 0 ? null : Items(method.Arguments) };
+                case Code.AssignStatement:
                     var access = data.MemberAccesses[slot];
                     var inline = new AssignStatement
                     {
@@ -121,7 +121,7 @@ namespace till.runtime
                     if (inline.Left != null) inline.Left.Owner = inline.Target;
                     if (inline.Right != null) inline.Right.Owner = inline.Target;
                     return inline;
-                case Code.Option12:
+                case Code.IfStatement:
                     var external = data.ExternalMemberAccesses[slot];
                     var branch = new IfStatement
                     {
@@ -131,73 +131,73 @@ namespace till.runtime
                     branch.ThenOperand = Block(external.LeftList, branch.ThenOperand);
                     branch.ElseOperand = Block(external.RightList, branch.ElseOperand);
                     return branch;
-                case Code.Option13:
+                case Code.FunctionDeclaration:
                     return Declaration(new FunctionDeclaration(), data.Casts[slot]);
-                case Code.Option14:
+                case Code.BlockStatement:
                     var lambda = data.Lambdas[slot];
                     var block = Declaration(new BlockStatement(), lambda);
                     block.Items.AddRange(lambda.Overloads.Select(List));
                     return block;
-                case Code.Option15:
+                case Code.SlotReference:
                     return Find(new SlotReference(List(data.Binaries[slot].Header)), data.Binaries[slot]);
-                case Code.Option16:
+                case Code.IndirectReference:
                     var unary = data.Unaries[slot];
                     var indirect = Find(new IndirectReference(List(unary.Header)), unary);
                     indirect.Operand = Node(unary.Condition);
                     return indirect;
-                case Code.Option17:
+                case Code.VariableAssignment:
                     var attempt = data.Tries[slot];
                     var loop = new VariableAssignment(Scalar(attempt.Source)) { Reference = Scalar(attempt.Destination), Source = Field(attempt.Info, null), IsReference = attempt.IsOut };
                     loop.Slot = Block(attempt.Arguments, loop.Slot);
                     return loop;
-                case Code.Option18:
+                case Code.Declaration:
                     var work = data.Whiles[slot];
                     var repeat = new Declaration { Variable = Scalar(work.Owner), HasInitializer = work.IsActive };
                     repeat.Slot = Block(work.Scope, repeat.Slot);
                     return repeat;
-                case Code.Option19:
+                case Code.ListAddNode:
                     var chained = data.Foreaches[slot];
                     var each = new ListAddNode(List(chained.Method), Node(chained.Receiver) as Item);
                     each.Slot = Block(chained.Args, each.Slot);
                     return each;
-                case Code.Option20:
+                case Code.RecordFieldNode:
                     var cases = data.Switches[slot];
                     var members = new RecordFieldNode(Map(cases.Target), Scalar(cases.Value), Node(cases.Expression) as Item);
                     members.Slot = Block(cases.Items, members.Slot);
                     return members;
-                case Code.Option21:
+                case Code.BlockNode:
                     return Frame(data.ArgumentLists[slot]);
-                case Code.Option22:
+                case Code.ListNode:
                     var table = data.Classes[slot];
                     var listNode = new ListNode { IsEmpty = table.IsReachable, Items = table.Symbols.Select(Field).ToList() };
                     listNode.Entries.AddRange(table.Classes.Select(Map));
                     listNode.Children.AddRange(table.Types.Select(Frame));
                     return listNode;
-                case Code.Option23:
+                case Code.ExpressionNode:
                     var stop = data.Breaks[slot];
                     return Property(new ExpressionNode(Map(stop.Target)), stop.Label, stop.Operand, stop.IsGeneric, stop.IsStatic);
-                case Code.Option24:
+                case Code.OperatorNode:
                     var yield = data.Yields[slot];
                     var set = Property(new OperatorNode(Map(yield.Target)), yield.Label, yield.Operand, yield.IsGeneric, yield.IsStatic);
                     set.Operand = Node(yield.Result);
                     return set;
-                case Code.Option25:
+                case Code.BranchNode:
                     var wait = data.Awaits[slot];
                     var assign = Property(new BranchNode(Map(wait.Owner)), wait.Name, wait.InitialValue, wait.IsStatic, wait.IsReadOnly);
                     assign.Operand = Node(wait.Modifier);
                     assign.Condition = Field(wait.TypeRef, null);
                     assign.Body = Frame(wait.Container);
                     return assign;
-                case Code.Option26:
+                case Code.ValueNode:
                     var error = data.Throws[slot];
                     return Property(new ValueNode(Map(error.Target)), error.Message, error.Operand, error.IsGeneric, error.IsStatic);
-                case Code.Option27:
+                case Code.Scalar:
                     return reference.Depth > 0 ? Slot(reference.Depth, () => new Scalar(reference.Name)) : Scalar(data.LocalValues[slot]);
-                case Code.Option28:
+                case Code.GroupItem:
                     return reference.Depth > 0 ? Slot(reference.Depth, () => new GroupItem(reference.Name)) : List(data.ListValues[slot]);
-                case Code.Option29:
+                case Code.MapValue:
                     return reference.Depth > 0 ? Slot(reference.Depth, () => new MapValue(reference.Name)) : Map(data.DictionaryValues[slot]);
-                case Code.Option30:
+                case Code.Item:
                     return reference.Depth > 0 ? Slot(reference.Depth, () => new Item(reference.Name)) : Field(data.ValueNodes[slot], Item.Default);
             }
             return null;
@@ -211,7 +211,7 @@ namespace till.runtime
 
         static T Declaration<T>(T node, OperationDecl declaration) where T : FunctionDeclaration
         {
-            node.Owner5 = List(declaration.Header);
+            node.List = List(declaration.Header);
             node.Body = Node(declaration.Body);
             node.IsEnabled = declaration.IsReachable;
             node.IsGenerator = declaration.IsExported;
@@ -245,7 +245,7 @@ namespace till.runtime
         static BlockNode Frame(TypeDecl frame)
         {
             if (frame == null) return null;
-            return new BlockNode { Owner3 = Map(frame.Owner), IsEmpty = frame.IsReachable, Items = frame.Fields.Select(Field).ToList() };
+            return new BlockNode { Map = Map(frame.Owner), IsEmpty = frame.IsReachable, Items = frame.Fields.Select(Field).ToList() };
         }
 
         /// <summary>A frame's field; the item of its id is made first when nothing named it yet.</summary>
@@ -351,9 +351,9 @@ namespace till.runtime
             if (value == null) return missing;
             switch (value.TypeRef)
             {
-                case Code.Option27: return Scalar(data.LocalValues[value.Rank]);
-                case Code.Option28: return List(data.ListValues[value.Rank]);
-                case Code.Option29: return Map(data.DictionaryValues[value.Rank]);
+                case Code.Scalar: return Scalar(data.LocalValues[value.Rank]);
+                case Code.GroupItem: return List(data.ListValues[value.Rank]);
+                case Code.MapValue: return Map(data.DictionaryValues[value.Rank]);
             }
             return Make(value.Offset, value.Id, () => new Item(value.Name)
             {

@@ -788,7 +788,7 @@ namespace till.runtime
 			var invokerNode = start == null ? node.Value.Tokens.First : start;        //  invoker
 			var cellNode = invokerNode.Next;
 			var map = invokerNode.Value.Content as MapValue;
-			var block = new BlockNode { Owner3 = map };
+			var block = new BlockNode { Map = map };
 			string label = map.Label;
 			if (cellNode != null)
 			{
@@ -1475,7 +1475,7 @@ namespace till.runtime
 			{
 				if (cell.IsQualified)
 				{
-					var declaration = new FunctionDeclaration { Owner5 = list };
+					var declaration = new FunctionDeclaration { List = list };
 					LinkedListNode<Cell> itemNode = nextNode;
 					if (itemNode != null)
 					{
@@ -1814,7 +1814,7 @@ namespace till.runtime
 					if (ScalarFactory.IsItemValue(subject) && (isComparison || next.HoldsScalar))
 					{
 						// Without a comparison operator the kind defaults to ALSO.
-						var comparison = new CompareExpression(subject) { Operator = isComparison ? (Pane)next.ComparisonZone : Pane.Zone0 };
+						var comparison = new CompareExpression(subject) { Operator = isComparison ? (Pane)next.ComparisonZone : Pane.ALSO };
 						if (!isComparison && count == 2)
 						{
 							comparison.Right = nextNode.Value.ContentOrRef;
@@ -2026,7 +2026,7 @@ namespace till.runtime
 			}
 			else
 			{
-				var call = new CallNode { Target = module, Name2 = source };
+				var call = new CallNode { Target = module, MethodName = source };
 				SymbolTable.LibraryNames.Add(source);        //  HACK!
 				node = node.Next;
 				int last = ComponentRegistry.moduleFields[tag].Count - 1;

@@ -14,16 +14,16 @@ namespace till.runtime
         /// </summary>
         internal double Number { get => IsReference ? ScalarFactory.ScalarToDouble(Interpreter.ToScalar(Reference)) : Magnitude; }
         /// <summary>
-        /// Slot1 to Slot4 are +, -, *, /; any other operator gives 0.
+        /// Add to Divide are +, -, *, /; any other operator gives 0.
         /// </summary>
         internal double Apply(double left, double right)
         {
             switch (Operator)
             {
-                case Group.Slot1: return left + right;
-                case Group.Slot2: return left - right;
-                case Group.Slot3: return left * right;
-                case Group.Slot4:
+                case Group.Add: return left + right;
+                case Group.Subtract: return left - right;
+                case Group.Multiply: return left * right;
+                case Group.Divide:
                     // A zero divisor throws instead of yielding infinity.
                     if (right != 0) return left / right;
                     throw new System.Exception("division by zero!");
