@@ -506,7 +506,7 @@ namespace till.runtime
         // empty list.
         if (StringHelper.EndsWithSeparator(directory))
           foreach (object entry in Directory.GetDirectories(directory))
-            list.Children.Add((Item) ScalarFactory.StringScalar(entry + "\\"));
+            list.Children.Add(ScalarFactory.StringScalar(entry + "\\"));
       }
 
       return list;
@@ -583,7 +583,7 @@ namespace till.runtime
 
         if (StringHelper.EndsWithSeparator(directory))
           foreach (object entry in Directory.GetFiles(directory))
-            list.Children.Add((Item) ScalarFactory.StringScalar((string)entry));
+            list.Children.Add(ScalarFactory.StringScalar((string)entry));
       }
 
       return list;
@@ -835,7 +835,7 @@ namespace till.runtime
     private static Item Chars(Item arg) // chars
     {
       GroupItem list = new GroupItem();
-      if (arg is Scalar value) foreach (object character in ScalarFactory.ScalarToText(value).ToCharArray()) list.Children.Add((Item) ScalarFactory.StringScalar(character.ToString()));
+      if (arg is Scalar value) foreach (object character in ScalarFactory.ScalarToText(value).ToCharArray()) list.Children.Add(ScalarFactory.StringScalar(character.ToString()));
 
       return list;
     }
@@ -893,7 +893,7 @@ namespace till.runtime
           {
             string line = part.ToString();
             if (line.EndsWith("\r")) line = line.Remove(line.Length - 1);
-            list.Children.Add((Item) ScalarFactory.StringScalar(line));
+            list.Children.Add(ScalarFactory.StringScalar(line));
           }
       }
 
@@ -935,7 +935,7 @@ namespace till.runtime
           string text = part.ToString();
           // Pieces that are empty or only whitespace are dropped, so "a,,b" split on ',' gives
           // ["a","b"].
-          if (!string.IsNullOrWhiteSpace(text)) list.Children.Add((Item) ScalarFactory.StringScalar(text));
+          if (!string.IsNullOrWhiteSpace(text)) list.Children.Add(ScalarFactory.StringScalar(text));
         }
 
       return list;
@@ -957,7 +957,7 @@ namespace till.runtime
         foreach (object part in ScalarFactory.ScalarToText(value).Split(' ', '\t', '\r', '\n'))
         {
           string text = part.ToString();
-          if (StringHelper.HasText(text)) list.Children.Add((Item) ScalarFactory.StringScalar(text));
+          if (StringHelper.HasText(text)) list.Children.Add(ScalarFactory.StringScalar(text));
         }
 
       return list;
@@ -1016,32 +1016,32 @@ namespace till.runtime
         {
           // The search stops with false at the first entry that is not a scalar, even if a later
           // entry would match.
-          if (!(entry is Scalar candidate)) return (Item) ScalarFactory.FalseScalar;
+          if (!(entry is Scalar candidate)) return ScalarFactory.FalseScalar;
 
           if (needle.ScalarType == Phase.String)
           {
-            if (ScalarFactory.ScalarToText(candidate) == ScalarFactory.ScalarToText(needle)) return (Item) ScalarFactory.TrueScalar;
+            if (ScalarFactory.ScalarToText(candidate) == ScalarFactory.ScalarToText(needle)) return ScalarFactory.TrueScalar;
           }
           else if (needle.ScalarType == Phase.Int)
           {
-            if (ScalarFactory.TryScalarToInt(candidate, out int intValue) && intValue == ScalarFactory.ScalarToInt(needle)) return (Item) ScalarFactory.TrueScalar;
+            if (ScalarFactory.TryScalarToInt(candidate, out int intValue) && intValue == ScalarFactory.ScalarToInt(needle)) return ScalarFactory.TrueScalar;
           }
           else if (needle.ScalarType == Phase.BigInt)
           {
-            if (ScalarFactory.TryScalarToBigInt(candidate, out BigInteger bigValue) && bigValue == ScalarFactory.ScalarToBigInt(needle)) return (Item) ScalarFactory.TrueScalar;
+            if (ScalarFactory.TryScalarToBigInt(candidate, out BigInteger bigValue) && bigValue == ScalarFactory.ScalarToBigInt(needle)) return ScalarFactory.TrueScalar;
           }
           else if (needle.ScalarType == Phase.Double)
           {
-            if (ScalarFactory.TryScalarToDouble(candidate, out double doubleValue) && doubleValue == ScalarFactory.ScalarToDouble(needle)) return (Item) ScalarFactory.TrueScalar;
+            if (ScalarFactory.TryScalarToDouble(candidate, out double doubleValue) && doubleValue == ScalarFactory.ScalarToDouble(needle)) return ScalarFactory.TrueScalar;
           }
           else if (needle.ScalarType == Phase.Bool)
           {
             // For this type, items match by truthiness, so any two truthy values count as equal.
-            if (ScalarFactory.ScalarIsTruthy(candidate) == ScalarFactory.ScalarIsTruthy(needle)) return (Item) ScalarFactory.TrueScalar;
+            if (ScalarFactory.ScalarIsTruthy(candidate) == ScalarFactory.ScalarIsTruthy(needle)) return ScalarFactory.TrueScalar;
           }
         }
 
-      return (Item) ScalarFactory.FalseScalar;
+      return ScalarFactory.FalseScalar;
     }
 
     internal static Dictionary<string, Item> Constants = new Dictionary<string, Item>();

@@ -7,8 +7,8 @@ namespace till.runtime
         internal static GroupItem NewNamedListFromStrings(string name, List<string> items)
         {
             GroupItem list = new GroupItem(name);
-            if ((items).Count > 0)
-                (items).ForEach(o => (list.Children).Add((Item)ScalarFactory.StringScalar(o)));
+            if (items.Count > 0)
+                items.ForEach(o => list.Children.Add(ScalarFactory.StringScalar(o)));
 
             return list;
         }
@@ -16,8 +16,8 @@ namespace till.runtime
         internal static GroupItem NewListFromStrings(List<string> items)
         {
             GroupItem list = new GroupItem();
-            if ((items).Count > 0)
-                (items).ForEach(o => (list.Children).Add((Item)ScalarFactory.StringScalar(o)));
+            if (items.Count > 0)
+                items.ForEach(o => list.Children.Add(ScalarFactory.StringScalar(o)));
 
             return list;
         }
@@ -26,8 +26,8 @@ namespace till.runtime
         {
             GroupItem list = new GroupItem(name);
 
-            if ((items).Count > 0)
-                (items).ForEach(o => (list.Children).Add((Item)ScalarFactory.IntScalar(o)));
+            if (items.Count > 0)
+                items.ForEach(o => list.Children.Add(ScalarFactory.IntScalar(o)));
 
             return list;
         }

@@ -414,7 +414,7 @@ namespace till.runtime {
         internal static MapValue CreateArgs(string[] args) {
             MapValue map = new MapValue("in");
             // Arguments are stored under keys "0", "1", … in command-line order.
-            for (int index = 0; index < args.Length; index++) map.Members.Add(index.ToString(), (Item)ScalarFactory.StringScalar(args[index]));
+            for (int index = 0; index < args.Length; index++) map.Members.Add(index.ToString(), ScalarFactory.StringScalar(args[index]));
             return map;
         }
         internal static string FormatArguments(Item item) {

@@ -269,7 +269,7 @@ namespace till.runtime
                     return (scalar.BigIntValue != 0);
 
                 case Phase.Double:
-                    return (scalar.DoubleValue != (double)0.0);
+                    return (scalar.DoubleValue != 0.0);
 
                 case Phase.Bool:
                     return scalar.BoolValue;
