@@ -44,7 +44,7 @@ namespace till.launcher
                 // Casting to byte keeps only the low 8 bits, so 256 arguments read as 0 and fall
                 // through to the parameter-error exit, and 257 reads as 1.
                 byte 长度 = (byte) 参数.Length;
-                int 参数值_41 = 0;
+                int 模式标志 = 0;
                 bool 成功 = 长度 > 0;
                 if ( 成功 )
                 {
@@ -63,7 +63,7 @@ namespace till.launcher
                             // else, including a negative number or non-numeric text, exits with
                             // the parameter-error code before the file is read.
                             if ( 成功 && int.TryParse( 参数[1], out int 解析值) && 解析值 >= 0 && ( 解析值 <= 参数上限 ) )
-                                参数值_41 = 解析值;
+                                模式标志 = 解析值;
                             else
                             {
                                 成功 = false;
@@ -82,15 +82,15 @@ namespace till.launcher
                                 {
                                     // A mode flag of 0, or no second argument at all, is the only
                                     // way to get the editor window.
-                                    DebugFlags.VerboseEnabled = ( 参数值_41 == 0 );
+                                    DebugFlags.VerboseEnabled = ( 模式标志 == 0 );
                                     // Bits of the mode flag, lowest first: 1 standalone window, 2
                                     // standalone configurator, 4 no result monitoring, 8 bound
                                     // execution, 16 direct execution. For example, 12 sets bits 4
                                     // and 8, so it runs bound with no result monitoring, and bit 2
                                     // is forced on below.
-                                    bool 独立窗 = ( ( 参数值_41 & 1 ) == 1 ) , 独立配置器 = ( ( 参数值_41 >> 1 ) & 1 ) == 1 ,
-                                        无结果监视 = ( ( 参数值_41 >> 2 ) & 1 ) == 1 , 绑定执行 = ( ( 参数值_41 >> 3 ) & 1 ) == 1 ,
-                                        直接执行 = ( ( 参数值_41 >> 4 ) & 1 ) == 1 ;
+                                    bool 独立窗 = ( ( 模式标志 & 1 ) == 1 ) , 独立配置器 = ( ( 模式标志 >> 1 ) & 1 ) == 1 ,
+                                        无结果监视 = ( ( 模式标志 >> 2 ) & 1 ) == 1 , 绑定执行 = ( ( 模式标志 >> 3 ) & 1 ) == 1 ,
+                                        直接执行 = ( ( 模式标志 >> 4 ) & 1 ) == 1 ;
 
                                     // Turning off result monitoring also forces standalone
                                     // configurator mode, so flag 4 alone lands in the configurator
@@ -192,13 +192,12 @@ namespace till.launcher
         public TillForm()
         {
             {
-                AppTools.GetVersion((byte) 2);
+                AppTools.GetVersion(2);
                 ScriptHost.Resources = new ResourceSet(AppSettings.ProgramFolder + AppSettings.ResourceFile);
 
-                int 顶栏高度 = 46, UI间距 = 24, 绿字区域宽度 = 660;
-                // Despite the name, this is the total window width: 24 + 500 + 24 + 360 + 24 =
-                // 932.
-                int 代码区高度 = 500, 终端区高度 = 360, 代码区暗边高度 = 24 + 代码区高度 + 24 + 终端区高度 + 24;
+                int 顶栏高度 = 46, UI间距 = 24, 文本区高度 = 660;
+                // The total window width: 24 + 500 + 24 + 360 + 24 = 932.
+                int 代码区宽度 = 500, 终端区宽度 = 360, 窗口宽度 = 24 + 代码区宽度 + 24 + 终端区宽度 + 24;
 
                 HighlightingPanel 代码编辑区 = null;
                 ConsolePanel 控制台区 = null;
@@ -230,7 +229,7 @@ namespace till.launcher
                 int 步骤_完成 = 步骤_显示 + 1;
 
                 // 顶栏组件-----开始----------------------------
-                Point 右上角 = new Point(代码区暗边高度, 5);
+                Point 右上角 = new Point(窗口宽度, 5);
                 Point 关闭偏移 = new Point(-36, 3);
                 Point 关闭位置 = 右上角;
                 关闭位置.Offset(关闭偏移);
@@ -240,7 +239,7 @@ namespace till.launcher
 
                 Panel 顶栏面板 = new Panel();
                 顶栏面板.Location = new Point(1, 1);
-                顶栏面板.ClientSize = new Size(代码区暗边高度 - 2, 顶栏高度 - 1);
+                顶栏面板.ClientSize = new Size(窗口宽度 - 2, 顶栏高度 - 1);
                 顶栏面板.BackColor = Color.Transparent;
 
                 PictureBox 图标 = new PictureBox();
@@ -288,9 +287,9 @@ namespace till.launcher
                 // 顶栏组件-----结束----------------------------
 
                 int 按钮行顶 = 顶栏高度 + 14;
-                SizedLabel 文件名前缀 = new SizedLabel(32, 按钮行顶, AppSettings.FileCaption, (Size2) 4, default(Color));
+                SizedLabel 文件名前缀 = new SizedLabel(32, 按钮行顶, AppSettings.FileCaption, Size2.Small, default(Color));
                 文件名前缀.Width = 57;
-                SizedLabel 文件名标签 = new SizedLabel(32 + 文件名前缀.Width, 按钮行顶 - 1, FileHelper.GetFileStem(脚本名称), (Size2) 5, default(Color));
+                SizedLabel 文件名标签 = new SizedLabel(32 + 文件名前缀.Width, 按钮行顶 - 1, FileHelper.GetFileStem(脚本名称), Size2.ExtraSmall, default(Color));
                 文件名前缀.AutoSize = false;
                 文件名标签.AutoSize = false;
                 文件名标签.Width = 255;
@@ -298,7 +297,7 @@ namespace till.launcher
                 int 按钮数 = 6;
                 // Buttons are right-aligned to the editor's right edge: 24 + 500 - 24 × 7 = 356.
                 // The increment of 24 before each button then places the first one at 380.
-                int 按钮左 = UI间距 + 代码区高度 - 24 * ( 按钮数 + 1 );
+                int 按钮左 = UI间距 + 代码区宽度 - 24 * ( 按钮数 + 1 );
                 int 前缀右 = 文件名前缀.Right;
                 // This pushes the buttons right if they would overlap the filename prefix, keeping
                 // at least a 12-pixel gap.
@@ -309,13 +308,13 @@ namespace till.launcher
                     // The edit toggle, the editor's internal flag and the stored setting are kept
                     // equal, and the setting is saved after each change.
                     代码编辑区.IsLocked = ScriptHost.ScreenLocation.IsEnabled = 编辑开关.IsOn;
-                    ((StateFile) ScriptHost.ScreenLocation).Save();
+                    ScriptHost.ScreenLocation.Save();
                 }, ScriptHost.ScreenLocation.IsEnabled);
 
                 按钮左 += 24;
                 复制按钮 = new ImageButton(按钮左, 按钮行顶, "_986196", (s, e) => {
                     // Clipboard.SetText refuses empty text, so an empty editor copies nothing.
-                    string 文本 = StringHelper.NormalizeNewlines(((RoundedTextPanel) 代码编辑区).Content);
+                    string 文本 = StringHelper.NormalizeNewlines(代码编辑区.Content);
                     if ( 文本.Length > 0 ) Clipboard.SetText(文本);
                 });
 
@@ -324,14 +323,14 @@ namespace till.launcher
                     // Pasting replaces the whole script with clipboard text and switches into edit
                     // mode, so the pasted text is what the next run uses.
                     代码编辑区.IsLocked = ScriptHost.ScreenLocation.IsEnabled = true;
-                    ((StateFile) ScriptHost.ScreenLocation).Save();
+                    ScriptHost.ScreenLocation.Save();
                     脚本源码 = Clipboard.GetText();
-                    ((RoundedTextPanel) 代码编辑区).Content = 脚本源码.Replace("\t", AppConstants.Indent);
+                    代码编辑区.Content = 脚本源码.Replace("\t", AppConstants.Indent);
                 });
 
                 按钮左 += 24;
                 保存按钮 = new ImageButton(按钮左, 按钮行顶, "_878780", (s, e) =>
-                    FileHelper.WriteAllText(脚本路径, ((RoundedTextPanel) 代码编辑区).Content));
+                    FileHelper.WriteAllText(脚本路径, 代码编辑区.Content));
 
                 按钮左 += 24;
                 重载按钮 = new ImageToggle(按钮左, 按钮行顶, "_045090", (s, e) => {
@@ -344,7 +343,7 @@ namespace till.launcher
                     // The reloading flag makes the display step stop the pipeline after showing
                     // the source, so a reload never starts a run.
                     重载中 = true;
-                    脚本源码 = ((RoundedTextPanel) 代码编辑区).Content;
+                    脚本源码 = 代码编辑区.Content;
                     ScriptHost.ScreenLocation.Load(脚本路径.GetHashCode(), false);
                     // Setting the step to load skips layout and button creation, which were
                     // already done on the first pass.
@@ -368,7 +367,7 @@ namespace till.launcher
                     // forces edit mode on.
                     if ( ScriptHost.ScreenLocation.IsEnabled )
                     {
-                        脚本源码 = ((RoundedTextPanel) 代码编辑区).Content;
+                        脚本源码 = 代码编辑区.Content;
                     }
                     else
                     {
@@ -378,11 +377,11 @@ namespace till.launcher
                         finally {
                             if ( !读取成功 )
                             {
-                                脚本源码 = ((RoundedTextPanel) 代码编辑区).Content;
+                                脚本源码 = 代码编辑区.Content;
                                 编辑开关.IsOn = true;
                                 编辑开关.UpdateImage();
                                 代码编辑区.IsLocked = ScriptHost.ScreenLocation.IsEnabled = true;
-                                ((StateFile) ScriptHost.ScreenLocation).Save();
+                                ScriptHost.ScreenLocation.Save();
                             }
                         }
                     }
@@ -390,9 +389,9 @@ namespace till.launcher
                 }, false);
 
                 int 编辑区顶 = 按钮行顶 + ( 文件名前缀.Height + 1 );
-                代码编辑区 = new HighlightingPanel(UI间距, 编辑区顶, 代码区高度, 绿字区域宽度);
+                代码编辑区 = new HighlightingPanel(UI间距, 编辑区顶, 代码区宽度, 文本区高度);
                 代码编辑区.Font = AppSettings.SymbolFont;
-                ((RoundedTextPanel) 代码编辑区).Editor.TextChanged += (s, e) => {
+                代码编辑区.Editor.TextChanged += (s, e) => {
                     // The editor flag guards against reacting to programmatic text changes. It is
                     // cleared here so the first user edit only triggers once, until something sets
                     // it again.
@@ -403,11 +402,11 @@ namespace till.launcher
                     重绘计时器.Start();
                 };
                 // F5 以编辑区的源代码重新运行
-                ((RoundedTextPanel) 代码编辑区).Editor.PreviewKeyDown += (s, e) => {
+                代码编辑区.Editor.PreviewKeyDown += (s, e) => {
                     // F5 runs from the editor text without re-reading the file.
                     if ( e.KeyCode == Keys.F5 )
                     {
-                        ((RoundedTextPanel) 代码编辑区).Editor.DeselectAll();
+                        代码编辑区.Editor.DeselectAll();
                         控制台区.Focus();
                         加载指示灯.Normalize();
                         校验指示灯.Normalize();
@@ -415,7 +414,7 @@ namespace till.launcher
                         ScriptHost.StopAll();
                         步骤 = 步骤_载入;
                         重载中 = false;
-                        脚本源码 = ((RoundedTextPanel) 代码编辑区).Content;
+                        脚本源码 = 代码编辑区.Content;
                         流程计时器.Start();
                     }
                     else
@@ -426,13 +425,13 @@ namespace till.launcher
                         编辑开关.IsOn = true;
                         编辑开关.UpdateImage();
                         ScriptHost.ScreenLocation.IsEnabled = true;
-                        ((StateFile) ScriptHost.ScreenLocation).Save();
+                        ScriptHost.ScreenLocation.Save();
                         代码编辑区.IsLocked = true;
                     }
                 };
 
-                控制台区 = new ConsolePanel(UI间距 + 代码区高度 + 24, 编辑区顶, 终端区高度, 绿字区域宽度);
-                ((RoundedTextPanel) 控制台区).SetForegroundColor(Color.DarkGreen);
+                控制台区 = new ConsolePanel(UI间距 + 代码区宽度 + 24, 编辑区顶, 终端区宽度, 文本区高度);
+                控制台区.SetForegroundColor(Color.DarkGreen);
 
                 int 指示灯顶 = 编辑区顶 + ( 代码编辑区.Height + 2 );
                 状态灯面板 = new Panel() { Top = 指示灯顶, AutoSize = false, BackColor = Color.Transparent };
@@ -465,7 +464,7 @@ namespace till.launcher
                     强制开关.SetState(false);
                     ScriptHost.ScreenLocation.IsVisible = !保持开关.IsOn;
                     ScriptHost.ScreenLocation.IsLocked = false;
-                    ((StateFile) ScriptHost.ScreenLocation).Save();
+                    ScriptHost.ScreenLocation.Save();
                 }, !初始绑定状态);
 
                 强制开关 = new ImageSwitch(保持开关左 + ( 保持开关.Width + 12 ), 底栏顶, "_739020", (s, e) => {
@@ -484,7 +483,7 @@ namespace till.launcher
                         保持开关.SetState(!初始绑定状态);
                         ScriptHost.ScreenLocation.IsVisible = 初始绑定状态;
                     }
-                    ((StateFile) ScriptHost.ScreenLocation).Save();
+                    ScriptHost.ScreenLocation.Save();
                 }, ScriptHost.ScreenLocation.IsLocked);
 
                 执行按钮 = new ImageToggle(控制台区.Right - 157, 底栏顶, "_832984", (s, e) => {
@@ -495,7 +494,7 @@ namespace till.launcher
                     执行复位计时器.Start();
                 }, true);
 
-                Size 工具条区域大小 = new Size(代码区暗边高度, 808);
+                Size 窗口大小 = new Size(窗口宽度, 808);
 
                 int 信息面板宽 = 256, 信息面板高 = 21;
                 bool 悬停中 = false;
@@ -508,7 +507,7 @@ namespace till.launcher
                     Text = AppConstants.PoweredByText, Cursor = Cursors.Hand
                 };
                 信息面板.Controls.Add(信息标签);
-                信息面板.Top = 工具条区域大小.Height - 信息面板高 - 10;
+                信息面板.Top = 窗口大小.Height - 信息面板高 - 10;
                 信息面板.Left = 16;
                 信息标签.Location = new Point( 3, 3 );
 
@@ -589,7 +588,7 @@ namespace till.launcher
                 this.BackColor = Color.FromArgb(252, 252, 255);
                 this.BackgroundImage = global::till.launcher.Properties.Resources._007450;
                 this.BackgroundImageLayout = ImageLayout.None;
-                this.ClientSize = 工具条区域大小;
+                this.ClientSize = 窗口大小;
 
                 this.Location = new Point( ScriptHost.ScreenPosition.X, ScriptHost.ScreenPosition.Y );
                 this.StartPosition = FormStartPosition.Manual;
@@ -665,7 +664,7 @@ namespace till.launcher
 
                             运行按钮.TurnOn();
                             运行按钮.EnableButton();
-                            ((RoundedTextPanel) 控制台区).ClearText();
+                            控制台区.ClearText();
                         }
                         else
                         {
@@ -681,13 +680,13 @@ namespace till.launcher
                     }
                     else if ( 步骤 == 步骤_解析 )
                     {
-                        ((RoundedTextPanel) 控制台区).ClearText();
+                        控制台区.ClearText();
                         ScriptHost.Reset();
                         解析失败 = !ScriptHost.ParseSource(脚本源码);
                         // On a parse failure, the editor is refilled with the source that failed,
                         // with tabs expanded.
                         if ( 解析失败 )
-                            ((RoundedTextPanel) 代码编辑区).Content = 脚本源码.Replace("\t", AppConstants.Indent);
+                            代码编辑区.Content = 脚本源码.Replace("\t", AppConstants.Indent);
                     }
                     else if ( 解析失败 && 步骤 == 步骤_解析失败 )
                     {
@@ -707,7 +706,7 @@ namespace till.launcher
                     {
                         校验失败 = !ScriptHost.CompileProgram();
                         if ( 校验失败 )
-                            ((RoundedTextPanel) 代码编辑区).Content = 脚本源码.Replace("\t", AppConstants.Indent);
+                            代码编辑区.Content = 脚本源码.Replace("\t", AppConstants.Indent);
                     }
                     else if ( 校验失败 && 步骤 == 步骤_校验失败 )
                     {
@@ -767,16 +766,16 @@ namespace till.launcher
                     // single time.
                     if ( !DebugFlags.LogEnabled ) return;
                     DebugFlags.LogEnabled = false;
-                    if ( ScriptHost.IsFlagSet((byte) 20) )
+                    if ( ScriptHost.IsFlagSet(20) )
                         运行指示灯.UseSecondBrush();
-                    else if ( ScriptHost.IsFlagSet((byte) 22) ) 运行指示灯.ToggleBrush();
+                    else if ( ScriptHost.IsFlagSet(22) ) 运行指示灯.ToggleBrush();
                 };
 
                 结果计时器.Tick += (s, e) => {
                     if ( !DebugFlags.TraceEnabled ) return;
                     DebugFlags.TraceEnabled = false;
 
-                    if ( ScriptHost.IsNetFlagSet((byte) 0x00) )
+                    if ( ScriptHost.IsNetFlagSet(0x00) )
                     {
                         // In non-standalone-configurator mode, hotkey polling ends together with
                         // the run.
@@ -820,15 +819,15 @@ namespace till.launcher
 
                     // Restyling the whole text selects it, so the caret position is saved first
                     // and restored afterwards.
-                    int 光标位置 = ((RoundedTextPanel) 代码编辑区).Editor.SelectionStart;
-                    ((RoundedTextPanel) 代码编辑区).Editor.SelectAll();
-                    ((RoundedTextPanel) 代码编辑区).Editor.SelectionFont = AppSettings.SymbolFont;
-                    ((RoundedTextPanel) 代码编辑区).Editor.SelectionColor = AppSettings.Brown;
-                    ((RoundedTextPanel) 代码编辑区).Editor.DeselectAll();
-                    ((RoundedTextPanel) 代码编辑区).Editor.SelectionStart = 光标位置;
-                    ((RoundedTextPanel) 代码编辑区).Editor.Font = AppSettings.SymbolFont;
-                    ((RoundedTextPanel) 代码编辑区).Editor.BackColor = Color.White;
-                    ((RoundedTextPanel) 代码编辑区).BackgroundColor = Color.White;
+                    int 光标位置 = 代码编辑区.Editor.SelectionStart;
+                    代码编辑区.Editor.SelectAll();
+                    代码编辑区.Editor.SelectionFont = AppSettings.SymbolFont;
+                    代码编辑区.Editor.SelectionColor = AppSettings.Brown;
+                    代码编辑区.Editor.DeselectAll();
+                    代码编辑区.Editor.SelectionStart = 光标位置;
+                    代码编辑区.Editor.Font = AppSettings.SymbolFont;
+                    代码编辑区.Editor.BackColor = Color.White;
+                    代码编辑区.BackgroundColor = Color.White;
                     代码编辑区.Invalidate();
                     代码编辑区.Focus();
                 };
