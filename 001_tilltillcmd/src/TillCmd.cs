@@ -71,7 +71,7 @@ namespace till.tillcmd {
         string TillArguments = "\"" + FilePath + "\"";
         // The number is left out only when every flag is clear, which means option 'u' alone.
         if(TillParams > 0)
-          TillArguments += string.Format(" {0}", (byte)TillParams);
+          TillArguments += string.Format(" {0}", TillParams);
         ProcessStartInfo LauncherInfo =
         new ProcessStartInfo {
           FileName = "TillLauncher.exe",
@@ -103,8 +103,7 @@ namespace till.tillcmd {
           }
         }
         catch(Exception ex) {
-          string ExceptionMessage = ex.Message;
-          ExecMessage = ExceptionMessage;
+          ExecMessage = ex.Message;
         }
         finally {
           // Wait for exit before reading ExitCode, which is only valid after the process ends.
