@@ -89,9 +89,9 @@ namespace till.tillenv
             bool isok = true;
             try
             {
-                string zd = Path.GetDirectoryName(path);
-                if (!string.IsNullOrEmpty(zd) && !Directory.Exists(zd))
-                    Directory.CreateDirectory(zd);
+                string dir = Path.GetDirectoryName(path);
+                if (!string.IsNullOrEmpty(dir) && !Directory.Exists(dir))
+                    Directory.CreateDirectory(dir);
                 // FileMode.Create truncates any existing file, so each call replaces the whole
                 // report.
                 using (var stream = new StreamWriter(new FileStream(path, FileMode.Create), UTF8Encoding.UTF8))
@@ -104,13 +104,13 @@ namespace till.tillenv
             {
                 if (isok)
                 {
-                    int _ea = 30;
+                    int i = 30;
                     // Returns true only once the file can be seen, checking for at most about 3 s.
-                    while (--_ea >= 0 && (!File.Exists(path)))
+                    while (--i >= 0 && (!File.Exists(path)))
                     {
                         Thread.Sleep(100);
                     }
-                    isok = (_ea >= 0);
+                    isok = (i >= 0);
                 }
             }
             return isok;

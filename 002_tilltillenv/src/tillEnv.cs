@@ -18,20 +18,20 @@ namespace till.tillenv
         {
             if (args.Length > 0)
             {
-                var ttt = args[0];
-                int idx = ttt.IndexOf("#");
+                var userdir = args[0];
+                int idx = userdir.IndexOf("#");
                 // The argument has the form "installdir#...\\something"; everything before the
                 // first '#' is the installation directory. With no '#', IndexOf returns -1 and
                 // Remove throws.
-                instdir = ttt.Remove(idx);
+                instdir = userdir.Remove(idx);
                 idx++;
-                ttt = ttt.Substring(idx);
-                idx = ttt.LastIndexOf("\\");
+                userdir = userdir.Substring(idx);
+                idx = userdir.LastIndexOf("\\");
                 idx++;
                 // Keeps the text up to and including the last backslash and appends ".till", so
                 // "C:\\Users\\me\\x" becomes "C:\\Users\\me\\.till", the user directory.
-                ttt = ttt.Remove(idx) + ".till";
-                logpath = Path.Combine(ttt, "install.log");
+                userdir = userdir.Remove(idx) + ".till";
+                logpath = Path.Combine(userdir, "install.log");
                 DateTime t = DateTime.Now;
                 var th = t.ToString("ddd, dd MMM yyyy").ToUpper() + "\r\n" + t.ToLongTimeString();
                 log("\r\n\r\n*************************************************************\r\n**                                                         **\r\n**                  T I L L   S Y S T E M                  **\r\n**                                                         **\r\n**                runtime environment setup                **\r\n**                                                         **\r\n*************************************************************\r\n\r\n" + th + "\r\n\r\n");
@@ -52,9 +52,9 @@ namespace till.tillenv
                 while (introtimeron) ;
 
                 log("installation directory: " + instdir);
-                string sslocation = instdir, path = "";
+                string path = "";
                 EnvironmentVariableTarget envtarget = EnvironmentVariableTarget.Machine;
-                bool isok = true, isok2 = true, istoadd = false;
+                bool isok = true, isadmin = true, istoadd = false;
                 try
                 {
                     path = Environment.GetEnvironmentVariable("path", envtarget);
@@ -65,9 +65,9 @@ namespace till.tillenv
                 }
                 catch
                 {
-                    // isok2 stays false for the rest of the run and marks that only the per-user
+                    // isadmin stays false for the rest of the run and marks that only the per-user
                     // PATH is being changed.
-                    isok2 = isok = false;
+                    isadmin = isok = false;
                 }
                 if (!isok)
                 {
@@ -89,8 +89,8 @@ namespace till.tillenv
                         if (path == null)
                         {
                             // This first call's value is overwritten at once by the next line.
-                            Environment.SetEnvironmentVariable("path", sslocation, envtarget);
-                            Environment.SetEnvironmentVariable("path", sslocation + ";" + ttt, envtarget);
+                            Environment.SetEnvironmentVariable("path", instdir, envtarget);
+                            Environment.SetEnvironmentVariable("path", instdir + ";" + userdir, envtarget);
                             istoadd = true;
                             log("PATH environment variable created, and Till System directories added successfully.");
                         }
@@ -99,10 +99,10 @@ namespace till.tillenv
                             // Each entry is compared whole, so a longer directory that starts with
                             // the same text does not count as present.
                             string[] entries = path.Split(';');
-                            bool ss = entries.Contains(sslocation), pt = entries.Contains(ttt);
-                            if (ss && pt)
+                            bool instinpath = entries.Contains(instdir), userinpath = entries.Contains(userdir);
+                            if (instinpath && userinpath)
                             {
-                                if (isok2)
+                                if (isadmin)
                                     log("Till System directories already exist in PATH environment variable.");
                             }
                             else
@@ -111,13 +111,13 @@ namespace till.tillenv
                                 // last existing one.
                                 if (!path.EndsWith(";"))
                                     path += ";";
-                                if (!ss)
-                                    path += sslocation + ";";
-                                if (!pt)
-                                    path += ttt + ";";
+                                if (!instinpath)
+                                    path += instdir + ";";
+                                if (!userinpath)
+                                    path += userdir + ";";
                                 Environment.SetEnvironmentVariable("path", path, envtarget);
                                 istoadd = true;
-                                if (isok2)
+                                if (isadmin)
                                     log("Till System directories added successfully to PATH environment variable.");
                             }
                         }
@@ -131,26 +131,26 @@ namespace till.tillenv
                     {
                         // Runs whether or not the write above failed, but only reports when the
                         // fallback to the user PATH worked.
-                        if (isok && !isok2)
+                        if (isok && !isadmin)
                             log("Till System directories " + (istoadd ? "were added to" : "already exist at") + " PATH environment\r\nvariable, only for the current user! It is recommended to add\r\nit manually to system environment variables.");
                     }
                 }
                 if (!isok)
-                    log("Till System installation directory '" + sslocation + "' or\r\nTill System user directory '" + ttt + "'\r\nwere not added to PATH environment variable! You must add\r\nit manually!");
+                    log("Till System installation directory '" + instdir + "' or\r\nTill System user directory '" + userdir + "'\r\nwere not added to PATH environment variable! You must add\r\nit manually!");
 
                 // Create Till stuff in %appdata%...
                 isok = Util.DelDir(Util.appdatadir) && Util.CreateDir(Util.storagedir) && Util.CreateDir(Util.compdir) && Util.CreateDir(Util.anaappdir) && Util.CreateDir(Util.anacodedir) && Util.CreateDir(Util.ananetdir);
                 log("Till System environment directories were " + (isok ? "" : "not ") + "created successfully!");
 
                 // Recreated here in case it was missing; the copies below need it to exist.
-                if (!string.IsNullOrEmpty(ttt) && !Directory.Exists(ttt))
-                    Directory.CreateDirectory(ttt);
+                if (!string.IsNullOrEmpty(userdir) && !Directory.Exists(userdir))
+                    Directory.CreateDirectory(userdir);
 
                 // gmod.exe comes from the bin subfolder; the two DLLs come from the installation
                 // root.
-                copy(instdir + "\\bin", ttt, "gmod.exe");
-                copy(instdir, ttt, "TillRuntime.dll");
-                copy(instdir, ttt, "Newtonsoft.Json.dll");
+                copy(instdir + "\\bin", userdir, "gmod.exe");
+                copy(instdir, userdir, "TillRuntime.dll");
+                copy(instdir, userdir, "Newtonsoft.Json.dll");
 
                 Console.WriteLine("\r\n\r\n    You can see setup environment report at '" + logpath + "'.");
 
