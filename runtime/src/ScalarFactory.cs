@@ -365,12 +365,12 @@ namespace till.runtime
             }
             else if (IsIntScalar(scalar))
             {
-                r = (double)scalar.IntValue;
+                r = scalar.IntValue;
                 return true;
             }
             else if (IsDoubleScalar(scalar))
             {
-                r = (double)scalar.DoubleValue;
+                r = scalar.DoubleValue;
                 return true;
             }
             else

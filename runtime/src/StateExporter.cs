@@ -84,8 +84,7 @@ namespace till.runtime
 
             ExportTypes();
 
-            var result = Newtonsoft.Json.JsonConvert.SerializeObject(Snapshot);
-            return result;
+            return Newtonsoft.Json.JsonConvert.SerializeObject(Snapshot);
         }
 
         internal static void AddNodes(List<Expression> nodes, List<NodeReference> target)
