@@ -585,7 +585,7 @@ namespace till.launcher
                 AllowTransparency = false;
                 this.FormBorderStyle = FormBorderStyle.None; //以顶栏标签按钮控制 关闭 程序窗口
                 this.Icon = global::till.launcher.Properties.Resources.tillicon; //图标资源
-                this.BackColor = Color.FromArgb(252, 252, 255);
+                this.BackColor = AppSettings.OffWhiteBackground;
                 this.BackgroundImage = global::till.launcher.Properties.Resources._007450;
                 this.BackgroundImageLayout = ImageLayout.None;
                 this.ClientSize = 窗口大小;
